@@ -1,0 +1,109 @@
+using System;
+using System.Collections;
+using System.Text;
+using System.Management;
+
+namespace Licensing
+{
+	internal sealed partial class Activation
+	{
+		/// <summary>
+		/// Collection of ActivationData sets reachable by position or by name; the ICollection
+		/// members pass straight through to the underlying dictionary.
+		/// </summary>
+		internal class ManagementSink : ICollection, IEnumerable
+		{
+			#region e: Variables.
+			private object sections = null;
+			#endregion
+
+			#region e: Properties.
+			/// <summary>
+			/// Position lookup goes through ValueAt, not the name key.
+			/// </summary>
+			public Activation.ActivationData this[int e]
+			{
+				get
+				{
+					return (Activation.ActivationData)((Activation.ListBackedDictionary)this.sections).ValueAt(e);
+				}
+			}
+			public Activation.ActivationData this[string e]
+			{
+				get
+				{
+					return (Activation.ActivationData)((Activation.ListBackedDictionary)this.sections)[e];
+				}
+			}
+			#endregion
+
+			#region e: ICollection.
+			#region e: Properties.
+			public int Count
+			{
+				get
+				{
+					return ((Activation.ListBackedDictionary)this.sections).Count;
+				}
+			}
+			public object SyncRoot
+			{
+				get
+				{
+					return ((Activation.ListBackedDictionary)this.sections).SyncRoot;
+				}
+			}
+			public bool IsSynchronized
+			{
+				get
+				{
+					return ((Activation.ListBackedDictionary)this.sections).IsSynchronized;
+				}
+			}
+			#endregion
+
+			#region e: Methods.
+			/// <summary>
+			/// Throws ArgumentException when the dictionary reports the set as already contained;
+			/// otherwise the set is stored under its GetName() value.
+			/// </summary>
+			public void Add2(Activation.ActivationData e)
+			{
+				if (((Activation.ListBackedDictionary)this.sections).Contains(e))
+				{
+					throw new ArgumentException(Resources2.StringTable.GetString(8728));
+				}
+				((Activation.ListBackedDictionary)this.sections).Add(e.GetName(), e);
+			}
+			public void Remove2(string e)
+			{
+				((Activation.ListBackedDictionary)this.sections).Remove(e);
+			}
+			public void CopyTo(Array e, int o)
+			{
+				((Activation.ListBackedDictionary)this.sections).CopyTo(e, o);
+			}
+			/// <summary>
+			/// Typed copy to an ActivationData array, going through the plain ICollection CopyTo.
+			/// </summary>
+			public void CopyToArray(Activation.ActivationData[] e, int o)
+			{
+				((ICollection)this.sections).CopyTo(e, o);
+			}
+			public IEnumerator GetEnumerator()
+			{
+				return (IEnumerator)((Activation.ListBackedDictionary)this.sections).GetEnumerator2();
+			}
+			#endregion
+			#endregion
+
+			#region e: Constructors.
+			public ManagementSink()
+			{
+				// Created here so the indexers, Count and enumeration never see a null dictionary.
+				this.sections = new Activation.ListBackedDictionary();
+			}
+			#endregion
+		}
+	}
+}
