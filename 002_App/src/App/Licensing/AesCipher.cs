@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 
 namespace App.Licensing
 {
-    using Hardcodet.Wpf.TaskbarNotification;
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Threading;

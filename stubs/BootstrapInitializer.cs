@@ -1,0 +1,14 @@
+// Stand-in for the obfuscator's start-up hooks on the 002 licensing copy: plain no-ops.
+namespace RuntimeBootstrap
+{
+    internal static class BootstrapInitializer
+    {
+        internal static void s9FuBrcz7q5NX()
+        {
+        }
+
+        internal static void Initialize()
+        {
+        }
+    }
+}

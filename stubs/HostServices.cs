@@ -1,0 +1,18 @@
+// Stand-in for the obfuscator's start-up hooks on the 001 licensing copy: plain no-ops.
+namespace ApplicationHelpers
+{
+    internal static class HostServices
+    {
+        internal static void XmhsbUhzm5TJn()
+        {
+        }
+
+        internal static void FlushTrace()
+        {
+        }
+
+        internal static void Initialize()
+        {
+        }
+    }
+}
