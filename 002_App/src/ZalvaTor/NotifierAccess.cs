@@ -112,9 +112,7 @@ namespace ZalvaTor
             }
             else
             {
-                // No separator is added, so the file name is appended directly to the current
-                // directory path as returned.
-                file = Directory.GetCurrentDirectory() + "Talnenia_Notifier.config";
+                file = Path.Combine(Directory.GetCurrentDirectory(), "Talnenia_Notifier.config");
             }
             map.RoamingUserConfigFilename = file;
             // OpenMappedExeConfiguration with ConfigurationUserLevel.None reads ExeConfigFilename,
