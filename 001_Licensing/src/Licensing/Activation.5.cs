@@ -154,9 +154,10 @@ namespace Licensing
 
             private const int PaddingOaep = 2;
 
-            private static object ObjectIdPrefix;
+            // DER DigestInfo heads: MD2/MD4/MD5 with the algorithm byte (13) left 0, and SHA-1.
+            private static object ObjectIdPrefix = new byte[] { 0x30, 0x20, 0x30, 0x0C, 0x06, 0x08, 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x02, 0x00, 0x05, 0x00, 0x04, 0x10 };
 
-            private static object DigestInfoPrefix;
+            private static object DigestInfoPrefix = new byte[] { 0x30, 0x21, 0x30, 0x09, 0x06, 0x05, 0x2B, 0x0E, 0x03, 0x02, 0x1A, 0x05, 0x00, 0x04, 0x14 };
 
             private int blockSize;
 
@@ -299,9 +300,9 @@ namespace Licensing
                 Activation.BigNumber firstFactor = (Activation.BigNumber)Subtract(this.primeP, FromInt(1));
                 Activation.BigNumber secondFactor = (Activation.BigNumber)Subtract(this.exponentDq, FromInt(1));
                 Activation.BigNumber totient = (Activation.BigNumber)Multiply(firstFactor, secondFactor);
-                // The key counts as consistent only when the public exponent leaves a remainder of
-                // exactly 1 modulo (p-1)(q-1).
-                Activation.BigNumber remainder = (Activation.BigNumber)Mod(this.exponent, totient);
+                // The key counts as consistent only when e * d leaves a remainder of exactly 1
+                // modulo (p-1)(q-1).
+                Activation.BigNumber remainder = (Activation.BigNumber)Mod(Multiply(this.exponent, this.privateExponent), totient);
                 return !NotEqualsUint(remainder, 1U);
             }
 

@@ -213,7 +213,7 @@ namespace Licensing
 				this.exponentQ = null;
 				this.exponentDp = null;
 				this.exponentDq = null;
-				this.eSRIUsefN = null;
+				this.primeP = null;
 				this.exponent = null;
 				this.modulus = null;
 			}
@@ -273,11 +273,11 @@ namespace Licensing
 			private Activation.HashId GetHashFormat(global::System.Security.Cryptography.HashAlgorithm algorithm)
 			{
 				Type type = algorithm.GetType();
-				if (IsSameReference(type, GetTypeFromHandle(ResolveTypeToken(16777349))))
+				if (IsSameReference(type, typeof(MD5CryptoServiceProvider)))
 				{
 					return Activation.HashId.Md5;
 				}
-				if (IsSameReference(type, GetTypeFromHandle(ResolveTypeToken(16777382))))
+				if (IsSameReference(type, typeof(SHA1CryptoServiceProvider)))
 				{
 					return Activation.HashId.Sha1;
 				}

@@ -3,6 +3,7 @@ namespace App.Licensing
     using System;
     using System.Security.Cryptography;
     using System.Xml;
+    using BigNumber = global::Licensing.Activation.BigNumber;
 
     sealed partial class AesCipher
     {
@@ -356,12 +357,12 @@ namespace App.Licensing
                 // ArgumentException.
                 Type hashType = hashAlgorithm.GetType();
 
-                if (IsSameReference(hashType, OUaESHEy0pyRKleNTbQ(TrefbXELKlW3gAJXlOL(16777422))))
+                if (IsSameReference(hashType, typeof(MD5CryptoServiceProvider)))
                 {
                     return PaddingKind.Md5;
                 }
 
-                if (IsSameReference(hashType, OUaESHEy0pyRKleNTbQ(TrefbXELKlW3gAJXlOL(16777455))))
+                if (IsSameReference(hashType, typeof(SHA1CryptoServiceProvider)))
                 {
                     return PaddingKind.Sha1;
                 }
@@ -421,7 +422,7 @@ namespace App.Licensing
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             internal static Object ExportBytes(Object value)
             {
-                return ((BigNumber)value).eS3PajJub();
+                return ((BigNumber)value).GetBytes();
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -433,7 +434,7 @@ namespace App.Licensing
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             internal static Object DecodeBlock(Object value, Object exponent, Object modulus)
             {
-                return ((BigNumber)value).ejl95iuDG((BigNumber)exponent, (BigNumber)modulus);
+                return ((BigNumber)value).ModPow((BigNumber)exponent, (BigNumber)modulus);
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -463,7 +464,7 @@ namespace App.Licensing
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             internal static Object ModPow(Object value, Object other)
             {
-                return ((BigNumber)value).emY4QEInb((BigNumber)other);
+                return ((BigNumber)value).Remainder((BigNumber)other);
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

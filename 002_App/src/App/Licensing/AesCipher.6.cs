@@ -3,6 +3,8 @@ using System.Text;
 using System.Management;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
+using BigNumber = global::Licensing.Activation.BigNumber;
+using ModularContext = global::Licensing.Activation.ModulusContext;
 
 namespace App.Licensing
 {
@@ -127,7 +129,7 @@ namespace App.Licensing
                     // quotients exist.
                     if (step > 1)
                     {
-                        BigNumber next = context.Subtract(coefficients[0], coefficients[1] * quotients[0]);
+                        BigNumber next = context.SubtractModulo(coefficients[0], coefficients[1] * quotients[0]);
                         coefficients[0] = coefficients[1];
                         coefficients[1] = next;
                     }
@@ -146,7 +148,7 @@ namespace App.Licensing
                 {
                     throw new ArithmeticException(Literals.LiteralTable.GetString(8766));
                 }
-                return context.Subtract(coefficients[0], coefficients[1] * quotients[0]);
+                return context.SubtractModulo(coefficients[0], coefficients[1] * quotients[0]);
             }
         }
 

@@ -1,0 +1,257 @@
+namespace App.Licensing
+{
+    using System;
+    using System.Runtime.CompilerServices;
+    using System.Security.Cryptography;
+    using BigNumber = global::Licensing.Activation.BigNumber;
+
+    sealed partial class AesCipher
+    {
+        /// <summary>
+        /// Signature padding layouts. Md2/Md4/Md5 are the algorithm byte written into the
+        /// DigestInfo prefix, so their values are fixed.
+        /// </summary>
+        internal enum PaddingKind
+        {
+            None = 0,
+            Sha1 = 1,
+            Md2 = 2,
+            Md4 = 4,
+            Md5 = 5
+        }
+
+        // The parts below are ported from Licensing.Activation.LegacyRsaProvider.
+        internal partial class KeyProtector : RSA
+        {
+            // DER DigestInfo heads: MD2/MD4/MD5 with the algorithm byte (13) left 0, and SHA-1.
+            private static object firstPrefix = new byte[] { 0x30, 0x20, 0x30, 0x0C, 0x06, 0x08, 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x02, 0x00, 0x05, 0x00, 0x04, 0x10 };
+
+            private static object secondPrefix = new byte[] { 0x30, 0x21, 0x30, 0x09, 0x06, 0x05, 0x2B, 0x0E, 0x03, 0x02, 0x1A, 0x05, 0x00, 0x04, 0x14 };
+
+            private int keySizeBytes;
+
+            // Key parts under the names Dispose clears: Modulus, Exponent, P, Q, DP, DQ, InverseQ, D.
+            private object parameterCache;
+            private object sourceHandle;
+            private object eSRIUsefN;
+            private object scratchValue;
+            private object lastResult;
+            private object workingValue;
+            private object tempValue;
+            private object nullSentinel;
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public KeyProtector()
+            {
+                Initialize();
+                // A 1024-bit key gives a 128-byte block.
+                keySizeBytes = 128;
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public KeyProtector(Int32 keySize)
+            {
+                Initialize();
+                // The key size is in bits; a remainder below 8 bits is dropped.
+                keySizeBytes = keySize / 8;
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public override void ImportParameters(RSAParameters parameters)
+            {
+                parameterCache = new BigNumber(parameters.Modulus);
+                sourceHandle = new BigNumber(parameters.Exponent);
+                // Missing private parts stay null, so a public-only key cannot decrypt or sign.
+                eSRIUsefN = !IsSameReference(parameters.P, null) ? new BigNumber(parameters.P) : null;
+                scratchValue = !IsSameReference(parameters.Q, null) ? new BigNumber(parameters.Q) : null;
+                lastResult = !IsSameReference(parameters.DP, null) ? new BigNumber(parameters.DP) : null;
+                workingValue = !IsSameReference(parameters.DQ, null) ? new BigNumber(parameters.DQ) : null;
+                tempValue = !IsSameReference(parameters.InverseQ, null) ? new BigNumber(parameters.InverseQ) : null;
+                nullSentinel = !IsSameReference(parameters.D, null) ? new BigNumber(parameters.D) : null;
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public override RSAParameters ExportParameters(Boolean includePrivateParameters)
+            {
+                RSAParameters result = default(RSAParameters);
+                result.Modulus = (Byte[])ExportBytes(parameterCache);
+                result.Exponent = (Byte[])ExportBytes(sourceHandle);
+                if (includePrivateParameters)
+                {
+                    result.P = (Byte[])ExportBytes(eSRIUsefN);
+                    result.Q = (Byte[])ExportBytes(scratchValue);
+                    result.DP = (Byte[])ExportBytes(lastResult);
+                    result.DQ = (Byte[])ExportBytes(workingValue);
+                    result.InverseQ = (Byte[])ExportBytes(tempValue);
+                    result.D = (Byte[])ExportBytes(nullSentinel);
+                }
+                return result;
+            }
+
+            /// <summary>The public-key operation on one block (block ^ e mod n).</summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public Byte[] e9hbgLJxU(Byte[] block)
+            {
+                if (block.Length != keySizeBytes)
+                {
+                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(7630));
+                }
+                if (IsSameReference(parameterCache, null))
+                {
+                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(7702));
+                }
+                BigNumber number = new BigNumber(block);
+                if (IsGreaterOrEqual(number, parameterCache))
+                {
+                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(7728));
+                }
+                number = (BigNumber)DecodeBlock(number, sourceHandle, parameterCache);
+                return PadTo((Byte[])ExportBytes(number), keySizeBytes);
+            }
+
+            /// <summary>The private-key operation on one block (block ^ d mod n).</summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public Byte[] eh1msj65w(Byte[] block)
+            {
+                if (block.Length != keySizeBytes)
+                {
+                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(7774));
+                }
+                if (IsSameReference(nullSentinel, null))
+                {
+                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(7846));
+                }
+                BigNumber number = new BigNumber(block);
+                if (IsGreaterOrEqual(number, parameterCache))
+                {
+                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(7888));
+                }
+                number = (BigNumber)DecodeBlock(number, nullSentinel, parameterCache);
+                return PadTo((Byte[])ExportBytes(number), keySizeBytes);
+            }
+
+            /// <summary>True when P * Q is the modulus and e * d mod (p-1)(q-1) is 1.</summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public Boolean ValidateKeyParts()
+            {
+                BigNumber product = (BigNumber)Multiply(eSRIUsefN, scratchValue);
+                if (NotEquals(product, parameterCache))
+                {
+                    return false;
+                }
+                BigNumber firstFactor = (BigNumber)Subtract(eSRIUsefN, ToBigNumber(1));
+                BigNumber secondFactor = (BigNumber)Subtract(scratchValue, ToBigNumber(1));
+                BigNumber totient = (BigNumber)Multiply(firstFactor, secondFactor);
+                BigNumber remainder = (BigNumber)ModPow(Multiply(sourceHandle, nullSentinel), totient);
+                return !NotEqualsUInt(remainder, 1U);
+            }
+
+            /// <summary>PKCS#1 v1.5 encryption padding (00 02, nonzero random bytes, 00, data), then the public key.</summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public Byte[] PadForEncryption(Byte[] data, Boolean useOaep)
+            {
+                if (useOaep)
+                {
+                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(7934));
+                }
+                int length = data.Length;
+                int paddingLength = keySizeBytes - 3 - length;
+                if (paddingLength < 8)
+                {
+                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(8004));
+                }
+                Byte[] block = new Byte[keySizeBytes];
+                block[0] = 0;
+                block[1] = 2;
+                Byte[] padding = new Byte[paddingLength];
+                using (RNGCryptoServiceProvider generator = new RNGCryptoServiceProvider())
+                {
+                    FillRandom(generator, padding);
+                }
+                for (int index = 0; index < paddingLength; index++)
+                {
+                    if (padding[index] == 0)
+                    {
+                        padding[index] = (Byte)index;
+                    }
+                    if ((Byte)index == 0)
+                    {
+                        padding[index] = 1;
+                    }
+                }
+                CopyBytes(padding, 0, block, 2, paddingLength);
+                block[paddingLength + 2] = 0;
+                CopyBytes(data, 0, block, paddingLength + 3, length);
+                return e9hbgLJxU(block);
+            }
+
+            /// <summary>The private key, then the PKCS#1 v1.5 encryption padding check and strip.</summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public Byte[] UnpadDecryption(Byte[] data, Boolean useOaep)
+            {
+                if (useOaep)
+                {
+                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(8036));
+                }
+                Byte[] block = eh1msj65w(data);
+                if (block[0] != 0 || block[1] != 2)
+                {
+                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(8106));
+                }
+                int length = block.Length;
+                int index = 2;
+                while (index < length - 1 && block[index] != 0)
+                {
+                    index++;
+                }
+                if (index >= length - 1)
+                {
+                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(8156));
+                }
+                int count = length - ++index;
+                Byte[] result = new Byte[count];
+                CopyBytes(block, index, result, 0, count);
+                return result;
+            }
+
+            /// <summary>Maps a hash name to its layout; names are compared case-insensitively with the OIDs of the two hidden names.</summary>
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            public PaddingKind eoiKHTrLT(String hashName)
+            {
+                if (KihRFxE6OJ2AciMbPG4(hashName, CryptoConfig.MapNameToOID(Literals.LiteralTable.eh1msj65w(8190)), true) == 0)
+                {
+                    return PaddingKind.Md5;
+                }
+                if (KihRFxE6OJ2AciMbPG4(hashName, CryptoConfig.MapNameToOID(Literals.LiteralTable.eh1msj65w(8200)), true) == 0)
+                {
+                    return PaddingKind.Sha1;
+                }
+                throw new ArgumentException(Literals.LiteralTable.eh1msj65w(8212));
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal static Object MqZHljEiiTMADh7hUmC(Object algorithm, Object data)
+            {
+                return ((HashAlgorithm)algorithm).ComputeHash((Byte[])data);
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal static Object qn9ncvEqRnlCXpFZXY3(Object bytes)
+            {
+                return Convert.ToBase64String((Byte[])bytes);
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal static Int32 KihRFxE6OJ2AciMbPG4(Object first, Object second, Boolean ignoreCase)
+            {
+                return String.Compare((String)first, (String)second, ignoreCase);
+            }
+
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            internal static Object N0wVF7ESiBwOFdQt1IF(Object text)
+            {
+                return Convert.FromBase64String((String)text);
+            }
+        }
+    }
+}
