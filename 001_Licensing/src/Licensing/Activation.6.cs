@@ -278,7 +278,7 @@ namespace Licensing
 				{
 					// The initial buffer holds exactly one adapter record; a larger size is
 					// requested below if more are needed.
-					long size = MarshalSizeOf(TypeFromHandle(ResolveTypeHandle(33554461)));
+					long size = MarshalSizeOf(typeof(Activation.AdapterInfoBuffer));
 					IntPtr buffer = AllocateUnmanaged(new IntPtr(size));
 					int result = GetAdaptersInfo(buffer, ref size);
 					// 111 is the Win32 buffer-overflow result. The call then writes the required
@@ -293,7 +293,7 @@ namespace Licensing
 						IntPtr current = buffer;
 						// Only the first adapter record is read; any records linked after it are
 						// ignored.
-						Activation.AdapterInfoBuffer adapter = (Activation.AdapterInfoBuffer)ReadStructure(current, TypeFromHandle(ResolveTypeHandle(33554461)));
+						Activation.AdapterInfoBuffer adapter = (Activation.AdapterInfoBuffer)ReadStructure(current, typeof(Activation.AdapterInfoBuffer));
 						// Each address byte is formatted separately and appended, so the text
 						// length follows AddressLength.
 						for (int i = 0; i < adapter.AddressLength; i++)
@@ -319,12 +319,6 @@ namespace Licensing
 			public MacAddressReader()
 			{
 				InitializeRuntime();
-			}
-
-			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static RuntimeTypeHandle ResolveTypeHandle(int token)
-			{
-				return ReflectionHelpers.TypeHandleResolver.Resolve(token);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -208,10 +208,6 @@ namespace App.Licensing {
         ((Hashtable)e).Add(o, ap);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static System.RuntimeTypeHandle ResolveTypeHandle(int token) {
-        return TypeHandles.TypeHandleTable.ResolveToken(token);
-      }
-        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
       internal static System.Type GetTypeFromHandle(System.RuntimeTypeHandle e) {
         return System.Type.GetTypeFromHandle(e);
       }
@@ -303,13 +299,13 @@ namespace App.Licensing {
         public string FileName;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 132)]
         public string AlternateName;
-        public uint Size;
+        public uint AddressLength;
         /// <summary>
         /// ByValArray needs exactly 8 elements when marshalled to native; an array of any other
         /// length throws ArgumentException.
         /// </summary>
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
-        public byte[] Padding;
+        public byte[] Address;
         public int Count2;
         /// <summary>
         /// LowPart and HighPart form one 64-bit value: ((ulong)HighPart &lt;&lt; 32) | LowPart. For
