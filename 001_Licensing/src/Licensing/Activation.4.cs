@@ -97,7 +97,7 @@ namespace Licensing
                 Iq9UPgeygO0bdLLXj3R(stream, 0L);
             }
             Activation activation = new Activation();
-            bytes = (byte[])qDZfI4eBUIb0YsXnaRu(activation, stream, true);
+            bytes = (byte[])DecryptStream(activation, stream, true);
             string result = "";
             for (int i = 0; i < bytes.Length; i++)
             {
