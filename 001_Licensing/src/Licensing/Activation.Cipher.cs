@@ -181,31 +181,14 @@ namespace Licensing
         // byte array, low byte first.
         internal static class Transformer
         {
-            private static uint[] table;
-
             internal static void Reset()
             {
-                if (table != null)
-                    return;
-                uint[] entries = new uint[256];
-                for (uint index = 0U; index < 256U; index++)
-                {
-                    uint value = index;
-                    for (int bit = 0; bit < 8; bit++)
-                        value = (value & 1U) == 0U ? value >> 1 : value >> 1 ^ 3988292384U;
-                    entries[index] = value;
-                }
-                table = entries;
+                App.Licensing.AesCipher.Crc32.InitializeCrcTable(App.Licensing.AesCipher.Crc32.Polynomial);
             }
 
             internal static object Transform(object data)
             {
-                if (table == null)
-                    throw new InvalidOperationException();
-                uint crc = uint.MaxValue;
-                foreach (byte value in (byte[])data)
-                    crc = crc >> 8 ^ table[(value ^ crc) & 255U];
-                return BitConverter.GetBytes(crc ^ uint.MaxValue);
+                return App.Licensing.AesCipher.Crc32.ComputeCrc32(data);
             }
         }
     }
