@@ -313,7 +313,7 @@ namespace Licensing
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void WriteHostTo(object sink, object data)
         {
-            ((Activation.ManagementSink)sink).eMmRGo5NK((Activation.ActivationData)data);
+            ((Activation.ManagementSink)sink).Add2((Activation.ActivationData)data);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool MoveNextEntry(object enumerator)

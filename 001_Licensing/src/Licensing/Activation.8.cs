@@ -24,7 +24,7 @@ namespace Licensing
 
       /// <summary>
       /// A null value writes just the prefix and terminator; otherwise, with separator "," and
-      /// value "a", the line is prefix + ",(a" + terminator.
+      /// value "a", the line is prefix + ", a" + terminator.
       /// </summary>
       public void WriteValue(string value)
       {
@@ -38,7 +38,7 @@ namespace Licensing
           WriteLine("");
           return;
         }
-        WriteLine(separator + "(" + value);
+        WriteLine(separator + " " + value);
       }
 
       public void Dispose()
@@ -120,7 +120,7 @@ namespace Licensing
         {
           return "";
         }
-        return string.Concat(new object[] { "eVw0ZZ6cOMauggKCm35", separator, "(", value });
+        return string.Concat(new object[] { " ", separator, " ", value });
       }
 
       private void WritePrefixed(string value)
@@ -134,11 +134,11 @@ namespace Licensing
       }
 
       /// <summary>
-      /// Strips only double quotes; line breaks are left as they are.
+      /// Strips line breaks, so a value always stays on one line.
       /// </summary>
       private string RemoveLineBreaks(string value)
       {
-        return value.Replace("\"", "");
+        return value.Replace("\r", "").Replace("\n", "");
       }
     }
 

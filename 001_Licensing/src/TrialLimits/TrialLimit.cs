@@ -1,4 +1,4 @@
-namespace TrialLimits
+namespace TrialLicensing
 {
     /// <summary>
     /// Two kinds of trial limit: days, or minutes of running time.

@@ -184,8 +184,8 @@ namespace App.Licensing
                     if(e==32)
                     {
                         this.eOnl1Cw7e();
-                        // Each leading space or tab adds one nested call before the field is read,
-                        // so a long whitespace run deepens the stack by one frame per character.
+                        // The whole leading whitespace run is skipped, then the field is read by
+                        // one nested call.
                         this.ReadField();
                     }
                     else if(e==91)
@@ -233,9 +233,12 @@ namespace App.Licensing
                 do
                 {
                     num=this.ec4eXn0Ar();
-                    // The character that ends the loop is appended too; the trim in CommitField
-                    // drops it when it is whitespace.
-                    this.recordBuilder.Append((char)num);
+                    // The line feed that ends the loop is appended too and dropped by the trim
+                    // in CommitField; the end of input (-1) is not appended.
+                    if(num!=-1)
+                    {
+                        this.recordBuilder.Append((char)num);
+                    }
                 }
                 while(!this.etowlLY5b(num));
                 this.CommitField(this.recordBuilder);

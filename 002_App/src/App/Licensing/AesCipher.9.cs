@@ -175,7 +175,7 @@ namespace App.Licensing {
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
       internal static object ParseText(object e, object o) {
-        return ((IRecordCollection)e).FindSection((string)o);
+        return ((IRecordCollection)e)[(string)o];
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
       internal static object ResolveText(object e, object o) {

@@ -14,7 +14,7 @@ namespace App.Licensing
             /// </summary>
             public void LoadLicense(IRecordSource e)
             {
-                ReportSection o = (ReportSection)GetSection(GetRoot(e), Literals.LiteralTable.GetString(29202));
+                ReportSection o = (ReportSection)ParseText(GetRoot(e), Literals.LiteralTable.GetString(29202));
                 try { if (o[Literals.LiteralTable.GetString(29238)] != null && ((string)o[Literals.LiteralTable.GetString(29280)]).Length > 0) IsActive = Convert.ToBoolean(o[Literals.LiteralTable.GetString(29322)]); } catch { IsActive = false; }
                 try
                 {
@@ -30,7 +30,7 @@ namespace App.Licensing
                     }
                 }
                 catch { }
-                ApplyHandle(Handle, o[Literals.LiteralTable.GetString(29604)]);
+                SetLabel(Handle, o[Literals.LiteralTable.GetString(29604)]);
                 try { AllowApi = o[Literals.LiteralTable.GetString(29626)] != null && Convert.ToBoolean(o[Literals.LiteralTable.GetString(29676)]); } catch { AllowApi = false; }
                 try { AllowExport = o[Literals.LiteralTable.GetString(29726)] != null && Convert.ToBoolean(o[Literals.LiteralTable.GetString(29764)]); } catch { AllowExport = false; }
                 // Import, backup and the flag on the next lines default to true when absent or
@@ -48,7 +48,7 @@ namespace App.Licensing
                 if (IsFlagged)
                     Owner = new LicenseKey().GetKeyBytes();
                 else
-                    Owner = ReadOwner(o[Literals.LiteralTable.GetString(30614)]);
+                    Owner = (byte[])FromBase64Bytes(o[Literals.LiteralTable.GetString(30614)]);
                 try { AllowPlugins = o[Literals.LiteralTable.GetString(30662)] != null && Convert.ToBoolean(o[Literals.LiteralTable.GetString(30742)]); } catch { AllowPlugins = false; }
                 try { MaxUsers = o[Literals.LiteralTable.GetString(30822)] != null ? Convert.ToInt32(o[Literals.LiteralTable.GetString(30870)]) : 1; } catch { MaxUsers = 1; }
                 try { BottomMargin = o[Literals.LiteralTable.GetString(30918)] != null ? Convert.ToInt32(o[Literals.LiteralTable.GetString(30976)]) : 5; } catch { BottomMargin = 5; }
@@ -82,7 +82,7 @@ namespace App.Licensing
                 {
                     // The table is emptied even when the entry is missing, because the cast and
                     // Split then throw after this call.
-                    ClearLookup(Lookup);
+                    ClearHashtable(Lookup);
                     string ax = (string)o[Literals.LiteralTable.GetString(31158)];
                     string[] ay = ax.Split(new char[] { '|' });
                     // Items alternate key, value, key, value. An odd last item has no partner and
@@ -90,7 +90,7 @@ namespace App.Licensing
                     // added.
                     for (int az = 0; az < ay.Length / 2; az++)
                     {
-                        AddLookupEntry(Lookup, ay[az * 2].Replace(Literals.LiteralTable.GetString(31216), Literals.LiteralTable.GetString(31232)).Replace(Literals.LiteralTable.GetString(31238), Literals.LiteralTable.GetString(31254)), ay[az * 2 + 1].Replace(Literals.LiteralTable.GetString(31260), Literals.LiteralTable.GetString(31276)).Replace(Literals.LiteralTable.GetString(31282), Literals.LiteralTable.GetString(31298)));
+                        AddHashEntry(Lookup, ay[az * 2].Replace(Literals.LiteralTable.GetString(31216), Literals.LiteralTable.GetString(31232)).Replace(Literals.LiteralTable.GetString(31238), Literals.LiteralTable.GetString(31254)), ay[az * 2 + 1].Replace(Literals.LiteralTable.GetString(31260), Literals.LiteralTable.GetString(31276)).Replace(Literals.LiteralTable.GetString(31282), Literals.LiteralTable.GetString(31298)));
                     }
                 }
                 catch { }
