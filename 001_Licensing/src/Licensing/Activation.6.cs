@@ -278,7 +278,7 @@ namespace Licensing
 				{
 					// The initial buffer holds exactly one adapter record; a larger size is
 					// requested below if more are needed.
-					long size = MarshalSizeOf(typeof(Activation.AdapterInfoBuffer));
+					long size = MarshalSizeOf(typeof(App.Licensing.AesCipher.AdapterInfo));
 					IntPtr buffer = AllocateUnmanaged(new IntPtr(size));
 					int result = GetAdaptersInfo(buffer, ref size);
 					// 111 is the Win32 buffer-overflow result. The call then writes the required
@@ -293,7 +293,7 @@ namespace Licensing
 						IntPtr current = buffer;
 						// Only the first adapter record is read; any records linked after it are
 						// ignored.
-						Activation.AdapterInfoBuffer adapter = (Activation.AdapterInfoBuffer)ReadStructure(current, typeof(Activation.AdapterInfoBuffer));
+						App.Licensing.AesCipher.AdapterInfo adapter = (App.Licensing.AesCipher.AdapterInfo)ReadStructure(current, typeof(App.Licensing.AesCipher.AdapterInfo));
 						// Each address byte is formatted separately and appended, so the text
 						// length follows AddressLength.
 						for (int i = 0; i < adapter.AddressLength; i++)

@@ -1,7 +1,6 @@
 using System;
 using System.Management;
 using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 
 namespace Licensing
@@ -165,45 +164,5 @@ namespace Licensing
         internal static string TrimText(object text) { return ((string)text).Trim(); }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static char ToCharacter(int code) { return Convert.ToChar(code); }
-
-        // IP_ADAPTER_INFO, ported from AesCipher.AdapterInfo with its ChainRecord and NameBuffer.
-        internal struct AdapterInfoBuffer
-        {
-            public IntPtr Handle;
-            public int Attributes;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
-            public string FileName;
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 132)]
-            public string AlternateName;
-            public uint AddressLength;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
-            public byte[] Address;
-            public int Count2;
-            public uint LowPart;
-            public uint HighPart;
-            public IntPtr Token;
-            public ChainRecord Primary;
-            public ChainRecord Secondary;
-            public ChainRecord Tertiary;
-            public bool IsValid;
-            public ChainRecord Quaternary;
-            public ChainRecord Quinary;
-            public int Width;
-            public int Height;
-        }
-
-        internal struct ChainRecord
-        {
-            public IntPtr Handle;
-            public NameBuffer FirstName;
-            public NameBuffer SecondName;
-            public int Flags;
-        }
-
-        internal struct NameBuffer
-        {
-            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 16)]
-            public string Name;
-        }
     }
 }
