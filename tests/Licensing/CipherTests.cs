@@ -10,7 +10,7 @@ using Xunit;
 namespace Tests.Licensing
 {
     // Rijndael, three-digit byte text, SHA-256 and CRC-32 of both licensing copies. The built-in
-    // key and IV texts are hidden table texts (the stand-in answers ""), so each cipher gets known
+    // key and IV texts are hidden table texts (the stand-in answers ""), so the cipher gets known
     // texts put into its key fields; every step then runs through the library's own code.
     public class CipherTests
     {
@@ -41,12 +41,10 @@ namespace Tests.Licensing
 
         static MemoryStream Stream(byte[] bytes) { return new MemoryStream(bytes); }
 
-        [Theory]
-        [InlineData(typeof(Activation))]
-        [InlineData(typeof(AesCipher))]
-        public void Rijndael_RoundTripsBytesStreamsTextAndFiles(Type type)
+        [Fact]
+        public void Rijndael_RoundTripsBytesStreamsTextAndFiles()
         {
-            object cipher = NewCipher(type);
+            object cipher = NewCipher(typeof(AesCipher));
             byte[] key = Encoding.ASCII.GetBytes(AltKey);
 
             // Bytes and streams with the built-in key texts: the same output as RijndaelManaged.
@@ -80,12 +78,10 @@ namespace Tests.Licensing
             }
         }
 
-        [Theory]
-        [InlineData(typeof(Activation))]
-        [InlineData(typeof(AesCipher))]
-        public void Rijndael_DecryptFailuresGiveOneZeroByte(Type type)
+        [Fact]
+        public void Rijndael_DecryptFailuresGiveOneZeroByte()
         {
-            object cipher = NewCipher(type);
+            object cipher = NewCipher(typeof(AesCipher));
             // A length that is not a whole number of 16-byte blocks.
             Assert.Equal(new byte[1], (byte[])Call(cipher, "EncryptToBytes", Stream(new byte[17]), false));
             Assert.Null(Call(cipher, "EncryptToStream", Stream(new byte[17]), false));
@@ -93,6 +89,8 @@ namespace Tests.Licensing
             byte[] encrypted = (byte[])Call(cipher, "EncryptBytes", Data, false);
             Assert.Equal(new byte[1], (byte[])Call(cipher, "EncryptToBytes", Stream(encrypted), true));
             Assert.Equal(new byte[1], (byte[])Call(cipher, "EncryptWithKeyBytes", Stream(encrypted), Encoding.ASCII.GetBytes(AltKey), false));
+            // The 001 entry points hand on to AesCipher: a partial block decrypts to one zero char.
+            Assert.Equal("\0", Activation.DecryptFromBase64(Convert.ToBase64String(new byte[17]), Encoding.ASCII.GetBytes(AltKey)));
         }
 
         [Fact]

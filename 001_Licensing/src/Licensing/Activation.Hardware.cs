@@ -1,13 +1,11 @@
 using System;
 using System.Management;
 using System.Runtime.CompilerServices;
-using System.Security.Cryptography;
 
 namespace Licensing
 {
-    // Machine identity: the cached hardware values, the four flag builders the 002 copy has as
-    // BuildSummary, BuildAlternateSummary, ComputeMd5Hex and ComputeMd5Digest, and the text
-    // helpers of the WMI readers in Activation.2.cs.
+    // Machine identity: the cached hardware values, the four flag builders, and the text helpers
+    // of the WMI readers in Activation.2.cs.
     internal sealed partial class Activation
     {
         // One text and flag pair per cached reader; the static constructor sets them to "" and false.
@@ -101,58 +99,15 @@ namespace Licensing
             return "";
         }
 
-        // Ports of the 002 builders, at their text ids less 940 (the shift between the two tables).
-        // GetSecondaryValue, GetSeptenaryValue and GetOctonaryValue are GetStaticValueTwo, Seven and
-        // Eight here; the fourth values Senary, Nonary, Special and CachedToken are Six, Nine, Ten
-        // and Five.
+        // The four flag builders hand on to their twins on the 002 copy.
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string BuildExponentFlags(bool a, bool b, bool c, bool d) { return JoinValues(2900, a, b, c, d, GetStaticValueSix); }
+        internal static string BuildExponentFlags(bool a, bool b, bool c, bool d) { return App.Licensing.AesCipher.BuildSummary(a, b, c, d); }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string BuildPrimeFlags(bool a, bool b, bool c, bool d) { return JoinValues(2918, a, b, c, d, GetStaticValueNine); }
+        internal static string BuildPrimeFlags(bool a, bool b, bool c, bool d) { return App.Licensing.AesCipher.BuildAlternateSummary(a, b, c, d); }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string BuildExponentPFlags(bool a, bool b, bool c, bool d) { return HashValues(2936, a, b, c, d, GetStaticValueTen); }
+        internal static string BuildExponentPFlags(bool a, bool b, bool c, bool d) { return App.Licensing.AesCipher.ComputeMd5Hex(a, b, c, d); }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string BuildPrimeQFlags(bool a, bool b, bool c, bool d) { return HashValues(3120, a, b, c, d, GetStaticValueFive); }
-
-        // As BuildDescriptionFromFlags: the chosen values in order, a separator only after text.
-        private static string JoinValues(int id, bool a, bool b, bool c, bool d, Func<object> fourth)
-        {
-            string text = a ? (string)GetStaticValueTwo() : "";
-            text = JoinValue(text, b, id, GetStaticValueSeven);
-            text = JoinValue(text, c, id + 6, GetStaticValueEight);
-            return JoinValue(text, d, id + 12, fourth);
-        }
-
-        private static string JoinValue(string text, bool use, int separatorId, Func<object> value)
-        {
-            if (!use)
-                return text;
-            if (text.Length > 0)
-                text = String.Concat(text, Resources2.StringTable.eh1msj65w(separatorId));
-            return String.Concat(text, (string)value());
-        }
-
-        // As ComputeMd5Hex: a chosen value gives bytes 3 and 11 of its MD5; an unchosen one hashes
-        // the text built so far (bytes 15/7, 2/14, 1/9; the first is a fixed text instead); the
-        // whole text then gives bytes 1 and 9.
-        private static string HashValues(int id, bool a, bool b, bool c, bool d, Func<object> fourth)
-        {
-            SetMachineKeyStore(true);
-            MD5 md5 = new MD5CryptoServiceProvider();
-            string text = a ? HashPick(md5, "", GetStaticValueTwo(), 3, 11, id) : Resources2.StringTable.eh1msj65w(id + 22);
-            text = b ? HashPick(md5, text, GetStaticValueSeven(), 3, 11, id + 36) : HashPick(md5, text, text, 15, 7, id + 58);
-            text = c ? HashPick(md5, text, GetStaticValueEight(), 3, 11, id + 80) : HashPick(md5, text, text, 2, 14, id + 102);
-            text = d ? HashPick(md5, text, fourth(), 3, 11, id + 124) : HashPick(md5, text, text, 1, 9, id + 146);
-            byte[] bytes = (byte[])ComputeHash2(md5, GetEncodingBytes(GetUnicodeEncoding(), text));
-            return (string)ConcatThreeStrings(text, bytes[1].ToString(Resources2.StringTable.eh1msj65w(id + 168)), bytes[9].ToString(Resources2.StringTable.eh1msj65w(id + 176)));
-        }
-
-        // Appends two bytes of the value's MD5 (UTF-16 bytes), each in its format text, and a separator.
-        private static string HashPick(MD5 md5, string text, object value, int first, int second, int id)
-        {
-            byte[] bytes = (byte[])ComputeHash2(md5, GetEncodingBytes(GetUnicodeEncoding(), value));
-            return (string)ConcatFourStrings(text, bytes[first].ToString(Resources2.StringTable.eh1msj65w(id)), bytes[second].ToString(Resources2.StringTable.eh1msj65w(id + 8)), Resources2.StringTable.eh1msj65w(id + 16));
-        }
+        internal static string BuildPrimeQFlags(bool a, bool b, bool c, bool d) { return App.Licensing.AesCipher.ComputeMd5Digest(a, b, c, d); }
 
         // True when the texts differ: the callers skip an entry when it is false, where the 002
         // twin (GetMacAddress) skips on ==.

@@ -25,17 +25,9 @@ namespace App.Licensing
             return CachedText5;
         }
 
-        // Port of QueryFirstNonEmptyProperty (001), at its text ids plus 940.
+        // QueryFirstNonEmptyProperty: written once, on the 001 copy.
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetSeptenaryValue()
-        {
-            if (!CachedFlag06)
-            {
-                CachedFlag06 = true;
-                CachedText6 = global::Licensing.Activation.ReadFirstValue(Literals.LiteralTable.GetString(6124), Literals.LiteralTable.GetString(6158));
-            }
-            return CachedText6;
-        }
+        internal static object GetSeptenaryValue() { return global::Licensing.Activation.eU6N9U8ak(); }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object GetOctonaryValue() { return GetDiskSerial(); }
