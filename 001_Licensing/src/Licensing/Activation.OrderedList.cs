@@ -45,7 +45,7 @@ namespace Licensing
     }
 
     /// <summary>
-    /// Walks a list of DictionaryEntry in order. Also used by the 002 copy's DictionaryAdapter.
+    /// Walks a list of DictionaryEntry in order.
     /// </summary>
     internal sealed class ArrayListDictionaryEnumerator : IDictionaryEnumerator
     {

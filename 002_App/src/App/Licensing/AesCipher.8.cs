@@ -65,13 +65,13 @@ namespace App.Licensing
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static int GetEntryCount(object e)
 			{
-				return ((AesCipher.DictionaryAdapter)e).Count;
+				return ((global::Licensing.Activation.ListBackedDictionary)e).Count;
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static object GetEntry(object e, object o)
 			{
-				return ((AesCipher.DictionaryAdapter)e)[o];
+				return ((global::Licensing.Activation.ListBackedDictionary)e)[o];
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
@@ -83,7 +83,7 @@ namespace App.Licensing
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static object GetItemAt(object e, int o)
 			{
-				return ((AesCipher.DictionaryAdapter)e).ValueAt(o);
+				return ((global::Licensing.Activation.ListBackedDictionary)e).ValueAt(o);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
@@ -131,7 +131,7 @@ namespace App.Licensing
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static void AddToTable(object e, object o, object ap)
 			{
-				((AesCipher.DictionaryAdapter)e).Add(o, ap);
+				((global::Licensing.Activation.ListBackedDictionary)e).Add(o, ap);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
@@ -143,7 +143,7 @@ namespace App.Licensing
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static void RemoveFromTable(object e, object o)
 			{
-				((AesCipher.DictionaryAdapter)e).Remove(o);
+				((global::Licensing.Activation.ListBackedDictionary)e).Remove(o);
 			}
 		}
 
@@ -240,43 +240,43 @@ namespace App.Licensing
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			public IRecordCollection()
 			{
-				table = new AesCipher.DictionaryAdapter();
+				table = new global::Licensing.Activation.ListBackedDictionary();
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static object GetSectionAt(object e, int o)
 			{
-				return ((AesCipher.DictionaryAdapter)e).ValueAt(o);
+				return ((global::Licensing.Activation.ListBackedDictionary)e).ValueAt(o);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static object GetItemByKey(object e, object o)
 			{
-				return ((AesCipher.DictionaryAdapter)e)[o];
+				return ((global::Licensing.Activation.ListBackedDictionary)e)[o];
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static int GetCount(object e)
 			{
-				return ((AesCipher.DictionaryAdapter)e).Count;
+				return ((global::Licensing.Activation.ListBackedDictionary)e).Count;
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static object GetSyncRoot(object e)
 			{
-				return ((AesCipher.DictionaryAdapter)e).SyncRoot;
+				return ((global::Licensing.Activation.ListBackedDictionary)e).SyncRoot;
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static bool GetIsSynchronized(object e)
 			{
-				return ((AesCipher.DictionaryAdapter)e).IsSynchronized;
+				return ((global::Licensing.Activation.ListBackedDictionary)e).IsSynchronized;
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static bool ContainsSection(object e, object o)
 			{
-				return ((AesCipher.DictionaryAdapter)e).Contains(o);
+				return ((global::Licensing.Activation.ListBackedDictionary)e).Contains(o);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
@@ -288,19 +288,19 @@ namespace App.Licensing
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static void AddKeyed(object e, object o, object ap)
 			{
-				((AesCipher.DictionaryAdapter)e).Add(o, ap);
+				((global::Licensing.Activation.ListBackedDictionary)e).Add(o, ap);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static void RemoveKeyed(object e, object o)
 			{
-				((AesCipher.DictionaryAdapter)e).Remove(o);
+				((global::Licensing.Activation.ListBackedDictionary)e).Remove(o);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static void CopyKeyedTo(object e, object o, int ap)
 			{
-				((AesCipher.DictionaryAdapter)e).CopyTo((Array)o, ap);
+				((global::Licensing.Activation.ListBackedDictionary)e).CopyTo((Array)o, ap);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
@@ -312,7 +312,7 @@ namespace App.Licensing
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static object GetSectionEnumerator(object e)
 			{
-				return ((AesCipher.DictionaryAdapter)e).GetEnumerator2();
+				return ((global::Licensing.Activation.ListBackedDictionary)e).GetEnumerator2();
 			}
 		}
 

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Drawing;
 using System.IO;
 
@@ -63,7 +62,7 @@ namespace App.Licensing
 
 		internal sealed partial class ReportSection
 		{
-			private object entries = new DictionaryAdapter();
+			private object entries = new global::Licensing.Activation.ListBackedDictionary();
 			private string defaultValue;
 			private int index;
 
@@ -121,88 +120,6 @@ namespace App.Licensing
 					return;
 				}
 				AddToTable(entries, e, new ConfigEntry(e, o, ParseState.Key, ap));
-			}
-		}
-
-		/// <summary>
-		/// Ordered dictionary: a Hashtable for lookup and an ArrayList of DictionaryEntry for order
-		/// (the 001 copy's ListBackedDictionary).
-		/// </summary>
-		internal sealed class DictionaryAdapter : ICollection
-		{
-			private Hashtable hash = new Hashtable();
-			private ArrayList list = new ArrayList();
-
-			public int Count
-			{
-				get { return list.Count; }
-			}
-
-			public object SyncRoot
-			{
-				get { return this; }
-			}
-
-			public bool IsSynchronized
-			{
-				get { return false; }
-			}
-
-			public object this[object e]
-			{
-				get { return hash[e]; }
-			}
-
-			public object ValueAt(int e)
-			{
-				return ((DictionaryEntry)list[e]).Value;
-			}
-
-			public void Add(object e, object o)
-			{
-				hash.Add(e, o);
-				list.Add(new DictionaryEntry(e, o));
-			}
-
-			public void Remove(object e)
-			{
-				hash.Remove(e);
-				list.RemoveAt(IndexOf(e));
-			}
-
-			private int IndexOf(object e)
-			{
-				for (int o = 0; o < list.Count; o++)
-				{
-					if (((DictionaryEntry)list[o]).Key.Equals(e))
-					{
-						return o;
-					}
-				}
-				return -1;
-			}
-
-			public bool Contains(object e)
-			{
-				return hash.ContainsKey(e);
-			}
-
-			/// <summary>
-			/// Copies from the hash store, not the list.
-			/// </summary>
-			public void CopyTo(Array e, int o)
-			{
-				hash.CopyTo(e, o);
-			}
-
-			public IEnumerator GetEnumerator2()
-			{
-				return new global::Licensing.Activation.ArrayListDictionaryEnumerator(list);
-			}
-
-			IEnumerator IEnumerable.GetEnumerator()
-			{
-				return GetEnumerator2();
 			}
 		}
 
