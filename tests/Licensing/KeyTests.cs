@@ -11,7 +11,7 @@ namespace Tests.Licensing
         public void LicenseKeyGivesItsSignerWhichSignsAndVerifies()
         {
             var real = new RSACryptoServiceProvider(1024);
-            var protector = new Aes.KeyProtector(1024);
+            var protector = new Aes.KeyProtector();
             protector.ImportParameters(real.ExportParameters(true));
             Aes.KeyProtector signer = new Aes.LicenseKey(protector).GetSigner();
             Assert.Same(protector, signer);

@@ -90,11 +90,9 @@ namespace Tests.Licensing
         public sealed class Rsa
         {
             public RSA Alg;
-            public Func<byte[], bool, byte[]> Pad, Unpad;
-            public Func<byte[], byte[]> Public;
+            public Func<byte[], byte[]> Public, Private;
             public Func<byte[], HashAlgorithm, byte[]> Sign;
             public Func<byte[], HashAlgorithm, byte[], bool> Verify;
-            public Func<bool> Check;
         }
 
         static Rsa Copy(string which)
@@ -102,10 +100,10 @@ namespace Tests.Licensing
             if (which == "001")
             {
                 var p = new Act.LegacyRsaProvider(1024);
-                return new Rsa { Alg = p, Pad = p.PadForEncryption, Unpad = p.UnpadDecryption, Public = p.ApplyPublicKey, Sign = p.SignData, Verify = p.VerifyData, Check = p.ValidateKeyParts };
+                return new Rsa { Alg = p, Public = p.ApplyPublicKey, Private = p.ApplyPrivateKey, Sign = p.SignData, Verify = p.VerifyData };
             }
-            var k = new Aes.KeyProtector(1024);
-            return new Rsa { Alg = k, Pad = k.PadForEncryption, Unpad = k.UnpadDecryption, Public = k.e9hbgLJxU, Sign = k.EncodeSignature, Verify = k.VerifySignature, Check = k.ValidateKeyParts };
+            var k = new Aes.KeyProtector();
+            return new Rsa { Alg = k, Public = k.e9hbgLJxU, Private = k.eh1msj65w, Sign = k.EncodeSignature, Verify = k.VerifySignature };
         }
 
         static Rsa Loaded(string which)
@@ -115,61 +113,77 @@ namespace Tests.Licensing
             return rsa;
         }
 
+        // The padding and the key check are on the 001 copy only.
+        static Act.LegacyRsaProvider Legacy(RSAParameters key)
+        {
+            var p = new Act.LegacyRsaProvider(1024);
+            p.ImportParameters(key);
+            return p;
+        }
+
         public static IEnumerable<object[]> Copies => new[] { new object[] { "001" }, new object[] { "002" } };
 
         [Theory, MemberData(nameof(Copies))]
-        public void ImportsKeysAndChecksThem(string which)
+        public void ImportsKeysFromXml(string which)
         {
-            Rsa fromParams = Loaded(which), fromXml = Copy(which), broken = Copy(which);
+            Rsa fromXml = Copy(which);
             fromXml.Alg.FromXmlString(Real.ToXmlString(true));
-            Assert.True(fromParams.Check());
-            Assert.True(fromXml.Check());
             Assert.Equal(Real.ExportParameters(false).Modulus, fromXml.Alg.ExportParameters(false).Modulus);
             Assert.Equal(Real.ExportParameters(true).D.SkipWhile(b => b == 0), fromXml.Alg.ExportParameters(true).D);
+        }
 
+        [Fact]
+        public void KeyCheckHoldsForARealKeyOnly()
+        {
+            Assert.True(Legacy(Real.ExportParameters(true)).ValidateKeyParts());
             RSAParameters bad = Real.ExportParameters(true);
             bad.Exponent = new byte[] { 1, 0, 2 };
-            broken.Alg.ImportParameters(bad);
-            Assert.False(broken.Check());
+            Assert.False(Legacy(bad).ValidateKeyParts());
             bad = Real.ExportParameters(true);
             bad.P[bad.P.Length - 1] ^= 2;
-            broken.Alg.ImportParameters(bad);
-            Assert.False(broken.Check());
+            Assert.False(Legacy(bad).ValidateKeyParts());
         }
 
-        [Theory, MemberData(nameof(Copies))]
-        public void EncryptsAndDecryptsLikeRsaCryptoServiceProvider(string which)
+        [Fact]
+        public void EncryptsAndDecryptsLikeRsaCryptoServiceProvider()
         {
-            Rsa rsa = Loaded(which);
+            var rsa = Legacy(Real.ExportParameters(true));
             byte[] message = Enumerable.Range(0, 117).Select(i => (byte)i).ToArray();
-            byte[] cipher = rsa.Pad(message, false);
+            byte[] cipher = rsa.PadForEncryption(message, false);
             Assert.Equal(128, cipher.Length);
-            Assert.Equal(message, rsa.Unpad(cipher, false));
+            Assert.Equal(message, rsa.UnpadDecryption(cipher, false));
             Assert.Equal(message, Real.Decrypt(cipher, false));
-            Assert.Equal(Data, rsa.Unpad(Real.Encrypt(Data, false), false));
+            Assert.Equal(Data, rsa.UnpadDecryption(Real.Encrypt(Data, false), false));
         }
 
-        [Theory, MemberData(nameof(Copies))]
-        public void EncryptionErrors(string which)
+        [Fact]
+        public void EncryptionPaddingErrors()
         {
-            Rsa rsa = Loaded(which), publicOnly = Copy(which);
-            publicOnly.Alg.ImportParameters(Real.ExportParameters(false));
-            Assert.Throws<ArgumentException>(() => rsa.Pad(Data, true));
-            Assert.Throws<ArgumentException>(() => rsa.Unpad(new byte[128], true));
-            Assert.Throws<ArgumentException>(() => rsa.Pad(new byte[118], false));
-            Assert.Throws<ArgumentException>(() => rsa.Unpad(new byte[127], false));
-            Assert.Throws<ArgumentException>(() => rsa.Public(new byte[129]));
-            Assert.Throws<ArgumentException>(() => rsa.Public(Enumerable.Repeat((byte)255, 128).ToArray()));
-            Assert.Throws<ArgumentException>(() => publicOnly.Unpad(publicOnly.Pad(Data, false), false));
+            var rsa = Legacy(Real.ExportParameters(true));
+            Assert.Throws<ArgumentException>(() => rsa.PadForEncryption(Data, true));
+            Assert.Throws<ArgumentException>(() => rsa.UnpadDecryption(new byte[128], true));
+            Assert.Throws<ArgumentException>(() => rsa.PadForEncryption(new byte[118], false));
             // Decrypted blocks must start 00 02 and hold a zero separator before the last byte.
             byte[] type1 = new byte[128];
             type1[1] = 1;
             type1[127] = 9;
-            Assert.Throws<ArgumentException>(() => rsa.Unpad(rsa.Public(type1), false));
+            Assert.Throws<ArgumentException>(() => rsa.UnpadDecryption(rsa.ApplyPublicKey(type1), false));
             byte[] noSeparator = Enumerable.Repeat((byte)2, 128).ToArray();
             noSeparator[0] = 0;
             noSeparator[127] = 0;
-            Assert.Throws<ArgumentException>(() => rsa.Unpad(rsa.Public(noSeparator), false));
+            Assert.Throws<ArgumentException>(() => rsa.UnpadDecryption(rsa.ApplyPublicKey(noSeparator), false));
+        }
+
+        [Theory, MemberData(nameof(Copies))]
+        public void BlockOperationsRejectWrongBlocksAndMissingKeys(string which)
+        {
+            Rsa rsa = Loaded(which), publicOnly = Copy(which);
+            publicOnly.Alg.ImportParameters(Real.ExportParameters(false));
+            Assert.Throws<ArgumentException>(() => rsa.Public(new byte[129]));
+            Assert.Throws<ArgumentException>(() => rsa.Private(new byte[127]));
+            Assert.Throws<ArgumentException>(() => rsa.Public(Enumerable.Repeat((byte)255, 128).ToArray()));
+            Assert.Throws<ArgumentException>(() => publicOnly.Private(new byte[128]));
+            Assert.Throws<ArgumentException>(() => Copy(which).Public(new byte[128]));
         }
 
         [Theory, MemberData(nameof(Copies))]

@@ -20,7 +20,7 @@ namespace App.Licensing
             Md5 = 5
         }
 
-        // The parts below are ported from Licensing.Activation.LegacyRsaProvider.
+        // The parts below are ported from Licensing.Activation.LegacyRsaProvider, with its texts.
         internal partial class KeyProtector : RSA
         {
             // DER DigestInfo heads: MD2/MD4/MD5 with the algorithm byte (13) left 0, and SHA-1.
@@ -46,14 +46,6 @@ namespace App.Licensing
                 Initialize();
                 // A 1024-bit key gives a 128-byte block.
                 keySizeBytes = 128;
-            }
-
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            public KeyProtector(Int32 keySize)
-            {
-                Initialize();
-                // The key size is in bits; a remainder below 8 bits is dropped.
-                keySizeBytes = keySize / 8;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -94,16 +86,16 @@ namespace App.Licensing
             {
                 if (block.Length != keySizeBytes)
                 {
-                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(7630));
+                    throw new ArgumentException(Resources2.StringTable.GetString(6690));
                 }
                 if (IsSameReference(parameterCache, null))
                 {
-                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(7702));
+                    throw new ArgumentException(Resources2.StringTable.GetString(6762));
                 }
                 BigNumber number = new BigNumber(block);
                 if (IsGreaterOrEqual(number, parameterCache))
                 {
-                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(7728));
+                    throw new ArgumentException(Resources2.StringTable.GetString(6788));
                 }
                 number = (BigNumber)DecodeBlock(number, sourceHandle, parameterCache);
                 return PadTo((Byte[])ExportBytes(number), keySizeBytes);
@@ -115,118 +107,34 @@ namespace App.Licensing
             {
                 if (block.Length != keySizeBytes)
                 {
-                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(7774));
+                    throw new ArgumentException(Resources2.StringTable.GetString(6834));
                 }
                 if (IsSameReference(nullSentinel, null))
                 {
-                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(7846));
+                    throw new ArgumentException(Resources2.StringTable.GetString(6906));
                 }
                 BigNumber number = new BigNumber(block);
                 if (IsGreaterOrEqual(number, parameterCache))
                 {
-                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(7888));
+                    throw new ArgumentException(Resources2.StringTable.GetString(6948));
                 }
                 number = (BigNumber)DecodeBlock(number, nullSentinel, parameterCache);
                 return PadTo((Byte[])ExportBytes(number), keySizeBytes);
-            }
-
-            /// <summary>True when P * Q is the modulus and e * d mod (p-1)(q-1) is 1.</summary>
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            public Boolean ValidateKeyParts()
-            {
-                BigNumber product = (BigNumber)Multiply(eSRIUsefN, scratchValue);
-                if (NotEquals(product, parameterCache))
-                {
-                    return false;
-                }
-                BigNumber firstFactor = (BigNumber)Subtract(eSRIUsefN, ToBigNumber(1));
-                BigNumber secondFactor = (BigNumber)Subtract(scratchValue, ToBigNumber(1));
-                BigNumber totient = (BigNumber)Multiply(firstFactor, secondFactor);
-                BigNumber remainder = (BigNumber)ModPow(Multiply(sourceHandle, nullSentinel), totient);
-                return !NotEqualsUInt(remainder, 1U);
-            }
-
-            /// <summary>PKCS#1 v1.5 encryption padding (00 02, nonzero random bytes, 00, data), then the public key.</summary>
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            public Byte[] PadForEncryption(Byte[] data, Boolean useOaep)
-            {
-                if (useOaep)
-                {
-                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(7934));
-                }
-                int length = data.Length;
-                int paddingLength = keySizeBytes - 3 - length;
-                if (paddingLength < 8)
-                {
-                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(8004));
-                }
-                Byte[] block = new Byte[keySizeBytes];
-                block[0] = 0;
-                block[1] = 2;
-                Byte[] padding = new Byte[paddingLength];
-                using (RNGCryptoServiceProvider generator = new RNGCryptoServiceProvider())
-                {
-                    FillRandom(generator, padding);
-                }
-                for (int index = 0; index < paddingLength; index++)
-                {
-                    if (padding[index] == 0)
-                    {
-                        padding[index] = (Byte)index;
-                    }
-                    if ((Byte)index == 0)
-                    {
-                        padding[index] = 1;
-                    }
-                }
-                CopyBytes(padding, 0, block, 2, paddingLength);
-                block[paddingLength + 2] = 0;
-                CopyBytes(data, 0, block, paddingLength + 3, length);
-                return e9hbgLJxU(block);
-            }
-
-            /// <summary>The private key, then the PKCS#1 v1.5 encryption padding check and strip.</summary>
-            [MethodImpl(MethodImplOptions.NoInlining)]
-            public Byte[] UnpadDecryption(Byte[] data, Boolean useOaep)
-            {
-                if (useOaep)
-                {
-                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(8036));
-                }
-                Byte[] block = eh1msj65w(data);
-                if (block[0] != 0 || block[1] != 2)
-                {
-                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(8106));
-                }
-                int length = block.Length;
-                int index = 2;
-                while (index < length - 1 && block[index] != 0)
-                {
-                    index++;
-                }
-                if (index >= length - 1)
-                {
-                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(8156));
-                }
-                int count = length - ++index;
-                Byte[] result = new Byte[count];
-                CopyBytes(block, index, result, 0, count);
-                return result;
             }
 
             /// <summary>Maps a hash name to its layout; names are compared case-insensitively with the OIDs of the two hidden names.</summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
             public PaddingKind eoiKHTrLT(String hashName)
             {
-                if (KihRFxE6OJ2AciMbPG4(hashName, CryptoConfig.MapNameToOID(Literals.LiteralTable.eh1msj65w(8190)), true) == 0)
+                if (KihRFxE6OJ2AciMbPG4(hashName, CryptoConfig.MapNameToOID(Resources2.StringTable.GetString(7250)), true) == 0)
                 {
                     return PaddingKind.Md5;
                 }
-                if (KihRFxE6OJ2AciMbPG4(hashName, CryptoConfig.MapNameToOID(Literals.LiteralTable.eh1msj65w(8200)), true) == 0)
+                if (KihRFxE6OJ2AciMbPG4(hashName, CryptoConfig.MapNameToOID(Resources2.StringTable.GetString(7260)), true) == 0)
                 {
                     return PaddingKind.Sha1;
                 }
-                throw new ArgumentException(Literals.LiteralTable.eh1msj65w(8212));
+                throw new ArgumentException(Resources2.StringTable.GetString(7272));
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
