@@ -193,7 +193,7 @@ namespace Tests.Licensing
             string text = "[" + section + "]\n" + Literals.LiteralTable.GetString(29604) + " = AAAA\n";
             if (key != null)
                 text += key + " = " + value + "\n";
-            var b = new AesCipher.ReportBuilder { Handle = new AesCipher.LicenseKey() };
+            var b = new AesCipher.ReportBuilder();
             b.LoadLicense(Parse(text));
             return b;
         }

@@ -12,8 +12,8 @@ namespace App.Licensing
         {
             public bool IsActive { get; set; }
             public DateTime ExpiresOn { get; set; }
-            // The licence key that LoadLicense hands its key text to; set it before loading.
-            public LicenseKey Handle { get; set; }
+            // The licence key that LoadLicense hands its key text to.
+            public LicenseKey Handle { get; set; } = new LicenseKey();
             public bool AllowApi { get; set; }
             public bool AllowExport { get; set; }
             public bool AllowImport { get; set; }
