@@ -52,7 +52,7 @@ namespace ZalvaTor
 
 
         [DllImport("shlwapi.dll", EntryPoint = "PathFindFileNameW", CharSet = CharSet.Unicode, SetLastError = true)]
-        public static extern string PathFindFilename(string pszFile);
+        public static extern IntPtr PathFindFilename(string pszFile);
 
         [DllImport("advapi32.dll", CharSet = CharSet.Auto)]
         public static extern int RegOpenKeyEx(UIntPtr hKey, string subKey, int ulOptions, RegSAM samDesired, out UIntPtr hkResult);
@@ -78,6 +78,9 @@ namespace ZalvaTor
         [DllImport("advapi32.dll", SetLastError = true)]
         private static extern int RegQueryValueEx(UIntPtr hKey, string lpValueName, int lpReserved, ref RegistryValueKind lpType, StringBuilder lpData, ref int lpcbData);
 
+        [DllImport("advapi32.dll")]
+        private static extern int RegCloseKey(UIntPtr hKey);
+
         /// <summary>
         /// Opens the key formed from lpSubKey plus the folder name under the current user and reads
         /// the named value.
@@ -95,6 +98,8 @@ namespace ZalvaTor
             //Calling the Method to get Value of the desired Registry Key
             int result = RegOpenKeyEx(HKEY_CURRENT_USER, lpSubKey + sfolderName, 0, RegSAM.QueryValue, out hKey);
             int valu = RegQueryValueEx(hKey, sSubKey, 0, ref pType, lpData, ref lpcbData);
+            if (result == 0)
+                RegCloseKey(hKey);
             // Whatever the open or query results, the method returns the builder's text, which is
             // empty when nothing was written into it.
             return lpData.ToString();
