@@ -64,12 +64,12 @@ namespace Licensing
 
 			#region e: Methods.
 			/// <summary>
-			/// Throws ArgumentException when the dictionary reports the set as already contained;
-			/// otherwise the set is stored under its GetName() value.
+			/// Throws ArgumentException when a set of the same GetName() value is already stored;
+			/// otherwise the set is stored under that name.
 			/// </summary>
 			public void Add2(Activation.ActivationData e)
 			{
-				if (((Activation.ListBackedDictionary)this.sections).Contains(e))
+				if (((Activation.ListBackedDictionary)this.sections).Contains(e.GetName()))
 				{
 					throw new ArgumentException(Resources2.StringTable.GetString(8728));
 				}

@@ -204,7 +204,7 @@ namespace App.Licensing
 			{
 				// ArgumentException is raised before anything is added, so a rejected section
 				// leaves the table unchanged.
-				if (ContainsSection(table, e))
+				if (ContainsSection(table, GetSectionName(e)))
 				{
 					throw new ArgumentException(Literals.LiteralTable.Get(9668));
 				}
