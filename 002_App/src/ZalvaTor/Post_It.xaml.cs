@@ -276,7 +276,7 @@ namespace ZalvaTor
                 // The limit is checked against the stored count after saving the current note, so
                 // the note just saved counts toward it. An unsaved blank note at the top of the
                 // list is not counted.
-                if (Post_IT_Access.Instance.GetNotesCount() != NOTES_LIMIT)
+                if (Post_IT_Access.Instance.GetNotesCount() < NOTES_LIMIT)
                 {
                     lstBEPostObj.Insert(0, new BEPost(0, "", ""));
                     BindPostLists(0);
@@ -334,7 +334,7 @@ namespace ZalvaTor
                     // Same limit as in Add, but here the new blank note goes at the end of the
                     // list. The selection then always moves to the last item, whether or not a
                     // note was added.
-                    if (Post_IT_Access.Instance.GetNotesCount() != NOTES_LIMIT)
+                    if (Post_IT_Access.Instance.GetNotesCount() < NOTES_LIMIT)
                         lstBEPostObj.Insert(lstBEPostObj.Count, new BEPost(0, "", ""));
                     else
                         MessageBox.Show("You can add at most " + NOTES_LIMIT + " notes.", "Information", MessageBoxButton.OK, MessageBoxImage.Information);
