@@ -8,10 +8,10 @@ namespace Licensing
 	internal sealed partial class Activation
 	{
 		/// <summary>
-		/// Collection of ActivationData sets reachable by position or by name; the ICollection
+		/// Collection of ReportSection sets reachable by position or by name; the ICollection
 		/// members pass straight through to the underlying dictionary.
 		/// </summary>
-		internal class ManagementSink : ICollection, IEnumerable
+		internal class SectionCollection : ICollection, IEnumerable
 		{
 			#region e: Variables.
 			private object sections = null;
@@ -21,18 +21,18 @@ namespace Licensing
 			/// <summary>
 			/// Position lookup goes through ValueAt, not the name key.
 			/// </summary>
-			public Activation.ActivationData this[int e]
+			public Activation.ReportSection this[int e]
 			{
 				get
 				{
-					return (Activation.ActivationData)((Activation.ListBackedDictionary)this.sections).ValueAt(e);
+					return (Activation.ReportSection)((Activation.ListBackedDictionary)this.sections).ValueAt(e);
 				}
 			}
-			public Activation.ActivationData this[string e]
+			public Activation.ReportSection this[string e]
 			{
 				get
 				{
-					return (Activation.ActivationData)((Activation.ListBackedDictionary)this.sections)[e];
+					return (Activation.ReportSection)((Activation.ListBackedDictionary)this.sections)[e];
 				}
 			}
 			#endregion
@@ -67,7 +67,7 @@ namespace Licensing
 			/// Throws ArgumentException when a set of the same GetName() value is already stored;
 			/// otherwise the set is stored under that name.
 			/// </summary>
-			public void Add2(Activation.ActivationData e)
+			public void AddSection(Activation.ReportSection e)
 			{
 				if (((Activation.ListBackedDictionary)this.sections).Contains(e.GetName()))
 				{
@@ -75,7 +75,7 @@ namespace Licensing
 				}
 				((Activation.ListBackedDictionary)this.sections).Add(e.GetName(), e);
 			}
-			public void Remove2(string e)
+			public void RemoveSection(string e)
 			{
 				((Activation.ListBackedDictionary)this.sections).Remove(e);
 			}
@@ -84,9 +84,9 @@ namespace Licensing
 				((Activation.ListBackedDictionary)this.sections).CopyTo(e, o);
 			}
 			/// <summary>
-			/// Typed copy to an ActivationData array, going through the plain ICollection CopyTo.
+			/// Typed copy to an ReportSection array, going through the plain ICollection CopyTo.
 			/// </summary>
-			public void CopyToArray(Activation.ActivationData[] e, int o)
+			public void CopyToArray(Activation.ReportSection[] e, int o)
 			{
 				((ICollection)this.sections).CopyTo(e, o);
 			}
@@ -98,7 +98,7 @@ namespace Licensing
 			#endregion
 
 			#region e: Constructors.
-			public ManagementSink()
+			public SectionCollection()
 			{
 				// Created here so the indexers, Count and enumeration never see a null dictionary.
 				this.sections = new Activation.ListBackedDictionary();

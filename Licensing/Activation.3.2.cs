@@ -8,7 +8,7 @@ namespace Licensing
 {
 	internal sealed partial class Activation
 	{
-		internal partial class DelimitedWriter : IDisposable
+		internal partial class ReportWriter : IDisposable
 		{
 			#region e: Variables.
 			private int indentation = 0;
@@ -106,7 +106,7 @@ namespace Licensing
 			/// BaseStream is set only when the writer is a StreamWriter; for any other TextWriter
 			/// it stays null.
 			/// </summary>
-			public DelimitedWriter(TextWriter e)
+			public ReportWriter(TextWriter e)
 			{
 				StreamWriter o;
 				this.writer = e;

@@ -78,9 +78,9 @@ namespace Licensing
         /// class only leaves its part out, and a partially filled source is still returned.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static ActivationSource CollectHardwareReport()
+        internal static ReportDocument CollectHardwareReport()
         {
-            ActivationSource source = new ActivationSource();
+            ReportDocument source = new ReportDocument();
             ManagementObjectCollection instances = null;
             ManagementClass managementClass = null;
 
@@ -96,7 +96,7 @@ namespace Licensing
                     if (enumerator.MoveNext())
                     {
                         ManagementObject current = (ManagementObject)enumerator.Current;
-                        ActivationData data = new ActivationData(Resources2.StringTable.GetString(5326));
+                        ReportSection data = new ReportSection(Resources2.StringTable.GetString(5326));
 
                         // A null property still adds an entry, under a different key and with
                         // empty text. This keeps the set of entries stable whether or not the
@@ -143,7 +143,7 @@ namespace Licensing
                     if (enumerator.MoveNext())
                     {
                         ManagementObject current = (ManagementObject)enumerator.Current;
-                        ActivationData data = new ActivationData(Resources2.StringTable.GetString(5708));
+                        ReportSection data = new ReportSection(Resources2.StringTable.GetString(5708));
 
                         if (current.Properties[Resources2.StringTable.GetString(5722)].Value == null)
                             SetHostValues(data, Resources2.StringTable.GetString(5806), "", "");
@@ -173,7 +173,7 @@ namespace Licensing
                     if (enumerator.MoveNext())
                     {
                         ManagementObject current = (ManagementObject)enumerator.Current;
-                        ActivationData data = new ActivationData(Resources2.StringTable.GetString(5868));
+                        ReportSection data = new ReportSection(Resources2.StringTable.GetString(5868));
 
                         if (current.Properties[Resources2.StringTable.GetString(5890)].Value == null)
                             SetHostValues(data, Resources2.StringTable.GetString(5974), "", "");

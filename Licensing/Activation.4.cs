@@ -20,12 +20,12 @@ namespace Licensing
             }
             System.IO.MemoryStream stream = new System.IO.MemoryStream();
             WriteStreamBlock(stream, bytes, 0, bytes.Length);
-            Iq9UPgeygO0bdLLXj3R(stream, 0L);
+            SetStreamPosition(stream, 0L);
             Activation activation = new Activation();
-            byte[] result = (byte[])SXG7p0eFJ5l050kSkFt(activation, stream, key, true);
+            byte[] result = (byte[])EncryptStreamWithKey(activation, stream, key, true);
             // Same steps as EncryptWithKeyToBase64 except that the Base64 text is passed through
             // one more call before it is returned.
-            return (string)T7JZvwepDn4L39tJ4UG(ToBase64String(result));
+            return (string)EscapeDataString(ToBase64String(result));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -40,27 +40,27 @@ namespace Licensing
             }
             System.IO.MemoryStream stream = new System.IO.MemoryStream();
             WriteStreamBlock(stream, bytes, 0, bytes.Length);
-            Iq9UPgeygO0bdLLXj3R(stream, 0L);
+            SetStreamPosition(stream, 0L);
             Activation activation = new Activation();
-            byte[] result = (byte[])SXG7p0eFJ5l050kSkFt(activation, stream, key, true);
+            byte[] result = (byte[])EncryptStreamWithKey(activation, stream, key, true);
             return (string)ToBase64String(result);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string DecryptFromBase64(object encoded, object key)
         {
-            byte[] bytes = (byte[])JjHPQ9etVhRlNpuaNsW(encoded);
+            byte[] bytes = (byte[])FromBase64Text(encoded);
             System.IO.MemoryStream stream = new System.IO.MemoryStream();
             WriteStreamBlock(stream, bytes, 0, bytes.Length);
-            Iq9UPgeygO0bdLLXj3R(stream, 0L);
+            SetStreamPosition(stream, 0L);
             Activation activation = new Activation();
-            byte[] decrypted = (byte[])of9fjdeleTuBQacSTnx(activation, stream, key, true);
+            byte[] decrypted = (byte[])DecryptStreamWithKey(activation, stream, key, true);
             string result = "";
             // Each decrypted byte is cast straight to a char, reversing the one-byte-per-char
             // packing used on the encrypt side, so byte 65 becomes 'A'.
             for (int i = 0; i < decrypted.Length; i++)
             {
-                result = (string)JdCPsxeRcUfGGqobKfU(result, (object)(char)decrypted[i]);
+                result = (string)ConcatValues(result, (object)(char)decrypted[i]);
             }
             return result;
         }
@@ -81,7 +81,7 @@ namespace Licensing
         {
             byte[] bytes = null;
             System.IO.MemoryStream stream = null;
-            if (!Resources2.StringTable.e9hbgLJxU(44))
+            if (!Resources2.StringTable.IsFlagSet(44))
             {
                 // Every three chars make one byte. Integer division drops a trailing one or two
                 // chars, so a 7-char input gives 2 bytes and its last char is never read.
@@ -90,18 +90,18 @@ namespace Licensing
                 {
                     // Slices start at 0, 3, 6 and so on, each three chars long, which keeps every
                     // slice inside the string.
-                    bytes[i] = WRS3QQe95HWb6klwcYQ(aOp5G0exjMIOaJd3LbJ(text, i * 3, 3));
+                    bytes[i] = TextToByte(GetSubstring(text, i * 3, 3));
                 }
                 stream = new System.IO.MemoryStream();
                 WriteStreamBlock(stream, bytes, 0, bytes.Length);
-                Iq9UPgeygO0bdLLXj3R(stream, 0L);
+                SetStreamPosition(stream, 0L);
             }
             Activation activation = new Activation();
             bytes = (byte[])DecryptStream(activation, stream, true);
             string result = "";
             for (int i = 0; i < bytes.Length; i++)
             {
-                result = (string)JdCPsxeRcUfGGqobKfU(result, (object)zHSeaReY29NjOxOQL7w(bytes[i]));
+                result = (string)ConcatValues(result, (object)ByteToChar(bytes[i]));
             }
             return result;
         }
@@ -111,7 +111,7 @@ namespace Licensing
         {
             // When this check passes, the static fields below keep their default values: null
             // strings rather than empty ones.
-            if (Resources2.StringTable.e9hbgLJxU(48))
+            if (Resources2.StringTable.IsFlagSet(48))
                 return;
             InitializeStaticHolder();
             // Each text field starts empty and its paired flag starts false, so every pair begins
@@ -166,7 +166,7 @@ namespace Licensing
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void InitializeStaticHolder()
         {
-            ApplicationHelpers.HostServices.XmhsbUhzm5TJn();
+            ApplicationHelpers.HostServices.Initialize();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static long GetStreamLength(object stream)
@@ -303,17 +303,17 @@ namespace Licensing
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void SetHostValues(object data, object first, object second, object third)
         {
-            ((Activation.ActivationData)data).eskuhvkO8((string)first, (string)second, (string)third);
+            ((Activation.ReportSection)data).SetValue((string)first, (string)second, (string)third);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object ReadHostValues(object source)
         {
-            return ((Activation.ActivationSource)source).eskuhvkO8();
+            return ((Activation.ReportDocument)source).GetSections();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void WriteHostTo(object sink, object data)
         {
-            ((Activation.ManagementSink)sink).Add2((Activation.ActivationData)data);
+            ((Activation.SectionCollection)sink).AddSection((Activation.ReportSection)data);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool MoveNextEntry(object enumerator)
@@ -330,7 +330,7 @@ namespace Licensing
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void WriteReaderTo(object source, object writer)
         {
-            ((Activation.ActivationSource)source).eMmRGo5NK((System.IO.TextWriter)writer);
+            ((Activation.ReportDocument)source).SaveTo((System.IO.TextWriter)writer);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object CreateSha256()
@@ -353,14 +353,14 @@ namespace Licensing
         internal static void ReverseArray(object array) { System.Array.Reverse((System.Array)array); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static object ToBase64String(object bytes) { return System.Convert.ToBase64String((byte[])bytes); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetDefaultKeyName() { return CollectHardwareReport(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetHolderValue(object value) { return Activation.ActivationChecker.e4Mnu44FO(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueOne() { return eEXakLuPW(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueTwo() { return eHnjhHGie(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueThree() { return eQtJB4VLL(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueFour() { return eKafsaEXf(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetHolderValue(object value) { return Activation.ReportSerializer.ToBytes(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueOne() { return ReadMachineModel(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueTwo() { return ReadCpuName(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueThree() { return ReadCpuInfo(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueFour() { return ReadDiskModel(); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueFive() { return GetFourthIdentifier(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueSix() { return eMMXhETYS(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueSeven() { return eU6N9U8ak(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueSix() { return ReadAdapterAddress(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueSeven() { return ReadFirstNonEmptyProperty(); }
         /// <summary>
         /// Sets a process-wide static flag, which affects every RSACryptoServiceProvider created
         /// afterwards in this process.

@@ -5,7 +5,7 @@ namespace Licensing
 {
 	internal sealed partial class Activation
 	{
-		internal sealed partial class ActivationData
+		internal sealed partial class ReportSection
 		{
 			#region e: Methods.
 			/// <summary>
@@ -14,15 +14,15 @@ namespace Licensing
 			/// </summary>
 			public void SetEntry(string e, string o)
 			{
-				Activation.ColumnDefinition t = null;
+				Activation.ConfigEntry t = null;
 				if (!this.ContainsEntry(e))
 				{
-					t = new Activation.ColumnDefinition(e, o, Activation.ParseState.Error, null);
+					t = new Activation.ConfigEntry(e, o, Activation.ParseState.Error, null);
 					((Activation.ListBackedDictionary)this.entries).Add(e, t);
 				}
 				else
 				{
-					t = (Activation.ColumnDefinition)((Activation.ListBackedDictionary)this.entries)[e];
+					t = (Activation.ConfigEntry)((Activation.ListBackedDictionary)this.entries)[e];
 					t.SetTarget(o);
 					t.SetDetail((string)this.name);
 				}
@@ -34,7 +34,7 @@ namespace Licensing
 			public void GenerateKey(string e)
 			{
 				string o = Resources2.StringTable.GetString(8708) + this.counter;
-				Activation.ColumnDefinition t = new Activation.ColumnDefinition(o, (string)null, Activation.ParseState.Warning, e);
+				Activation.ConfigEntry t = new Activation.ConfigEntry(o, (string)null, Activation.ParseState.Warning, e);
 				((Activation.ListBackedDictionary)this.entries).Add(o, t);
 				// The counter advances only after Add returns, so a failed add keeps its number.
 				this.counter++;

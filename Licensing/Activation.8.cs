@@ -6,7 +6,7 @@ namespace Licensing
 {
   internal sealed partial class Activation
   {
-    internal partial class DelimitedWriter : IDisposable
+    internal partial class ReportWriter : IDisposable
     {
       /// <summary>
       /// Leaves Initial for Writing before emitting the empty line, so a writer that was never

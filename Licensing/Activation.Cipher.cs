@@ -9,19 +9,19 @@ namespace Licensing
     internal sealed partial class Activation
     {
         [MethodImpl(MethodImplOptions.NoInlining)] internal static object EncryptStream(object activation, object stream, bool useAlternate) { return new App.Licensing.AesCipher().EncryptStream((MemoryStream)stream, useAlternate); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object DecryptStream(object activation, object stream, bool useAlternate) { return new App.Licensing.AesCipher().EncryptToBytes((MemoryStream)stream, useAlternate); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object SXG7p0eFJ5l050kSkFt(object activation, object stream, object key, bool flag) { return new App.Licensing.AesCipher().EncryptStreamWithKey((MemoryStream)stream, (byte[])key, flag); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object of9fjdeleTuBQacSTnx(object activation, object stream, object key, bool flag) { return new App.Licensing.AesCipher().EncryptWithKeyBytes((MemoryStream)stream, (byte[])key, flag); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object DecryptStream(object activation, object stream, bool useAlternate) { return new App.Licensing.AesCipher().DecryptToBytes((MemoryStream)stream, useAlternate); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object EncryptStreamWithKey(object activation, object stream, object key, bool flag) { return new App.Licensing.AesCipher().EncryptStreamWithKey((MemoryStream)stream, (byte[])key, flag); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object DecryptStreamWithKey(object activation, object stream, object key, bool flag) { return new App.Licensing.AesCipher().DecryptWithKeyBytes((MemoryStream)stream, (byte[])key, flag); }
         // The three-digit byte text: each byte in the table's byte format (BytesToHex).
         [MethodImpl(MethodImplOptions.NoInlining)] internal static object BytesToString(object bytes) { return BytesToHex(bytes); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static void Iq9UPgeygO0bdLLXj3R(object stream, long offset) { ((Stream)stream).Position = offset; }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetStreamPosition(object stream, long offset) { ((Stream)stream).Position = offset; }
         // Makes the Base64 text ('+', '/', '=') safe to pass in a URL.
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object T7JZvwepDn4L39tJ4UG(object text) { return Uri.EscapeDataString((string)text); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object JjHPQ9etVhRlNpuaNsW(object text) { return Convert.FromBase64String((string)text); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object JdCPsxeRcUfGGqobKfU(object first, object second) { return String.Concat(first, second); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static byte WRS3QQe95HWb6klwcYQ(object text) { return Convert.ToByte((string)text); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object aOp5G0exjMIOaJd3LbJ(object text, int start, int length) { return ((string)text).Substring(start, length); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static char zHSeaReY29NjOxOQL7w(byte value) { return Convert.ToChar(value); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object EscapeDataString(object text) { return Uri.EscapeDataString((string)text); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object FromBase64Text(object text) { return Convert.FromBase64String((string)text); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object ConcatValues(object first, object second) { return String.Concat(first, second); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static byte TextToByte(object text) { return Convert.ToByte((string)text); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetSubstring(object text, int start, int length) { return ((string)text).Substring(start, length); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static char ByteToChar(byte value) { return Convert.ToChar(value); }
 
         // CRC-32 (reflected, polynomial 0xEDB88320), the part of AesCipher.Crc32 that
         // DelegateBridge reaches: Reset builds the table once, Transform gives the checksum of a

@@ -23,13 +23,13 @@ namespace Licensing
 		}
 
 		/// <summary>
-		/// The document: its sections in order, written out through a DelimitedWriter.
+		/// The document: its sections in order, written out through a ReportWriter.
 		/// </summary>
-		internal sealed class ActivationSource
+		internal sealed class ReportDocument
 		{
-			private ManagementSink sections = new ManagementSink();
+			private SectionCollection sections = new SectionCollection();
 
-			public ManagementSink eskuhvkO8()
+			public SectionCollection GetSections()
 			{
 				return this.sections;
 			}
@@ -37,16 +37,16 @@ namespace Licensing
 			/// <summary>
 			/// Writes each section and its items in order and flushes; the writer stays open.
 			/// </summary>
-			public void eMmRGo5NK(TextWriter e)
+			public void SaveTo(TextWriter e)
 			{
-				DelimitedWriter o = new DelimitedWriter(e);
+				ReportWriter o = new ReportWriter(e);
 				for (int t = 0; t < this.sections.Count; t++)
 				{
-					ActivationData data = this.sections[t];
+					ReportSection data = this.sections[t];
 					o.WriteSection(data.GetName());
 					for (int i = 0; i < data.ItemCount; i++)
 					{
-						ColumnDefinition item = data.GetItem(i);
+						ConfigEntry item = data.GetItem(i);
 						if (item.Kind == ParseState.Warning)
 							o.WriteValue(item.Comment);
 						else if (item.Comment == null)
@@ -59,13 +59,13 @@ namespace Licensing
 			}
 		}
 
-		internal sealed partial class ActivationData
+		internal sealed partial class ReportSection
 		{
 			private object entries = new ListBackedDictionary();
 			private object name;
 			private int counter;
 
-			public ActivationData(string e)
+			public ReportSection(string e)
 			{
 				this.name = e;
 			}
@@ -80,9 +80,9 @@ namespace Licensing
 				get { return ((ListBackedDictionary)this.entries).Count; }
 			}
 
-			public ColumnDefinition GetItem(int e)
+			public ConfigEntry GetItem(int e)
 			{
-				return (ColumnDefinition)((ListBackedDictionary)this.entries).ValueAt(e);
+				return (ConfigEntry)((ListBackedDictionary)this.entries).ValueAt(e);
 			}
 
 			public bool ContainsEntry(string e)
@@ -93,14 +93,14 @@ namespace Licensing
 			/// <summary>
 			/// Adds the key, or gives the existing one the new value and comment in its place.
 			/// </summary>
-			public void eskuhvkO8(string e, string o, string t)
+			public void SetValue(string e, string o, string t)
 			{
 				if (!this.ContainsEntry(e))
 				{
-					((ListBackedDictionary)this.entries).Add(e, new ColumnDefinition(e, o, ParseState.Error, t));
+					((ListBackedDictionary)this.entries).Add(e, new ConfigEntry(e, o, ParseState.Error, t));
 					return;
 				}
-				ColumnDefinition item = (ColumnDefinition)((ListBackedDictionary)this.entries)[e];
+				ConfigEntry item = (ConfigEntry)((ListBackedDictionary)this.entries)[e];
 				item.SetTarget(o);
 				item.SetDetail(t);
 			}
@@ -109,9 +109,9 @@ namespace Licensing
 		/// <summary>
 		/// One document item: key, value, kind and comment.
 		/// </summary>
-		internal sealed class ColumnDefinition
+		internal sealed class ConfigEntry
 		{
-			public ColumnDefinition(string e, string o, ParseState t, string a)
+			public ConfigEntry(string e, string o, ParseState t, string a)
 			{
 				this.Name = e;
 				this.Value = o;
@@ -135,15 +135,15 @@ namespace Licensing
 			}
 		}
 
-		internal static class ActivationChecker
+		internal static class ReportSerializer
 		{
 			/// <summary>
-			/// The document's text as written by eMmRGo5NK, as bytes (UTF-8).
+			/// The document's text as written by SaveTo, as bytes (UTF-8).
 			/// </summary>
-			internal static object e4Mnu44FO(object e)
+			internal static object ToBytes(object e)
 			{
 				MemoryStream o = new MemoryStream();
-				((ActivationSource)e).eMmRGo5NK(new StreamWriter(o));
+				((ReportDocument)e).SaveTo(new StreamWriter(o));
 				return o.ToArray();
 			}
 		}

@@ -39,23 +39,23 @@ namespace Licensing
         // Machine model, CPU name, CPU info and hard-disk model, as BuildDescriptionFromFlags names
         // them. The code holds no WMI names for these four, so the Win32 ones are written here.
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string eEXakLuPW() { return ReadOnce(ref lazyValue5, ref lazyReady5, () => ReadFirstValue("Win32_ComputerSystem", "Model")); }
+        internal static string ReadMachineModel() { return ReadOnce(ref lazyValue5, ref lazyReady5, () => ReadFirstValue("Win32_ComputerSystem", "Model")); }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string eHnjhHGie() { return ReadOnce(ref lazyValue6, ref lazyReady6, () => ReadFirstValue("Win32_Processor", "Name")); }
+        internal static string ReadCpuName() { return ReadOnce(ref lazyValue6, ref lazyReady6, () => ReadFirstValue("Win32_Processor", "Name")); }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string eQtJB4VLL() { return ReadOnce(ref lazyValue7, ref lazyReady7, () => ReadFirstValue("Win32_Processor", "ProcessorId")); }
+        internal static string ReadCpuInfo() { return ReadOnce(ref lazyValue7, ref lazyReady7, () => ReadFirstValue("Win32_Processor", "ProcessorId")); }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string eKafsaEXf() { return ReadOnce(ref lazyValue8, ref lazyReady8, () => ReadFirstValue("Win32_DiskDrive", "Model")); }
+        internal static string ReadDiskModel() { return ReadOnce(ref lazyValue8, ref lazyReady8, () => ReadFirstValue("Win32_DiskDrive", "Model")); }
         // The first adapter's address through iphlpapi, as AdapterQuery gives GetSenaryValue.
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string eMMXhETYS() { return ReadOnce(ref hashText, ref hashReady, MacAddressReader.ReadMacAddress); }
+        internal static string ReadAdapterAddress() { return ReadOnce(ref hashText, ref hashReady, MacAddressReader.ReadMacAddress); }
         // QueryFirstNonEmptyProperty, whose class and property are hidden texts (GetSeptenaryValue).
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string eU6N9U8ak() { return ReadOnce(ref lazyValue10, ref e7JbVmLshe, QueryFirstNonEmptyProperty); }
+        internal static string ReadFirstNonEmptyProperty() { return ReadOnce(ref lazyValue10, ref e7JbVmLshe, QueryFirstNonEmptyProperty); }
 
         // The storage query is written once, on the 002 copy; GetFourthIdentifier catches its throws.
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static string ComputeFourthIdentifier() { return App.Licensing.AesCipher.ConfigurationReader.ReadDeviceSerial(); }
+        private static string ComputeFourthIdentifier() { return App.Licensing.AesCipher.DiskDeviceNative.ReadDeviceSerial(); }
 
         // The flag is set before the read, so the first answer, even "", is kept for the process.
         private static string ReadOnce(ref string cache, ref bool ready, Func<string> read)

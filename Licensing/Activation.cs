@@ -18,70 +18,70 @@ namespace Licensing
         {
             // Every section below is written into this one source, so the order of the three
             // blocks sets the order of the report.
-            Activation.ActivationSource configInfo = new Activation.ActivationSource();
-            System.Management.ManagementClass wmiClass = new System.Management.ManagementClass(Resources2.StringTable.eh1msj65w(2012));
+            Activation.ReportDocument configInfo = new Activation.ReportDocument();
+            System.Management.ManagementClass wmiClass = new System.Management.ManagementClass(Resources2.StringTable.GetString(2012));
             System.Management.ManagementObjectCollection moc = wmiClass.GetInstances();
             using (System.Management.ManagementObjectCollection.ManagementObjectEnumerator enumerator = moc.GetEnumerator())
             {
                 if (enumerator.MoveNext())
                 {
                     System.Management.ManagementObject mo = (System.Management.ManagementObject)enumerator.Current;
-                    Activation.ActivationData wmiQuery = new Activation.ActivationData(Resources2.StringTable.eh1msj65w(2036));
+                    Activation.ReportSection wmiQuery = new Activation.ReportSection(Resources2.StringTable.GetString(2036));
                     // A missing property still produces an entry, with an empty value. This keeps
                     // the same set of keys in the report whether or not the machine exposes the
                     // value.
-                    if (mo[Resources2.StringTable.eh1msj65w(2048)] == null)
-                        SetHostValues(wmiQuery, Resources2.StringTable.eh1msj65w(2132), "", "");
+                    if (mo[Resources2.StringTable.GetString(2048)] == null)
+                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2132), "", "");
                     else
-                        SetHostValues(wmiQuery, Resources2.StringTable.eh1msj65w(2076), mo[Resources2.StringTable.eh1msj65w(2104)].ToString(), "");
-                    if (mo[Resources2.StringTable.eh1msj65w(2160)] == null)
-                        SetHostValues(wmiQuery, Resources2.StringTable.eh1msj65w(2214), "", "");
+                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2076), mo[Resources2.StringTable.GetString(2104)].ToString(), "");
+                    if (mo[Resources2.StringTable.GetString(2160)] == null)
+                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2214), "", "");
                     else
-                        SetHostValues(wmiQuery, Resources2.StringTable.eh1msj65w(2178), mo[Resources2.StringTable.eh1msj65w(2196)].ToString(), "");
-                    if (mo[Resources2.StringTable.eh1msj65w(2232)] == null)
-                        SetHostValues(wmiQuery, Resources2.StringTable.eh1msj65w(2346), "", "");
+                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2178), mo[Resources2.StringTable.GetString(2196)].ToString(), "");
+                    if (mo[Resources2.StringTable.GetString(2232)] == null)
+                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2346), "", "");
                     else
-                        SetHostValues(wmiQuery, Resources2.StringTable.eh1msj65w(2270), mo[Resources2.StringTable.eh1msj65w(2308)].ToString(), "");
+                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2270), mo[Resources2.StringTable.GetString(2308)].ToString(), "");
                     // The section is written only after all of its properties are set. Moving this
                     // call above the property checks would write a section with fewer entries.
                     WriteHostTo(ReadHostValues(configInfo), wmiQuery);
                 }
             }
-            wmiClass = new System.Management.ManagementClass(Resources2.StringTable.eh1msj65w(2384));
+            wmiClass = new System.Management.ManagementClass(Resources2.StringTable.GetString(2384));
             moc = wmiClass.GetInstances();
             using (System.Management.ManagementObjectCollection.ManagementObjectEnumerator enumerator = moc.GetEnumerator())
             {
                 if (enumerator.MoveNext())
                 {
                     System.Management.ManagementObject moCpu = (System.Management.ManagementObject)enumerator.Current;
-                    Activation.ActivationData wmiQuery = new Activation.ActivationData(Resources2.StringTable.eh1msj65w(2418));
-                    if (moCpu[Resources2.StringTable.eh1msj65w(2432)] == null)
-                        SetHostValues(wmiQuery, Resources2.StringTable.eh1msj65w(2516), "", "");
+                    Activation.ReportSection wmiQuery = new Activation.ReportSection(Resources2.StringTable.GetString(2418));
+                    if (moCpu[Resources2.StringTable.GetString(2432)] == null)
+                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2516), "", "");
                     else
-                        SetHostValues(wmiQuery, Resources2.StringTable.eh1msj65w(2460), moCpu[Resources2.StringTable.eh1msj65w(2488)].ToString(), "");
+                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2460), moCpu[Resources2.StringTable.GetString(2488)].ToString(), "");
                     WriteHostTo(ReadHostValues(configInfo), wmiQuery);
                 }
             }
-            wmiClass = new System.Management.ManagementClass(Resources2.StringTable.eh1msj65w(2544));
+            wmiClass = new System.Management.ManagementClass(Resources2.StringTable.GetString(2544));
             moc = wmiClass.GetInstances();
             using (System.Management.ManagementObjectCollection.ManagementObjectEnumerator enumerator = moc.GetEnumerator())
             {
                 if (enumerator.MoveNext())
                 {
                     System.Management.ManagementObject mohdd = (System.Management.ManagementObject)enumerator.Current;
-                    Activation.ActivationData wmiQuery = new Activation.ActivationData(Resources2.StringTable.eh1msj65w(2578));
-                    if (mohdd[Resources2.StringTable.eh1msj65w(2600)] == null)
-                        SetHostValues(wmiQuery, Resources2.StringTable.eh1msj65w(2684), "", "");
+                    Activation.ReportSection wmiQuery = new Activation.ReportSection(Resources2.StringTable.GetString(2578));
+                    if (mohdd[Resources2.StringTable.GetString(2600)] == null)
+                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2684), "", "");
                     else
-                        SetHostValues(wmiQuery, Resources2.StringTable.eh1msj65w(2628), mohdd[Resources2.StringTable.eh1msj65w(2656)].ToString(), "");
-                    if (mohdd[Resources2.StringTable.eh1msj65w(2712)] == null)
-                        SetHostValues(wmiQuery, Resources2.StringTable.eh1msj65w(2748), "", "");
+                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2628), mohdd[Resources2.StringTable.GetString(2656)].ToString(), "");
+                    if (mohdd[Resources2.StringTable.GetString(2712)] == null)
+                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2748), "", "");
                     else
-                        SetHostValues(wmiQuery, Resources2.StringTable.eh1msj65w(2724), mohdd[Resources2.StringTable.eh1msj65w(2736)].ToString(), "");
-                    if (mohdd[Resources2.StringTable.eh1msj65w(2760)] == null)
-                        SetHostValues(wmiQuery, Resources2.StringTable.eh1msj65w(2838), "", "");
+                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2724), mohdd[Resources2.StringTable.GetString(2736)].ToString(), "");
+                    if (mohdd[Resources2.StringTable.GetString(2760)] == null)
+                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2838), "", "");
                     else
-                        SetHostValues(wmiQuery, Resources2.StringTable.eh1msj65w(2786), mohdd[Resources2.StringTable.eh1msj65w(2812)].ToString(), "");
+                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2786), mohdd[Resources2.StringTable.GetString(2812)].ToString(), "");
                     WriteHostTo(ReadHostValues(configInfo), wmiQuery);
                 }
             }
@@ -161,7 +161,7 @@ namespace Licensing
                 // therefore never starts with a separator, even when the first flag is false.
                 if (returnString.Length > 0)
                 {
-                    returnString = String.Concat(returnString, Resources2.StringTable.eh1msj65w(2864));
+                    returnString = String.Concat(returnString, Resources2.StringTable.GetString(2864));
                 }
                 returnString = String.Concat(returnString, GetStaticValueTwo());
             }
@@ -170,14 +170,14 @@ namespace Licensing
             {
                 if (returnString.Length > 0)
                 {
-                    returnString = String.Concat(returnString, Resources2.StringTable.eh1msj65w(2870));
+                    returnString = String.Concat(returnString, Resources2.StringTable.GetString(2870));
                 }
                 returnString = String.Concat(returnString, GetStaticValueThree());
             }
             if (objHardDiskModel == true)
             {
                 if (returnString.Length > 0)
-                    returnString = String.Concat(returnString, Resources2.StringTable.eh1msj65w(2876));
+                    returnString = String.Concat(returnString, Resources2.StringTable.GetString(2876));
                 returnString = String.Concat(returnString, GetStaticValueFour());
             }
             return returnString;
@@ -201,7 +201,7 @@ namespace Licensing
             {
                 if (returnString.Length > 0)
                 {
-                    returnString = String.Concat(returnString, Resources2.StringTable.eh1msj65w(2882));
+                    returnString = String.Concat(returnString, Resources2.StringTable.GetString(2882));
                 }
                 returnString = String.Concat(returnString, GetStaticValueTwo());
             }
@@ -210,14 +210,14 @@ namespace Licensing
             {
                 if (returnString.Length > 0)
                 {
-                    returnString = String.Concat(returnString, Resources2.StringTable.eh1msj65w(2888));
+                    returnString = String.Concat(returnString, Resources2.StringTable.GetString(2888));
                 }
                 returnString = String.Concat(returnString, GetStaticValueThree());
             }
             if (objHardDiskModel == true)
             {
                 if (returnString.Length > 0)
-                    returnString = String.Concat(returnString, Resources2.StringTable.eh1msj65w(2894));
+                    returnString = String.Concat(returnString, Resources2.StringTable.GetString(2894));
                 returnString = String.Concat(returnString, GetStaticValueFour());
             }
             return returnString;
@@ -228,7 +228,7 @@ namespace Licensing
         {
             // The report bytes come from the holder for the default source, not from
             // BuildReportBytes on this instance.
-            Activation.ActivationSource obj = (Activation.ActivationSource)GetDefaultKeyName();
+            Activation.ReportDocument obj = (Activation.ReportDocument)GetDefaultKeyName();
             byte[] objData = (byte[])GetHolderValue(obj);
             // FileMode.Create replaces the contents of an existing file at this path. The cast
             // requires the argument to be a path string.

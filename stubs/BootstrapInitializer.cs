@@ -3,10 +3,6 @@ namespace RuntimeBootstrap
 {
     internal static class BootstrapInitializer
     {
-        internal static void s9FuBrcz7q5NX()
-        {
-        }
-
         internal static void Initialize()
         {
         }

@@ -3,10 +3,6 @@ namespace ApplicationHelpers
 {
     internal static class HostServices
     {
-        internal static void XmhsbUhzm5TJn()
-        {
-        }
-
         internal static void FlushTrace()
         {
         }

@@ -9,16 +9,6 @@ namespace Literals
             return "";
         }
 
-        internal static string eh1msj65w(int id)
-        {
-            return "";
-        }
-
-        internal static string Get(int id)
-        {
-            return "";
-        }
-
         internal static bool IsFlagSet(int id)
         {
             return false;

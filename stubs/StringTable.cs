@@ -9,12 +9,7 @@ namespace Resources2
             return "";
         }
 
-        internal static string eh1msj65w(int id)
-        {
-            return "";
-        }
-
-        internal static bool e9hbgLJxU(int id)
+        internal static bool IsFlagSet(int id)
         {
             return false;
         }

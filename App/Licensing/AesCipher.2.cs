@@ -7,7 +7,7 @@ namespace App.Licensing
     internal sealed partial class AesCipher
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public byte[] EncryptToBytes(MemoryStream input, bool useAlternate)
+        public byte[] DecryptToBytes(MemoryStream input, bool useAlternate)
         {
             try
             {
@@ -48,7 +48,7 @@ namespace App.Licensing
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public byte[] EncryptWithKeyBytes(MemoryStream input, byte[] key, bool useAlternate)
+        public byte[] DecryptWithKeyBytes(MemoryStream input, byte[] key, bool useAlternate)
         {
             try
             {
@@ -83,7 +83,7 @@ namespace App.Licensing
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public byte[] DecryptBytes(byte[] input, byte[] key)
+        public byte[] EncryptBytesWithKey(byte[] input, byte[] key)
         {
             try
             {
@@ -113,7 +113,7 @@ namespace App.Licensing
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public byte[] EncryptStreamWithKey(MemoryStream input, byte[] key)
+        public byte[] DecryptStreamWithKey(MemoryStream input, byte[] key)
         {
             try
             {
@@ -143,7 +143,7 @@ namespace App.Licensing
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public MemoryStream EncryptToStream(MemoryStream input, bool useAlternate)
+        public MemoryStream DecryptToStream(MemoryStream input, bool useAlternate)
         {
             try
             {

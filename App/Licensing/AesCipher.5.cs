@@ -26,7 +26,7 @@ namespace App.Licensing
                     case PaddingKind.Sha1:
                         if (hashLength != 20)
                         {
-                            throw new ArgumentException(Literals.LiteralTable.eh1msj65w(8336));
+                            throw new ArgumentException(Literals.LiteralTable.GetString(8336));
                         }
 
                         // A SHA-1 block holds a 15-byte prefix plus a 20-byte hash, 35 bytes in
@@ -38,7 +38,7 @@ namespace App.Licensing
                     case PaddingKind.Md5:
                         if (hashLength != 16)
                         {
-                            throw new ArgumentException(Literals.LiteralTable.eh1msj65w(8268));
+                            throw new ArgumentException(Literals.LiteralTable.GetString(8268));
                         }
 
                         // MD2, MD4 and MD5 share one 18-byte prefix plus a 16-byte hash, 34 bytes
@@ -51,7 +51,7 @@ namespace App.Licensing
                 // when the key is too small for the hash.
                 if (paddingLength < 8)
                 {
-                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(8406));
+                    throw new ArgumentException(Literals.LiteralTable.GetString(8406));
                 }
 
                 Byte[] block = new Byte[keySizeBytes];
@@ -87,7 +87,7 @@ namespace App.Licensing
                         break;
                 }
 
-                return eh1msj65w(block);
+                return ApplyPrivateKey(block);
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -95,7 +95,7 @@ namespace App.Licensing
             {
                 // The hash name is mapped to a PaddingKind before checking. That mapping decides
                 // which layout is accepted.
-                PaddingKind padding = eoiKHTrLT(hashName);
+                PaddingKind padding = ResolvePaddingKind(hashName);
                 return VerifyPadded(hash, signature, padding);
             }
 
@@ -110,7 +110,7 @@ namespace App.Licensing
                 }
 
                 // The first byte must be 00 and the second 01, the block type used for signatures.
-                Byte[] block = e9hbgLJxU(signature);
+                Byte[] block = ApplyPublicKey(signature);
 
                 if (block[0] != 0)
                 {
@@ -207,7 +207,7 @@ namespace App.Licensing
                 // Resolves the padding kind before hashing. An unsupported algorithm throws before
                 // any hashing is done.
                 PaddingKind padding = GetHashMode(hashAlgorithm);
-                Byte[] hash = (Byte[])MqZHljEiiTMADh7hUmC(hashAlgorithm, data);
+                Byte[] hash = (Byte[])ComputeHash(hashAlgorithm, data);
                 return DecodeOaep(hash, padding);
             }
 
@@ -215,20 +215,20 @@ namespace App.Licensing
             public Boolean VerifySignature(Byte[] data, HashAlgorithm hashAlgorithm, Byte[] signature)
             {
                 PaddingKind padding = GetHashMode(hashAlgorithm);
-                Byte[] hash = (Byte[])MqZHljEiiTMADh7hUmC(hashAlgorithm, data);
+                Byte[] hash = (Byte[])ComputeHash(hashAlgorithm, data);
                 return VerifyPadded(hash, signature, padding);
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public override Byte[] EncryptValue(Byte[] rgb)
             {
-                return e9hbgLJxU(rgb);
+                return ApplyPublicKey(rgb);
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             public override Byte[] DecryptValue(Byte[] rgb)
             {
-                return eh1msj65w(rgb);
+                return ApplyPrivateKey(rgb);
             }
 
             public override String KeyExchangeAlgorithm
@@ -236,7 +236,7 @@ namespace App.Licensing
                 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get
                 {
-                    return Literals.LiteralTable.eh1msj65w(8438);
+                    return Literals.LiteralTable.GetString(8438);
                 }
             }
 
@@ -245,7 +245,7 @@ namespace App.Licensing
                 [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
                 get
                 {
-                    return Literals.LiteralTable.eh1msj65w(8472);
+                    return Literals.LiteralTable.GetString(8472);
                 }
             }
 
@@ -327,7 +327,7 @@ namespace App.Licensing
             private String DecodeToString(BigNumber value)
             {
                 Byte[] bytes = (Byte[])ExportBytes(value);
-                return (String)qn9ncvEqRnlCXpFZXY3(bytes);
+                return (String)BytesToText(bytes);
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -335,7 +335,7 @@ namespace App.Licensing
             {
                 // The name comparison ignores case. On a mismatch, value is left unchanged and the
                 // reader is not advanced.
-                if (KihRFxE6OJ2AciMbPG4(elementName, expectedName, true) != 0)
+                if (CompareText(elementName, expectedName, true) != 0)
                 {
                     return false;
                 }
@@ -343,7 +343,7 @@ namespace App.Licensing
                 // Reads the element text, decodes it to bytes, and builds the number from those
                 // bytes.
                 String text = (String)ReadContentString(reader);
-                Byte[] bytes = (Byte[])N0wVF7ESiBwOFdQt1IF(text);
+                Byte[] bytes = (Byte[])TextToBytes(text);
                 BigNumber number = new BigNumber(bytes);
                 value = number;
                 return true;
@@ -367,13 +367,13 @@ namespace App.Licensing
                     return PaddingKind.Sha1;
                 }
 
-                throw new ArgumentException(Literals.LiteralTable.eh1msj65w(8560));
+                throw new ArgumentException(Literals.LiteralTable.GetString(8560));
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             internal static void Initialize()
             {
-                RuntimeBootstrap.BootstrapInitializer.s9FuBrcz7q5NX();
+                RuntimeBootstrap.BootstrapInitializer.Initialize();
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]

@@ -198,7 +198,7 @@ namespace App.Licensing
         }
 
         //Kernel function
-        internal partial class ConfigurationReader
+        internal partial class DiskDeviceNative
         {
             [DllImport("kernel32.dll", EntryPoint = "CreateFile")]
             private static extern IntPtr CreateFile(string fileName, uint desiredAccess, int shareMode, IntPtr ha, int creationDisposition, int flagsAndAttributes, IntPtr template);

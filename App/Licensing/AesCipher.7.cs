@@ -131,7 +131,7 @@ namespace App.Licensing
                 // first delimiter.
                 if(e.Length<1)
                 {
-                    throw new ArgumentException(Literals.LiteralTable.eh1msj65w(9396));
+                    throw new ArgumentException(Literals.LiteralTable.GetString(9396));
                 }
                 // The caller's array is stored as given, so later edits to it change the
                 // delimiters this reader uses.
@@ -270,7 +270,7 @@ namespace App.Licensing
                         // A delimiter hit before the loop's end condition means the line has no
                         // valid key, and parsing stops with an exception naming the first
                         // delimiter.
-                        throw new RecordFormatException(this,string.Format(Literals.LiteralTable.eh1msj65w(9468),this.e3pRRafkO9[0]));
+                        throw new RecordFormatException(this,string.Format(Literals.LiteralTable.GetString(9468),this.e3pRRafkO9[0]));
                     }
                     this.keyBuilder.Append((char)this.ec4eXn0Ar());
                 }

@@ -7,9 +7,9 @@ namespace App.Licensing
 	internal sealed partial class AesCipher
 	{
 		/// <summary>
-		/// The helpers below follow the 001 copy's DelimitedWriter.
+		/// The helpers below follow the 001 copy's ReportWriter.
 		/// </summary>
-		internal partial class ILogWriter
+		internal partial class ReportWriter
 		{
 			/// <summary>
 			/// Closes the wrapped writer once; later calls do nothing.

@@ -37,7 +37,7 @@ namespace App.Licensing
 			{
 				// Comment entries get a generated key made of a fixed prefix plus the running
 				// index. No caller-supplied name can be used to look a comment up afterwards.
-				string o = (string)ConcatText(Literals.LiteralTable.Get(9648), (object)index);
+				string o = (string)ConcatText(Literals.LiteralTable.GetString(9648), (object)index);
 				AesCipher.ConfigEntry ap = new AesCipher.ConfigEntry(o, null, AesCipher.ParseState.Empty, e);
 				AddToTable(entries, o, ap);
 				// The index is bumped only after the add succeeds, so every comment gets the next
@@ -147,7 +147,7 @@ namespace App.Licensing
 			}
 		}
 
-		internal class IRecordCollection : ICollection, IEnumerable
+		internal class SectionCollection : ICollection, IEnumerable
 		{
 			private object table;
 
@@ -206,7 +206,7 @@ namespace App.Licensing
 				// leaves the table unchanged.
 				if (ContainsSection(table, GetSectionName(e)))
 				{
-					throw new ArgumentException(Literals.LiteralTable.Get(9668));
+					throw new ArgumentException(Literals.LiteralTable.GetString(9668));
 				}
 				// The table is keyed by the section's Name, which the string indexer uses for
 				// lookup.
@@ -238,7 +238,7 @@ namespace App.Licensing
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			public IRecordCollection()
+			public SectionCollection()
 			{
 				table = new global::Licensing.Activation.ListBackedDictionary();
 			}
@@ -316,7 +316,7 @@ namespace App.Licensing
 			}
 		}
 
-		internal partial class ILogWriter : IDisposable
+		internal partial class ReportWriter : IDisposable
 		{
 			private int indentLevel;
 
@@ -352,7 +352,7 @@ namespace App.Licensing
 					// buffer stay intact.
 					if (value < 0)
 					{
-						throw new ArgumentException(Literals.LiteralTable.Get(9722));
+						throw new ArgumentException(Literals.LiteralTable.GetString(9722));
 					}
 					indentLevel = value;
 					// The buffer is cleared before refilling, so lowering the indent leaves no
@@ -426,13 +426,13 @@ namespace App.Licensing
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			public ILogWriter(TextWriter e)
+			public ReportWriter(TextWriter e)
 			{
 				// The defaults are ';' for comments and '=' between key and value. Both can be
 				// changed later through CommentChar and SeparatorChar.
 				commentMarker = ';';
 				separatorMarker = '=';
-				lineEnding = Literals.LiteralTable.Get(9780);
+				lineEnding = Literals.LiteralTable.GetString(9780);
 				buffer = new StringBuilder();
 				target = e;
 				// BaseStream is filled only when the target is a StreamWriter. For any other
@@ -472,7 +472,7 @@ namespace App.Licensing
 			{
 				EnsureNotClosed();
 				currentState = WriterState.Section;
-				WriteLine((string)Concat3(Literals.LiteralTable.Get(9788), e, Literals.LiteralTable.Get(9794)));
+				WriteLine((string)Concat3(Literals.LiteralTable.GetString(9788), e, Literals.LiteralTable.GetString(9794)));
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
@@ -480,7 +480,7 @@ namespace App.Licensing
 			{
 				EnsureNotClosed();
 				currentState = WriterState.Section;
-				WriteLine((string)Concat4(Literals.LiteralTable.Get(9800), e, Literals.LiteralTable.Get(9806), BuildLine(o)));
+				WriteLine((string)Concat4(Literals.LiteralTable.GetString(9800), e, Literals.LiteralTable.GetString(9806), BuildLine(o)));
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
@@ -492,9 +492,9 @@ namespace App.Licensing
 				WriteLine((string)ConcatAll(new object[5]
 				{
 					e,
-					Literals.LiteralTable.Get(9812),
+					Literals.LiteralTable.GetString(9812),
 					separatorMarker,
-					Literals.LiteralTable.Get(9818),
+					Literals.LiteralTable.GetString(9818),
 					Quote(o)
 				}));
 			}
@@ -508,9 +508,9 @@ namespace App.Licensing
 				WriteLine((string)ConcatAll(new object[6]
 				{
 					e,
-					Literals.LiteralTable.Get(9824),
+					Literals.LiteralTable.GetString(9824),
 					separatorMarker,
-					Literals.LiteralTable.Get(9830),
+					Literals.LiteralTable.GetString(9830),
 					Quote(o),
 					BuildLine(ap)
 				}));

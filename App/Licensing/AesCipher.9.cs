@@ -74,11 +74,11 @@ namespace App.Licensing {
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
       internal static object ExportKeyBlob(object e) {
-        return ((IRecordSource)e).ExportBlob();
+        return ((ReportDocument)e).ExportBlob();
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
       internal static void WriteItemTo(object e, object o) {
-        ((IRecordCollection)e).AddSection((ReportSection)o);
+        ((SectionCollection)e).AddSection((ReportSection)o);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
       internal static object ConcatThree(object e, object o, object ap) {
@@ -94,7 +94,7 @@ namespace App.Licensing {
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
       internal static void SaveToWriter(object e, object o) {
-        ((IRecordSource)e).SaveTo((TextWriter)o);
+        ((ReportDocument)e).SaveTo((TextWriter)o);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
       internal static object MemoryStreamToArray(object e) {
@@ -171,11 +171,11 @@ namespace App.Licensing {
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
       internal static void SetText(object e, object o) {
-        ((IRecordSource)e).Load((string)o);
+        ((ReportDocument)e).Load((string)o);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
       internal static object ParseText(object e, object o) {
-        return ((IRecordCollection)e)[(string)o];
+        return ((SectionCollection)e)[(string)o];
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
       internal static object ResolveText(object e, object o) {
@@ -252,7 +252,7 @@ namespace App.Licensing {
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
       internal static object ReadMemoryStream(object e, object o, bool ap) {
-        return ((AesCipher)e).EncryptToBytes((MemoryStream)o, ap);
+        return ((AesCipher)e).DecryptToBytes((MemoryStream)o, ap);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
       internal static long GetStreamLength(object e) {
@@ -346,7 +346,7 @@ namespace App.Licensing {
         public uint Spacing;
         public uint Baseline;
         public uint Extent;
-        public FontFace Face;
+        public StorageBusType Face;
         public uint Offset;
         public IntPtr Handle;
     }

@@ -37,7 +37,7 @@ namespace App.Licensing
 		/// <summary>
 		/// STORAGE_BUS_TYPE slot of StorageBuffer.
 		/// </summary>
-		internal enum FontFace
+		internal enum StorageBusType
 		{
 		}
 
@@ -125,18 +125,18 @@ namespace App.Licensing
 
 		/// <summary>
 		/// The document: its sections in order, read by a TextRecordReader and written by an
-		/// ILogWriter.
+		/// ReportWriter.
 		/// </summary>
-		internal sealed class IRecordSource
+		internal sealed class ReportDocument
 		{
-			private IRecordCollection sections = new IRecordCollection();
+			private SectionCollection sections = new SectionCollection();
 
-			public IRecordSource(Stream e)
+			public ReportDocument(Stream e)
 			{
 				Load(new TextRecordReader(new StreamReader(e)));
 			}
 
-			public IRecordCollection Sections
+			public SectionCollection Sections
 			{
 				get { return sections; }
 			}
@@ -184,7 +184,7 @@ namespace App.Licensing
 			/// </summary>
 			public void SaveTo(TextWriter e)
 			{
-				ILogWriter o = new ILogWriter(e);
+				ReportWriter o = new ReportWriter(e);
 				for (int ap = 0; ap < sections.Count; ap++)
 				{
 					ReportSection section = sections[ap];

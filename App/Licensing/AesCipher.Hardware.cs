@@ -12,7 +12,7 @@ namespace App.Licensing
     {
         // CPU name: both copies lacked its reader; it is written once, on the 001 copy.
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetSecondaryValue() { return global::Licensing.Activation.eHnjhHGie(); }
+        internal static object GetSecondaryValue() { return global::Licensing.Activation.ReadCpuName(); }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object GetSenaryValue()
@@ -27,7 +27,7 @@ namespace App.Licensing
 
         // QueryFirstNonEmptyProperty: written once, on the 001 copy.
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetSeptenaryValue() { return global::Licensing.Activation.eU6N9U8ak(); }
+        internal static object GetSeptenaryValue() { return global::Licensing.Activation.ReadFirstNonEmptyProperty(); }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object GetOctonaryValue() { return GetDiskSerial(); }
@@ -38,13 +38,13 @@ namespace App.Licensing
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object GetCachedToken() { return GetHardwareFingerprint(); }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static string GetConfigurationValue() { return ConfigurationReader.ReadDeviceSerial(); }
+        private static string GetConfigurationValue() { return DiskDeviceNative.ReadDeviceSerial(); }
 
         // STORAGE_PROPERTY_ID and STORAGE_QUERY_TYPE slots of StoragePropertyQuery.
         private enum StoragePropertyId { StorageDeviceProperty = 0 }
         private enum DiskQueryFlag { PropertyStandardQuery = 0 }
 
-        internal partial class ConfigurationReader
+        internal partial class DiskDeviceNative
         {
             /// <summary>
             /// Serial number of the first physical drive, from its storage device descriptor. The

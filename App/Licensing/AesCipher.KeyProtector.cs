@@ -82,7 +82,7 @@ namespace App.Licensing
 
             /// <summary>The public-key operation on one block (block ^ e mod n).</summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public Byte[] e9hbgLJxU(Byte[] block)
+            public Byte[] ApplyPublicKey(Byte[] block)
             {
                 if (block.Length != keySizeBytes)
                 {
@@ -103,7 +103,7 @@ namespace App.Licensing
 
             /// <summary>The private-key operation on one block (block ^ d mod n).</summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public Byte[] eh1msj65w(Byte[] block)
+            public Byte[] ApplyPrivateKey(Byte[] block)
             {
                 if (block.Length != keySizeBytes)
                 {
@@ -124,13 +124,13 @@ namespace App.Licensing
 
             /// <summary>Maps a hash name to its layout; names are compared case-insensitively with the OIDs of the two hidden names.</summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public PaddingKind eoiKHTrLT(String hashName)
+            public PaddingKind ResolvePaddingKind(String hashName)
             {
-                if (KihRFxE6OJ2AciMbPG4(hashName, CryptoConfig.MapNameToOID(Resources2.StringTable.GetString(7250)), true) == 0)
+                if (CompareText(hashName, CryptoConfig.MapNameToOID(Resources2.StringTable.GetString(7250)), true) == 0)
                 {
                     return PaddingKind.Md5;
                 }
-                if (KihRFxE6OJ2AciMbPG4(hashName, CryptoConfig.MapNameToOID(Resources2.StringTable.GetString(7260)), true) == 0)
+                if (CompareText(hashName, CryptoConfig.MapNameToOID(Resources2.StringTable.GetString(7260)), true) == 0)
                 {
                     return PaddingKind.Sha1;
                 }
@@ -138,25 +138,25 @@ namespace App.Licensing
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static Object MqZHljEiiTMADh7hUmC(Object algorithm, Object data)
+            internal static Object ComputeHash(Object algorithm, Object data)
             {
                 return ((HashAlgorithm)algorithm).ComputeHash((Byte[])data);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static Object qn9ncvEqRnlCXpFZXY3(Object bytes)
+            internal static Object BytesToText(Object bytes)
             {
                 return Convert.ToBase64String((Byte[])bytes);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static Int32 KihRFxE6OJ2AciMbPG4(Object first, Object second, Boolean ignoreCase)
+            internal static Int32 CompareText(Object first, Object second, Boolean ignoreCase)
             {
                 return String.Compare((String)first, (String)second, ignoreCase);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static Object N0wVF7ESiBwOFdQt1IF(Object text)
+            internal static Object TextToBytes(Object text)
             {
                 return Convert.FromBase64String((String)text);
             }

@@ -108,11 +108,11 @@ namespace App.Licensing
             memoryStream = new MemoryStream();
             WriteStreamBlock(memoryStream, buffer, 0, buffer.Length);
             byte[] result;
-            result = EncryptToBytes(memoryStream, true);
+            result = DecryptToBytes(memoryStream, true);
             return (string)GetEncodingString(GetUnicodeEncoding(), result, 0, result.Length);
         }
 
-        public byte[] DecryptFileWithKey(string path, byte[] key)
+        public byte[] EncryptFileWithKey(string path, byte[] key)
         {
             FileStream fileStream;
             byte[] buffer = null;
@@ -121,7 +121,7 @@ namespace App.Licensing
             buffer = new byte[GetStreamLength(fileStream)];
             ReadStreamBlock(fileStream, buffer, 0, buffer.Length);
             CloseStream(fileStream);
-            return DecryptBytes(buffer, key);
+            return EncryptBytesWithKey(buffer, key);
         }
 
         public byte[] EncryptStream(MemoryStream source, bool useAlternateKey)
@@ -315,7 +315,7 @@ namespace App.Licensing
             memoryStream = new MemoryStream();
             WriteStreamBlock(memoryStream, buffer, 0, buffer.Length);
             CloseStream(fileStream);
-            return EncryptToBytes(memoryStream, useAlternateKey);
+            return DecryptToBytes(memoryStream, useAlternateKey);
         }
     }
 }

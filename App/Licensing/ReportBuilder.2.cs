@@ -29,12 +29,12 @@ namespace App.Licensing
             public int MaxUsers { get; set; }
             public int BottomMargin { get; set; }
             public string CheckData { get; set; }
-            public IRecordSource Destination { get; set; }
+            public ReportDocument Destination { get; set; }
             public Hashtable Lookup { get; set; } = new Hashtable();
 
             internal static object GetRoot(object e)
             {
-                return ((IRecordSource)e).Sections;
+                return ((ReportDocument)e).Sections;
             }
         }
     }

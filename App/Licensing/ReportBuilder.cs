@@ -12,7 +12,7 @@ namespace App.Licensing
             /// its own, and a missing or unparsable value falls back to a default. So one bad entry
             /// never stops the rest from loading.
             /// </summary>
-            public void LoadLicense(IRecordSource e)
+            public void LoadLicense(ReportDocument e)
             {
                 ReportSection o = (ReportSection)ParseText(GetRoot(e), Literals.LiteralTable.GetString(29202));
                 try { if (o[Literals.LiteralTable.GetString(29238)] != null && ((string)o[Literals.LiteralTable.GetString(29280)]).Length > 0) IsActive = Convert.ToBoolean(o[Literals.LiteralTable.GetString(29322)]); } catch { IsActive = false; }
@@ -74,7 +74,7 @@ namespace App.Licensing
                         aw.Write(at, 0, at.Length);
                         // The stream is rewound so that the reader starts at the first byte.
                         aw.Position = 0L;
-                        Destination = new IRecordSource(aw);
+                        Destination = new ReportDocument(aw);
                     }
                 }
                 catch { }

@@ -50,14 +50,14 @@ namespace Tests.Licensing
             // Bytes and streams with the built-in key texts: the same output as RijndaelManaged.
             byte[] encrypted = (byte[])Call(cipher, "EncryptBytes", Data, false);
             Assert.Equal(Reference(Data, Key, Iv, true), encrypted);
-            Assert.Equal(Data, (byte[])Call(cipher, "EncryptToBytes", Stream(encrypted), false));
+            Assert.Equal(Data, (byte[])Call(cipher, "DecryptToBytes", Stream(encrypted), false));
             byte[] alternate = (byte[])Call(cipher, "EncryptStream", Stream(Data), true);
             Assert.Equal(Reference(Data, AltKey, AltIv, true), alternate);
-            Assert.Equal(Data, ((MemoryStream)Call(cipher, "EncryptToStream", Stream(alternate), true)).ToArray());
+            Assert.Equal(Data, ((MemoryStream)Call(cipher, "DecryptToStream", Stream(alternate), true)).ToArray());
 
             // A given key (with a built-in IV), and a given key and IV.
-            Assert.Equal(Data, (byte[])Call(cipher, "EncryptWithKeyBytes", Stream((byte[])Call(cipher, "EncryptStreamWithKey", Stream(Data), key, true)), key, true));
-            Assert.Equal(Data, (byte[])Call(cipher, "EncryptStreamWithKey", Stream((byte[])Call(cipher, "DecryptBytes", Data, key)), key));
+            Assert.Equal(Data, (byte[])Call(cipher, "DecryptWithKeyBytes", Stream((byte[])Call(cipher, "EncryptStreamWithKey", Stream(Data), key, true)), key, true));
+            Assert.Equal(Data, (byte[])Call(cipher, "DecryptStreamWithKey", Stream((byte[])Call(cipher, "EncryptBytesWithKey", Data, key)), key));
             Assert.Equal(Reference(Data, AltKey, Iv, true), (byte[])Call(cipher, "EncryptBytesWithKeyAndIv", Data, Encoding.ASCII.GetBytes(Iv), key));
 
             // Text through a file (UTF-16), and a file's bytes.
@@ -83,12 +83,12 @@ namespace Tests.Licensing
         {
             object cipher = NewCipher(typeof(AesCipher));
             // A length that is not a whole number of 16-byte blocks.
-            Assert.Equal(new byte[1], (byte[])Call(cipher, "EncryptToBytes", Stream(new byte[17]), false));
-            Assert.Null(Call(cipher, "EncryptToStream", Stream(new byte[17]), false));
+            Assert.Equal(new byte[1], (byte[])Call(cipher, "DecryptToBytes", Stream(new byte[17]), false));
+            Assert.Null(Call(cipher, "DecryptToStream", Stream(new byte[17]), false));
             // Decrypting with the other key leaves bad PKCS#7 padding.
             byte[] encrypted = (byte[])Call(cipher, "EncryptBytes", Data, false);
-            Assert.Equal(new byte[1], (byte[])Call(cipher, "EncryptToBytes", Stream(encrypted), true));
-            Assert.Equal(new byte[1], (byte[])Call(cipher, "EncryptWithKeyBytes", Stream(encrypted), Encoding.ASCII.GetBytes(AltKey), false));
+            Assert.Equal(new byte[1], (byte[])Call(cipher, "DecryptToBytes", Stream(encrypted), true));
+            Assert.Equal(new byte[1], (byte[])Call(cipher, "DecryptWithKeyBytes", Stream(encrypted), Encoding.ASCII.GetBytes(AltKey), false));
             // The 001 entry points hand on to AesCipher: a partial block decrypts to one zero char.
             Assert.Equal("\0", Activation.DecryptFromBase64(Convert.ToBase64String(new byte[17]), Encoding.ASCII.GetBytes(AltKey)));
         }

@@ -24,9 +24,9 @@ namespace Tests.Licensing
             "[second] ; sec comment\n" +
             "x = hello world\n";
 
-        static AesCipher.IRecordSource Parse(string text)
+        static AesCipher.ReportDocument Parse(string text)
         {
-            return new AesCipher.IRecordSource(new MemoryStream(Encoding.UTF8.GetBytes(text)));
+            return new AesCipher.ReportDocument(new MemoryStream(Encoding.UTF8.GetBytes(text)));
         }
 
         static string Items(AesCipher.ReportSection s)
@@ -111,7 +111,7 @@ namespace Tests.Licensing
         public void LogWriterNeedsASectionQuotesValuesAndRefusesAfterClose()
         {
             var sw = new StringWriter();
-            var w = new AesCipher.ILogWriter(sw);
+            var w = new AesCipher.ReportWriter(sw);
             Assert.Throws<InvalidOperationException>(() => w.WriteEntry("k", "v"));
             w.WriteSection("s");
             w.AutoFlush = true;
@@ -124,15 +124,15 @@ namespace Tests.Licensing
         [Fact]
         public void ActivationDataAndSinkKeepOrderAndLookUpByNameAndPosition()
         {
-            var source = new Activation.ActivationSource();
-            var sink = source.eskuhvkO8();
-            var one = new Activation.ActivationData("one");
-            one.eskuhvkO8("a", "1", null);
-            one.eskuhvkO8("b", "2", "n");
-            one.eskuhvkO8("a", "9", "m");
-            sink.Add2(one);
-            sink.Add2(new Activation.ActivationData("two"));
-            Assert.Throws<ArgumentException>(() => sink.Add2(new Activation.ActivationData("one")));
+            var source = new Activation.ReportDocument();
+            var sink = source.GetSections();
+            var one = new Activation.ReportSection("one");
+            one.SetValue("a", "1", null);
+            one.SetValue("b", "2", "n");
+            one.SetValue("a", "9", "m");
+            sink.AddSection(one);
+            sink.AddSection(new Activation.ReportSection("two"));
+            Assert.Throws<ArgumentException>(() => sink.AddSection(new Activation.ReportSection("one")));
             Assert.Same(one, sink["one"]);
             Assert.Equal("two", sink[1].GetName());
             Assert.Equal("a", one.GetItem(0).Name);
@@ -146,11 +146,11 @@ namespace Tests.Licensing
         [Fact]
         public void ActivationSourceBytesHoldSectionsAndEntriesInOrder()
         {
-            var source = new Activation.ActivationSource();
-            var data = new Activation.ActivationData("sec");
-            data.eskuhvkO8("key", "val", null);
-            source.eskuhvkO8().Add2(data);
-            var text = Encoding.UTF8.GetString((byte[])Activation.ActivationChecker.e4Mnu44FO(source));
+            var source = new Activation.ReportDocument();
+            var data = new Activation.ReportSection("sec");
+            data.SetValue("key", "val", null);
+            source.GetSections().AddSection(data);
+            var text = Encoding.UTF8.GetString((byte[])Activation.ReportSerializer.ToBytes(source));
             Assert.True(text.IndexOf("sec") < text.IndexOf("key") && text.IndexOf("key") < text.IndexOf("val"));
         }
 
@@ -158,7 +158,7 @@ namespace Tests.Licensing
         public void DelimitedWriterNeedsASectionQuotesValuesAndWritesComments()
         {
             var sw = new StringWriter();
-            var w = new Activation.DelimitedWriter(sw);
+            var w = new Activation.ReportWriter(sw);
             Assert.Throws<InvalidOperationException>(() => w.WriteEntry("k", "v"));
             w.WriteSection("s");
             w.EscapeValues = true;

@@ -103,7 +103,7 @@ namespace Tests.Licensing
                 return new Rsa { Alg = p, Public = p.ApplyPublicKey, Private = p.ApplyPrivateKey, Sign = p.SignData, Verify = p.VerifyData };
             }
             var k = new Aes.KeyProtector();
-            return new Rsa { Alg = k, Public = k.e9hbgLJxU, Private = k.eh1msj65w, Sign = k.EncodeSignature, Verify = k.VerifySignature };
+            return new Rsa { Alg = k, Public = k.ApplyPublicKey, Private = k.ApplyPrivateKey, Sign = k.EncodeSignature, Verify = k.VerifySignature };
         }
 
         static Rsa Loaded(string which)
