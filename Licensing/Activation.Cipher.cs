@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 
 namespace Licensing
 {
-    // The one-line helpers of Activation.3.cs and Activation.4.cs. The four Rijndael wrappers hand
+    // The one-line helpers of Activation.QueriesAndEncoding.cs and Activation.Wrappers.cs. The four Rijndael wrappers hand
     // on to the 002 copy's AesCipher, which holds the cipher code and its key texts.
     internal sealed partial class Activation
     {

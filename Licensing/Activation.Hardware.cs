@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 namespace Licensing
 {
     // Machine identity: the cached hardware values, the four flag builders, and the text helpers
-    // of the WMI readers in Activation.2.cs.
+    // of the WMI readers in Activation.Identifiers.cs.
     internal sealed partial class Activation
     {
         // One text and flag pair per cached reader; the static constructor sets them to "" and false.

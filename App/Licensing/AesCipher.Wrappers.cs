@@ -3,8 +3,8 @@ using System.Runtime.CompilerServices;
 
 namespace App.Licensing
 {
-    // AesCipher-level one-line wrappers called by AesCipher.cs, AesCipher.2.cs and AesCipher.3.cs,
-    // following their counterparts in Activation.4.cs of the 001 copy.
+    // AesCipher-level one-line wrappers called by AesCipher.cs, AesCipher.Transforms.cs and AesCipher.Summaries.cs,
+    // following their counterparts in Activation.Wrappers.cs of the 001 copy.
     internal sealed partial class AesCipher
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
