@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 namespace Licensing
 {
     // The one-line helpers of Activation.QueriesAndEncoding.cs and Activation.Wrappers.cs. The four Rijndael wrappers hand
-    // on to the 002 copy's AesCipher, which holds the cipher code and its key texts.
+    // on to the AesCipher copy's AesCipher, which holds the cipher code and its key texts.
     internal sealed partial class Activation
     {
         [MethodImpl(MethodImplOptions.NoInlining)] internal static object EncryptStream(object activation, object stream, bool useAlternate) { return new App.Licensing.AesCipher().EncryptStream((MemoryStream)stream, useAlternate); }

@@ -53,7 +53,7 @@ namespace Licensing
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string ReadFirstNonEmptyProperty() { return ReadOnce(ref lazyValue10, ref e7JbVmLshe, QueryFirstNonEmptyProperty); }
 
-        // The storage query is written once, on the 002 copy; GetFourthIdentifier catches its throws.
+        // The storage query is written once, on the AesCipher copy; GetFourthIdentifier catches its throws.
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static string ComputeFourthIdentifier() { return App.Licensing.AesCipher.DiskDeviceNative.ReadDeviceSerial(); }
 
@@ -99,7 +99,7 @@ namespace Licensing
             return "";
         }
 
-        // The four flag builders hand on to their twins on the 002 copy.
+        // The four flag builders hand on to their twins on the AesCipher copy.
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string BuildExponentFlags(bool a, bool b, bool c, bool d) { return App.Licensing.AesCipher.BuildSummary(a, b, c, d); }
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -109,7 +109,7 @@ namespace Licensing
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string BuildPrimeQFlags(bool a, bool b, bool c, bool d) { return App.Licensing.AesCipher.ComputeMd5Digest(a, b, c, d); }
 
-        // True when the texts differ: the callers skip an entry when it is false, where the 002
+        // True when the texts differ: the callers skip an entry when it is false, where the AesCipher
         // twin (GetMacAddress) skips on ==.
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool MatchesText(object text, object pattern) { return (string)text != (string)pattern; }

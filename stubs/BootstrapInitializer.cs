@@ -1,4 +1,4 @@
-// Stand-in for the obfuscator's start-up hooks on the 002 licensing copy: plain no-ops.
+// Stand-in for the obfuscator's start-up hooks on the AesCipher licensing copy: plain no-ops.
 namespace RuntimeBootstrap
 {
     internal static class BootstrapInitializer

@@ -1,4 +1,4 @@
-// Stand-in for the obfuscator's start-up hooks on the 001 licensing copy: plain no-ops.
+// Stand-in for the obfuscator's start-up hooks on the Activation licensing copy: plain no-ops.
 namespace ApplicationHelpers
 {
     internal static class HostServices

@@ -1,4 +1,4 @@
-// Stand-in for the obfuscator's hidden literal table of the 002 licensing copy. The table's data
+// Stand-in for the obfuscator's hidden literal table of the AesCipher licensing copy. The table's data
 // is not in the tree: every text id answers "" and every flag answers false. Nothing is decoded.
 namespace Literals
 {

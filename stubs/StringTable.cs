@@ -1,4 +1,4 @@
-// Stand-in for the obfuscator's hidden string table of the 001 licensing copy. The table's data
+// Stand-in for the obfuscator's hidden string table of the Activation licensing copy. The table's data
 // is not in the tree: every text id answers "" and every flag answers false. Nothing is decoded.
 namespace Resources2
 {

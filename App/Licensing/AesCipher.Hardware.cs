@@ -6,11 +6,11 @@ using System.Runtime.InteropServices;
 namespace App.Licensing
 {
     // The hardware values of ComputeMd5Hex, BuildSummary, BuildAlternateSummary and
-    // ComputeMd5Digest, numbered as their twins GetStaticValueTwo to Ten on the 001 copy, and the
+    // ComputeMd5Digest, numbered as their twins GetStaticValueTwo to Ten on the Activation copy, and the
     // storage query behind GetHardwareFingerprint.
     internal sealed partial class AesCipher
     {
-        // CPU name: both copies lacked its reader; it is written once, on the 001 copy.
+        // CPU name: both copies lacked its reader; it is written once, on the Activation copy.
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object GetSecondaryValue() { return global::Licensing.Activation.ReadCpuName(); }
 
@@ -25,7 +25,7 @@ namespace App.Licensing
             return CachedText5;
         }
 
-        // QueryFirstNonEmptyProperty: written once, on the 001 copy.
+        // QueryFirstNonEmptyProperty: written once, on the Activation copy.
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object GetSeptenaryValue() { return global::Licensing.Activation.ReadFirstNonEmptyProperty(); }
 

@@ -7,7 +7,7 @@ namespace App.Licensing
 	internal sealed partial class AesCipher
 	{
 		/// <summary>
-		/// The helpers below follow the 001 copy's ReportWriter.
+		/// The helpers below follow the Activation copy's ReportWriter.
 		/// </summary>
 		internal partial class ReportWriter
 		{

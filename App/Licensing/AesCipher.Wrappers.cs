@@ -4,7 +4,7 @@ using System.Runtime.CompilerServices;
 namespace App.Licensing
 {
     // AesCipher-level one-line wrappers called by AesCipher.cs, AesCipher.Transforms.cs and AesCipher.Summaries.cs,
-    // following their counterparts in Activation.Wrappers.cs of the 001 copy.
+    // following their counterparts in Activation.Wrappers.cs of the Activation copy.
     internal sealed partial class AesCipher
     {
         [MethodImpl(MethodImplOptions.NoInlining)]

@@ -89,7 +89,7 @@ namespace Tests.Licensing
             byte[] encrypted = (byte[])Call(cipher, "EncryptBytes", Data, false);
             Assert.Equal(new byte[1], (byte[])Call(cipher, "DecryptToBytes", Stream(encrypted), true));
             Assert.Equal(new byte[1], (byte[])Call(cipher, "DecryptWithKeyBytes", Stream(encrypted), Encoding.ASCII.GetBytes(AltKey), false));
-            // The 001 entry points hand on to AesCipher: a partial block decrypts to one zero char.
+            // The Activation entry points hand on to AesCipher: a partial block decrypts to one zero char.
             Assert.Equal("\0", Activation.DecryptFromBase64(Convert.ToBase64String(new byte[17]), Encoding.ASCII.GetBytes(AltKey)));
         }
 

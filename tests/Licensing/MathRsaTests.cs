@@ -97,7 +97,7 @@ namespace Tests.Licensing
 
         static Rsa Copy(string which)
         {
-            if (which == "001")
+            if (which == "Activation")
             {
                 var p = new Act.LegacyRsaProvider(1024);
                 return new Rsa { Alg = p, Public = p.ApplyPublicKey, Private = p.ApplyPrivateKey, Sign = p.SignData, Verify = p.VerifyData };
@@ -113,7 +113,7 @@ namespace Tests.Licensing
             return rsa;
         }
 
-        // The padding and the key check are on the 001 copy only.
+        // The padding and the key check are on the Activation copy only.
         static Act.LegacyRsaProvider Legacy(RSAParameters key)
         {
             var p = new Act.LegacyRsaProvider(1024);
@@ -121,7 +121,7 @@ namespace Tests.Licensing
             return p;
         }
 
-        public static IEnumerable<object[]> Copies => new[] { new object[] { "001" }, new object[] { "002" } };
+        public static IEnumerable<object[]> Copies => new[] { new object[] { "Activation" }, new object[] { "AesCipher" } };
 
         [Theory, MemberData(nameof(Copies))]
         public void ImportsKeysFromXml(string which)
@@ -210,8 +210,8 @@ namespace Tests.Licensing
         [Fact]
         public void DigestPaddingChecksLengthsAndLayout()
         {
-            var p = (Act.LegacyRsaProvider)Loaded("001").Alg;
-            var k = (Aes.KeyProtector)Loaded("002").Alg;
+            var p = (Act.LegacyRsaProvider)Loaded("Activation").Alg;
+            var k = (Aes.KeyProtector)Loaded("AesCipher").Alg;
             Assert.Throws<ArgumentException>(() => p.EncodeKey(new byte[16], Act.HashId.Sha1));
             Assert.Throws<ArgumentException>(() => k.DecodeOaep(new byte[20], Aes.PaddingKind.Md5));
             Assert.Throws<ArgumentException>(() => k.DecodeOaep(new byte[118], Aes.PaddingKind.None));
