@@ -13,7 +13,7 @@ namespace NoteScraper_Settings
         const int ZERO_KEY_VAL = 48;
         const int NINE_KEY_VAL = 57;
 
-        int keyEntered;//variable to handle if the key entered is valid
+        int keyEntered;//character code of the last key pressed in the minutes box
 
         /// <summary>
         /// Constructor
@@ -69,7 +69,7 @@ namespace NoteScraper_Settings
                 txtGroup4.Text = settings.SettingValue;
             settings = postItAccess.GetSettingsByName(Constants.RELOAD_INTERVAL);
             if (settings != null)
-                txtRecallMins.Text = Convert.ToString(settings.SettingValue);
+                txtRecallMins.Text = settings.SettingValue;
             //Selects on the first text box group by default.
             txtGroup1.Select();
             txtGroup1.Focus();
@@ -92,7 +92,7 @@ namespace NoteScraper_Settings
         /// <param name="e"></param>
         private void btnOk_Click(object sender, EventArgs e)
         {
-            bool valid;
+            bool updated;
             int reloadMinutes;
             Post_IT_Access postItAccess = Post_IT_Access.Instance;
 
@@ -117,28 +117,28 @@ namespace NoteScraper_Settings
             // than cleared. A label that is not blank is saved untrimmed.
             if (!(string.IsNullOrEmpty(txtGroup1.Text.Trim())))
             {
-                valid= postItAccess.UpdateSettingsValueByName(Groups.group_1.ToString(),txtGroup1.Text);
+                updated= postItAccess.UpdateSettingsValueByName(Groups.group_1.ToString(),txtGroup1.Text);
             }
 
             if (!string.IsNullOrEmpty(txtGroup2.Text.Trim()))
             {              
-                valid =postItAccess.UpdateSettingsValueByName(Groups.group_2.ToString(), txtGroup2.Text);
+                updated =postItAccess.UpdateSettingsValueByName(Groups.group_2.ToString(), txtGroup2.Text);
             }           
 
             if (!string.IsNullOrEmpty(txtGroup3.Text.Trim()))
             {
-                valid=postItAccess.UpdateSettingsValueByName(Groups.group_3.ToString(), txtGroup3.Text);
+                updated=postItAccess.UpdateSettingsValueByName(Groups.group_3.ToString(), txtGroup3.Text);
             }
 
             if (!string.IsNullOrEmpty(txtGroup4.Text.Trim()))
             {               
-                valid =postItAccess.UpdateSettingsValueByName(Groups.group_4.ToString(), txtGroup4.Text);
+                updated =postItAccess.UpdateSettingsValueByName(Groups.group_4.ToString(), txtGroup4.Text);
             }
 
             // Only the reload interval's result decides whether the success message appears, so a
             // failed group update before it goes unreported.
-            valid = postItAccess.UpdateSettingsValueByName(Constants.RELOAD_INTERVAL, txtRecallMins.Text);
-            if (valid)
+            updated = postItAccess.UpdateSettingsValueByName(Constants.RELOAD_INTERVAL, txtRecallMins.Text);
+            if (updated)
             {
                 MessageBox.Show("Settings saved successfully", "Note_Scraper", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 // Reloads the boxes from storage so they show what was actually saved, including

@@ -20,7 +20,7 @@ namespace ZalvaTor
         /// </summary>
         private static readonly UIntPtr HKEY_CURRENT_USER = new UIntPtr(0x80000001u);
 
-        private static string lpSubKey;
+        private static string subKeyPrefix;
 
         /// <summary>
         /// Lazy creation without a lock; two threads reading first at the same time may each create
@@ -82,10 +82,10 @@ namespace ZalvaTor
         private static extern int RegCloseKey(UIntPtr hKey);
 
         /// <summary>
-        /// Opens the key formed from lpSubKey plus the folder name under the current user and reads
+        /// Opens the key formed from subKeyPrefix plus the folder name under the current user and reads
         /// the named value.
         /// </summary>
-        public string ReadRegistryValue(string sfolderName, string sSubKey)
+        public string ReadRegistryValue(string folderName, string valueName)
         {
             UIntPtr hKey;
 
@@ -96,9 +96,9 @@ namespace ZalvaTor
             int lpcbData = lpData.Capacity ;
 
             //Calling the Method to get Value of the desired Registry Key
-            int result = RegOpenKeyEx(HKEY_CURRENT_USER, lpSubKey + sfolderName, 0, RegSAM.QueryValue, out hKey);
-            int valu = RegQueryValueEx(hKey, sSubKey, 0, ref pType, lpData, ref lpcbData);
-            if (result == 0)
+            int openResult = RegOpenKeyEx(HKEY_CURRENT_USER, subKeyPrefix + folderName, 0, RegSAM.QueryValue, out hKey);
+            int queryResult = RegQueryValueEx(hKey, valueName, 0, ref pType, lpData, ref lpcbData);
+            if (openResult == 0)
                 RegCloseKey(hKey);
             // Whatever the open or query results, the method returns the builder's text, which is
             // empty when nothing was written into it.

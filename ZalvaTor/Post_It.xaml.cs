@@ -134,12 +134,12 @@ namespace ZalvaTor
 
         private void MenuItem_Unchecked(object sender, RoutedEventArgs e)
         {
-            MenuItem ItemChecked = e.Source as MenuItem;
+            MenuItem groupItem = e.Source as MenuItem;
 
             // IsPressed limits this to user clicks. Setting IsChecked in code, as
             // mnuGroups_GotFocus and ResetIsCheckedProperty do, raises Checked and Unchecked too,
             // and those must not rewrite the note's group.
-            if (ItemChecked != null && ItemChecked.IsPressed)
+            if (groupItem != null && groupItem.IsPressed)
             {
                 bePostObj = mnuGroups.Tag as BEPost;
                 if (bePostObj != null)
@@ -155,16 +155,16 @@ namespace ZalvaTor
 
         private void MenuItem_Checked(object sender, RoutedEventArgs e)
         {            
-            MenuItem ItemChecked = e.Source as MenuItem;
+            MenuItem groupItem = e.Source as MenuItem;
 
-            if (ItemChecked != null && ItemChecked.IsPressed)
+            if (groupItem != null && groupItem.IsPressed)
             {
                 bePostObj = mnuGroups.Tag as BEPost;
                 if (bePostObj != null)
                 {
                     // Tag is the BESettings set in BindMenuItems, so the group name is that
                     // setting's name.
-                    bePostObj.Post_Group = (ItemChecked.Tag as BESettings).SettingName;
+                    bePostObj.Post_Group = (groupItem.Tag as BESettings).SettingName;
                     if (bePostObj.Post_Id > 0)
                         Post_IT_Access.Instance.UpdatePostGroupById(bePostObj.Post_Id, bePostObj.Post_Group);
 
@@ -173,7 +173,7 @@ namespace ZalvaTor
 
                 // Only one group can be checked at a time, so every other group item is unchecked.
                 // Because those items are not pressed, their Unchecked handlers do nothing.
-                ResetIsCheckedProperty(ItemChecked);
+                ResetIsCheckedProperty(groupItem);
             }
         }
 
@@ -212,9 +212,9 @@ namespace ZalvaTor
         private void mnuAutoDisp_Click(object sender, RoutedEventArgs e)
         {
             // Saved as "1" or "0", the same format Post_It_Loaded reads.
-            int i = mnuAutoDisp.IsChecked ? 1 : 0;
+            int autoDisplay = mnuAutoDisp.IsChecked ? 1 : 0;
 
-            Post_IT_Access.Instance.UpdateSettingsValueByName("AutoDisplay", i.ToString());
+            Post_IT_Access.Instance.UpdateSettingsValueByName("AutoDisplay", autoDisplay.ToString());
         }
 
         private void UserControl_KeyUp(object sender, KeyEventArgs e)
@@ -381,25 +381,25 @@ namespace ZalvaTor
 
             if (settingNames.Length > 0)
             {
-                MenuItem itmRecent = null;
-                BESettings beObj = null;
+                MenuItem groupItem = null;
+                BESettings setting = null;
 
                 // Clearing first keeps group items from duplicating if Loaded fires again.
                 mnuGroups.Items.Clear();
 
                 foreach (var name in settingNames)
                 {
-                    beObj = (BESettings)Post_IT_Access.Instance.GetSettingsByName(name);
-                    if (beObj != null)
+                    setting = Post_IT_Access.Instance.GetSettingsByName(name);
+                    if (setting != null)
                     {
-                        itmRecent = new MenuItem();
-                        itmRecent.IsCheckable = true;
-                        itmRecent.Tag = beObj;
-                        itmRecent.DataContext = beObj;
-                        itmRecent.Checked += MenuItem_Checked;
-                        itmRecent.Unchecked += MenuItem_Unchecked;
+                        groupItem = new MenuItem();
+                        groupItem.IsCheckable = true;
+                        groupItem.Tag = setting;
+                        groupItem.DataContext = setting;
+                        groupItem.Checked += MenuItem_Checked;
+                        groupItem.Unchecked += MenuItem_Unchecked;
 
-                        mnuGroups.Items.Add(itmRecent);
+                        mnuGroups.Items.Add(groupItem);
                     }
                 }
             }
@@ -416,19 +416,19 @@ namespace ZalvaTor
 
         private void SetScrollViewerOfListBox()
         {
-            IEnumerable<System.Windows.Controls.ScrollViewer> ScrollViewerList;
+            IEnumerable<System.Windows.Controls.ScrollViewer> scrollViewers;
 
-            ScrollViewerList = FindVisualChildren<System.Windows.Controls.ScrollViewer>(this.lbPostLists);
+            scrollViewers = FindVisualChildren<System.Windows.Controls.ScrollViewer>(this.lbPostLists);
 
-            if (ScrollViewerList != null)
-                _ListBoxScroller = ScrollViewerList.FirstOrDefault();
+            if (scrollViewers != null)
+                _ListBoxScroller = scrollViewers.FirstOrDefault();
         }
 
-        private IEnumerable<T> FindVisualChildren<T>(DependencyObject obj) where T : DependencyObject
+        private IEnumerable<T> FindVisualChildren<T>(DependencyObject parent) where T : DependencyObject
         {
-            for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(obj); i++)
+            for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(parent); i++)
             {
-                DependencyObject child = System.Windows.Media.VisualTreeHelper.GetChild(obj, i);
+                DependencyObject child = System.Windows.Media.VisualTreeHelper.GetChild(parent, i);
                 if (child is T)
                 {
                     // Search stops going down a branch at the first match, so a ScrollViewer
@@ -445,11 +445,11 @@ namespace ZalvaTor
             }
         }
 
-        private void UpdatePosts(object bEPost)
+        private void UpdatePosts(object post)
         {
-            if (bEPost != null)
+            if (post != null)
             {
-                bePostObj = bEPost as BEPost;
+                bePostObj = post as BEPost;
 
                 // Post_Id above 0 means the note is already stored. 0 means it is new.
                 if (bePostObj.Post_Id > 0)
