@@ -37,25 +37,25 @@ namespace Licensing
 			/// <summary>
 			/// Writes each section and its items in order and flushes; the writer stays open.
 			/// </summary>
-			public void SaveTo(TextWriter e)
+			public void SaveTo(TextWriter writer)
 			{
-				ReportWriter o = new ReportWriter(e);
-				for (int t = 0; t < this.sections.Count; t++)
+				ReportWriter output = new ReportWriter(writer);
+				for (int sectionIndex = 0; sectionIndex < this.sections.Count; sectionIndex++)
 				{
-					ReportSection data = this.sections[t];
-					o.WriteSection(data.GetName());
-					for (int i = 0; i < data.ItemCount; i++)
+					ReportSection section = this.sections[sectionIndex];
+					output.WriteSection(section.GetName());
+					for (int i = 0; i < section.ItemCount; i++)
 					{
-						ConfigEntry item = data.GetItem(i);
+						ConfigEntry item = section.GetItem(i);
 						if (item.Kind == ParseState.Warning)
-							o.WriteValue(item.Comment);
+							output.WriteComment(item.Comment);
 						else if (item.Comment == null)
-							o.WriteEntry(item.Name, item.Value);
+							output.WriteEntry(item.Name, item.Value);
 						else
-							o.WriteEntry(item.Name, item.Value, item.Comment);
+							output.WriteEntry(item.Name, item.Value, item.Comment);
 					}
 				}
-				o.Flush();
+				output.Flush();
 			}
 		}
 
@@ -63,11 +63,11 @@ namespace Licensing
 		{
 			private object entries = new ListBackedDictionary();
 			private object name;
-			private int counter;
+			private int nextCommentNumber;
 
-			public ReportSection(string e)
+			public ReportSection(string name)
 			{
-				this.name = e;
+				this.name = name;
 			}
 
 			public string GetName()
@@ -80,29 +80,29 @@ namespace Licensing
 				get { return ((ListBackedDictionary)this.entries).Count; }
 			}
 
-			public ConfigEntry GetItem(int e)
+			public ConfigEntry GetItem(int index)
 			{
-				return (ConfigEntry)((ListBackedDictionary)this.entries).ValueAt(e);
+				return (ConfigEntry)((ListBackedDictionary)this.entries).ValueAt(index);
 			}
 
-			public bool ContainsEntry(string e)
+			public bool ContainsEntry(string key)
 			{
-				return ((ListBackedDictionary)this.entries).Contains(e);
+				return ((ListBackedDictionary)this.entries).Contains(key);
 			}
 
 			/// <summary>
 			/// Adds the key, or gives the existing one the new value and comment in its place.
 			/// </summary>
-			public void SetValue(string e, string o, string t)
+			public void SetValue(string key, string value, string comment)
 			{
-				if (!this.ContainsEntry(e))
+				if (!this.ContainsEntry(key))
 				{
-					((ListBackedDictionary)this.entries).Add(e, new ConfigEntry(e, o, ParseState.Error, t));
+					((ListBackedDictionary)this.entries).Add(key, new ConfigEntry(key, value, ParseState.Error, comment));
 					return;
 				}
-				ConfigEntry item = (ConfigEntry)((ListBackedDictionary)this.entries)[e];
-				item.SetTarget(o);
-				item.SetDetail(t);
+				ConfigEntry item = (ConfigEntry)((ListBackedDictionary)this.entries)[key];
+				item.SetValue(value);
+				item.SetComment(comment);
 			}
 		}
 
@@ -111,12 +111,12 @@ namespace Licensing
 		/// </summary>
 		internal sealed class ConfigEntry
 		{
-			public ConfigEntry(string e, string o, ParseState t, string a)
+			public ConfigEntry(string name, string value, ParseState kind, string comment)
 			{
-				this.Name = e;
-				this.Value = o;
-				this.Kind = t;
-				this.Comment = a;
+				this.Name = name;
+				this.Value = value;
+				this.Kind = kind;
+				this.Comment = comment;
 			}
 
 			public string Name { get; private set; }
@@ -124,14 +124,14 @@ namespace Licensing
 			public ParseState Kind { get; private set; }
 			public string Comment { get; private set; }
 
-			public void SetTarget(string e)
+			public void SetValue(string value)
 			{
-				this.Value = e;
+				this.Value = value;
 			}
 
-			public void SetDetail(string e)
+			public void SetComment(string comment)
 			{
-				this.Comment = e;
+				this.Comment = comment;
 			}
 		}
 
@@ -140,11 +140,11 @@ namespace Licensing
 			/// <summary>
 			/// The document's text as written by SaveTo, as bytes (UTF-8).
 			/// </summary>
-			internal static object ToBytes(object e)
+			internal static object ToBytes(object document)
 			{
-				MemoryStream o = new MemoryStream();
-				((ReportDocument)e).SaveTo(new StreamWriter(o));
-				return o.ToArray();
+				MemoryStream stream = new MemoryStream();
+				((ReportDocument)document).SaveTo(new StreamWriter(stream));
+				return stream.ToArray();
 			}
 		}
 	}

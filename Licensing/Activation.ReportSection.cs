@@ -7,50 +7,53 @@ namespace Licensing
 	{
 		internal sealed partial class ReportSection
 		{
-			#region e: Methods.
+			#region Methods.
 			/// <summary>
-			/// Adds a new entry under the key, or retargets the existing one, so callers need not
-			/// check first.
+			/// Adds a new entry under the key, or gives the existing one the new value, so callers
+			/// need not check first. An existing entry also gets the section's name as its comment.
 			/// </summary>
-			public void SetEntry(string e, string o)
+			public void SetEntry(string key, string value)
 			{
-				Activation.ConfigEntry t = null;
-				if (!this.ContainsEntry(e))
+				Activation.ConfigEntry entry = null;
+				if (!this.ContainsEntry(key))
 				{
-					t = new Activation.ConfigEntry(e, o, Activation.ParseState.Error, null);
-					((Activation.ListBackedDictionary)this.entries).Add(e, t);
+					entry = new Activation.ConfigEntry(key, value, Activation.ParseState.Error, null);
+					((Activation.ListBackedDictionary)this.entries).Add(key, entry);
 				}
 				else
 				{
-					t = (Activation.ConfigEntry)((Activation.ListBackedDictionary)this.entries)[e];
-					t.SetTarget(o);
-					t.SetDetail((string)this.name);
+					entry = (Activation.ConfigEntry)((Activation.ListBackedDictionary)this.entries)[key];
+					entry.SetValue(value);
+					entry.SetComment((string)this.name);
 				}
 			}
 			/// <summary>
-			/// Generated keys are a fixed prefix plus the counter, so each call yields a new
-			/// numbered key.
+			/// Adds a comment item. Its key is a fixed prefix plus the running number, so each call
+			/// yields a new numbered key.
 			/// </summary>
-			public void GenerateKey(string e)
+			public void AddComment(string comment)
 			{
-				string o = Resources2.StringTable.GetString(8708) + this.counter;
-				Activation.ConfigEntry t = new Activation.ConfigEntry(o, (string)null, Activation.ParseState.Warning, e);
-				((Activation.ListBackedDictionary)this.entries).Add(o, t);
-				// The counter advances only after Add returns, so a failed add keeps its number.
-				this.counter++;
+				string key = Resources2.StringTable.GetString(8708) + this.nextCommentNumber;
+				Activation.ConfigEntry entry = new Activation.ConfigEntry(key, null, Activation.ParseState.Warning, comment);
+				((Activation.ListBackedDictionary)this.entries).Add(key, entry);
+				// The number advances only after Add returns, so a failed add keeps its number.
+				this.nextCommentNumber++;
 			}
-			public void GenerateDefaultKey()
+			/// <summary>
+			/// A comment item with no text, written as an empty line.
+			/// </summary>
+			public void AddBlankLine()
 			{
-				this.GenerateKey((string)null);
+				this.AddComment(null);
 			}
 			/// <summary>
 			/// Removing an absent key does nothing.
 			/// </summary>
-			public void RemoveEntry(string e)
+			public void RemoveEntry(string key)
 			{
-				if (this.ContainsEntry(e))
+				if (this.ContainsEntry(key))
 				{
-					((Activation.ListBackedDictionary)this.entries).Remove(e);
+					((Activation.ListBackedDictionary)this.entries).Remove(key);
 				}
 			}
 			#endregion

@@ -10,15 +10,15 @@ namespace Licensing
 	{
 		internal partial class ReportWriter : IDisposable
 		{
-			#region e: Variables.
+			#region Variables.
 			private int indentation = 0;
 			private bool escapeValues = false;
 			private Activation.WriteState state;
 			/// <summary>
-			/// Defaults are ';' between records and '=' between key and value; both can be changed
+			/// Defaults are ';' to start a comment and '=' between key and value; both can be changed
 			/// between writes.
 			/// </summary>
-			private char separator = ';';
+			private char commentChar = ';';
 			private char assignmentChar = '=';
 			private TextWriter writer = null;
 			private string terminator = Resources2.StringTable.GetString(8840);
@@ -27,7 +27,7 @@ namespace Licensing
 			private bool disposed = false;
 			#endregion
 
-			#region e: Properties.
+			#region Properties.
 			/// <summary>
 			/// The setter rebuilds the prefix as that many spaces, e.g. 4 gives four spaces. A
 			/// negative value throws before anything changes, so the old prefix stays.
@@ -46,7 +46,7 @@ namespace Licensing
 					}
 					this.indentation = value;
 					this.prefix.Remove(0, this.prefix.Length);
-					for (int o = 0; o < value; o++)
+					for (int i = 0; i < value; i++)
 					{
 						this.prefix.Append(' ');
 					}
@@ -70,15 +70,15 @@ namespace Licensing
 					return this.state;
 				}
 			}
-			public char Separator
+			public char CommentChar
 			{
 				get
 				{
-					return this.separator;
+					return this.commentChar;
 				}
 				set
 				{
-					this.separator = value;
+					this.commentChar = value;
 				}
 			}
 			public char AssignmentChar
@@ -96,30 +96,30 @@ namespace Licensing
 			{
 				get
 				{
-					return (Stream)this.stream;
+					return this.stream;
 				}
 			}
 			#endregion
 
-			#region e: Construstors.
+			#region Constructors.
 			/// <summary>
 			/// BaseStream is set only when the writer is a StreamWriter; for any other TextWriter
 			/// it stays null.
 			/// </summary>
-			public ReportWriter(TextWriter e)
+			public ReportWriter(TextWriter writer)
 			{
-				StreamWriter o;
-				this.writer = e;
-				o = e as StreamWriter;
-				if (o == null)
+				StreamWriter streamWriter;
+				this.writer = writer;
+				streamWriter = writer as StreamWriter;
+				if (streamWriter == null)
 				{
 					return;
 				}
-				this.stream = o.BaseStream;
+				this.stream = streamWriter.BaseStream;
 			}
 			#endregion
 
-			#region e: Methods.
+			#region Methods.
 			/// <summary>
 			/// Disposes the wrapped writer and marks the state Closed.
 			/// </summary>
@@ -136,31 +136,31 @@ namespace Licensing
 			{
 				return this.writer.ToString();
 			}
-			public void WriteSection(string e)
+			public void WriteSection(string name)
 			{
-				this.ThrowIfDisposed();
+				this.EnsureNotClosed();
 				// State is set to Section before the header line is written.
 				this.state = Activation.WriteState.Section;
-				this.WriteLine(Resources2.StringTable.GetString(8848) + e + Resources2.StringTable.GetString(8854));
+				this.WriteLine(Resources2.StringTable.GetString(8848) + name + Resources2.StringTable.GetString(8854));
 			}
-			public void WriteSection(string e, string o)
+			public void WriteSection(string name, string comment)
 			{
-				this.ThrowIfDisposed();
+				this.EnsureNotClosed();
 				this.state = Activation.WriteState.Section;
-				this.WriteLine(Resources2.StringTable.GetString(8860) + e + Resources2.StringTable.GetString(8866) + this.FormatRecord(o));
+				this.WriteLine(Resources2.StringTable.GetString(8860) + name + Resources2.StringTable.GetString(8866) + this.FormatComment(comment));
 			}
-			public void WriteEntry(string e, string o)
+			public void WriteEntry(string key, string value)
 			{
 				this.ValidateState();
 				// The key, the current assignment character and the value are joined with fixed
 				// strings; the value passes through FormatValue.
-				this.WriteLine(e + Resources2.StringTable.GetString(8872) + this.assignmentChar + Resources2.StringTable.GetString(8878) + this.FormatValue(o));
+				this.WriteLine(key + Resources2.StringTable.GetString(8872) + this.assignmentChar + Resources2.StringTable.GetString(8878) + this.FormatValue(value));
 			}
-			public void WriteEntry(string e, string o, string t)
+			public void WriteEntry(string key, string value, string comment)
 			{
 				this.ValidateState();
-				// The third argument follows the value, formatted by FormatRecord.
-				this.WriteLine(e + Resources2.StringTable.GetString(8884) + this.assignmentChar + Resources2.StringTable.GetString(8890) + this.FormatValue(o) + this.FormatRecord(t));
+				// The comment follows the value, formatted by FormatComment.
+				this.WriteLine(key + Resources2.StringTable.GetString(8884) + this.assignmentChar + Resources2.StringTable.GetString(8890) + this.FormatValue(value) + this.FormatComment(comment));
 			}
 			#endregion
 		}

@@ -12,9 +12,9 @@ namespace Licensing
       /// Leaves Initial for Writing before emitting the empty line, so a writer that was never
       /// given a value still ends up in the Writing state.
       /// </summary>
-      public void Finish()
+      public void WriteBlankLine()
       {
-        ThrowIfDisposed();
+        EnsureNotClosed();
         if (state == WriteState.Initial)
         {
           state = WriteState.Writing;
@@ -23,22 +23,22 @@ namespace Licensing
       }
 
       /// <summary>
-      /// A null value writes just the prefix and terminator; otherwise, with separator "," and
-      /// value "a", the line is prefix + ", a" + terminator.
+      /// A null comment writes just the prefix and terminator; otherwise, with comment character
+      /// "," and comment "a", the line is prefix + ", a" + terminator.
       /// </summary>
-      public void WriteValue(string value)
+      public void WriteComment(string comment)
       {
-        ThrowIfDisposed();
+        EnsureNotClosed();
         if (state == WriteState.Initial)
         {
           state = WriteState.Writing;
         }
-        if (value == null)
+        if (comment == null)
         {
           WriteLine("");
           return;
         }
-        WriteLine(separator + " " + value);
+        WriteLine(commentChar + " " + comment);
       }
 
       public void Dispose()
@@ -55,8 +55,8 @@ namespace Licensing
         {
           return;
         }
-        ((TextWriter)writer).Close();
-        ((Stream)stream).Close();
+        writer.Close();
+        stream.Close();
         disposed = true;
         if (disposing)
         {
@@ -79,11 +79,11 @@ namespace Licensing
       }
 
       /// <summary>
-      /// Only the Complete state passes; Initial, Writing and Closed all throw.
+      /// Initial, Writing and Closed throw; Section and Complete pass.
       /// </summary>
       private void ValidateState()
       {
-        ThrowIfDisposed();
+        EnsureNotClosed();
         switch (state)
         {
           case WriteState.Initial:
@@ -106,7 +106,7 @@ namespace Licensing
       /// Checks the state rather than the disposed flag, so only a writer in the Closed state is
       /// rejected here.
       /// </summary>
-      private void ThrowIfDisposed()
+      private void EnsureNotClosed()
       {
         if (state == WriteState.Closed)
         {
@@ -114,23 +114,23 @@ namespace Licensing
         }
       }
 
-      private string FormatRecord(string value)
+      private string FormatComment(string comment)
       {
-        if (value == null)
+        if (comment == null)
         {
           return "";
         }
-        return string.Concat(new object[] { " ", separator, " ", value });
+        return string.Concat(new object[] { " ", commentChar, " ", comment });
       }
 
       private void WritePrefixed(string value)
       {
-        ((TextWriter)writer).Write(prefix.ToString() + value);
+        writer.Write(prefix.ToString() + value);
       }
 
       private void WriteLine(string value)
       {
-        WritePrefixed(value + (string)terminator);
+        WritePrefixed(value + terminator);
       }
 
       /// <summary>

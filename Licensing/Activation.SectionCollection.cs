@@ -8,37 +8,37 @@ namespace Licensing
 	internal sealed partial class Activation
 	{
 		/// <summary>
-		/// Collection of ReportSection sets reachable by position or by name; the ICollection
+		/// Collection of ReportSection objects reachable by position or by name; the ICollection
 		/// members pass straight through to the underlying dictionary.
 		/// </summary>
 		internal class SectionCollection : ICollection, IEnumerable
 		{
-			#region e: Variables.
+			#region Variables.
 			private object sections = null;
 			#endregion
 
-			#region e: Properties.
+			#region Properties.
 			/// <summary>
 			/// Position lookup goes through ValueAt, not the name key.
 			/// </summary>
-			public Activation.ReportSection this[int e]
+			public Activation.ReportSection this[int index]
 			{
 				get
 				{
-					return (Activation.ReportSection)((Activation.ListBackedDictionary)this.sections).ValueAt(e);
+					return (Activation.ReportSection)((Activation.ListBackedDictionary)this.sections).ValueAt(index);
 				}
 			}
-			public Activation.ReportSection this[string e]
+			public Activation.ReportSection this[string name]
 			{
 				get
 				{
-					return (Activation.ReportSection)((Activation.ListBackedDictionary)this.sections)[e];
+					return (Activation.ReportSection)((Activation.ListBackedDictionary)this.sections)[name];
 				}
 			}
 			#endregion
 
-			#region e: ICollection.
-			#region e: Properties.
+			#region ICollection.
+			#region Properties.
 			public int Count
 			{
 				get
@@ -62,42 +62,42 @@ namespace Licensing
 			}
 			#endregion
 
-			#region e: Methods.
+			#region Methods.
 			/// <summary>
-			/// Throws ArgumentException when a set of the same GetName() value is already stored;
-			/// otherwise the set is stored under that name.
+			/// Throws ArgumentException when a section of the same GetName() value is already stored;
+			/// otherwise the section is stored under that name.
 			/// </summary>
-			public void AddSection(Activation.ReportSection e)
+			public void AddSection(Activation.ReportSection section)
 			{
-				if (((Activation.ListBackedDictionary)this.sections).Contains(e.GetName()))
+				if (((Activation.ListBackedDictionary)this.sections).Contains(section.GetName()))
 				{
 					throw new ArgumentException(Resources2.StringTable.GetString(8728));
 				}
-				((Activation.ListBackedDictionary)this.sections).Add(e.GetName(), e);
+				((Activation.ListBackedDictionary)this.sections).Add(section.GetName(), section);
 			}
-			public void RemoveSection(string e)
+			public void RemoveSection(string name)
 			{
-				((Activation.ListBackedDictionary)this.sections).Remove(e);
+				((Activation.ListBackedDictionary)this.sections).Remove(name);
 			}
-			public void CopyTo(Array e, int o)
+			public void CopyTo(Array array, int index)
 			{
-				((Activation.ListBackedDictionary)this.sections).CopyTo(e, o);
+				((Activation.ListBackedDictionary)this.sections).CopyTo(array, index);
 			}
 			/// <summary>
-			/// Typed copy to an ReportSection array, going through the plain ICollection CopyTo.
+			/// Typed copy to a ReportSection array, going through the plain ICollection CopyTo.
 			/// </summary>
-			public void CopyToArray(Activation.ReportSection[] e, int o)
+			public void CopyToArray(Activation.ReportSection[] array, int index)
 			{
-				((ICollection)this.sections).CopyTo(e, o);
+				((ICollection)this.sections).CopyTo(array, index);
 			}
 			public IEnumerator GetEnumerator()
 			{
-				return (IEnumerator)((Activation.ListBackedDictionary)this.sections).GetEnumerator2();
+				return ((Activation.ListBackedDictionary)this.sections).GetEnumerator2();
 			}
 			#endregion
 			#endregion
 
-			#region e: Constructors.
+			#region Constructors.
 			public SectionCollection()
 			{
 				// Created here so the indexers, Count and enumeration never see a null dictionary.

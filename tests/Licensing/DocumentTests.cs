@@ -163,7 +163,7 @@ namespace Tests.Licensing
             w.WriteSection("s");
             w.EscapeValues = true;
             w.WriteEntry("k", "a\r\nb", "note");
-            w.WriteValue("remark");
+            w.WriteComment("remark");
             Assert.Contains("\"ab\" ; note", sw.ToString());
             Assert.EndsWith("; remark" + Resources2.StringTable.GetString(8840), sw.ToString());
         }
