@@ -42,34 +42,34 @@ namespace App.Licensing
 		}
 
 		/// <summary>
-		/// One section item: Text is the key, Title the value, Detail the comment.
+		/// One section item: key, value, kind and comment.
 		/// </summary>
 		internal sealed class ConfigEntry
 		{
-			public ConfigEntry(string e, string o, ParseState ap, string aq)
+			public ConfigEntry(string name, string value, ParseState kind, string comment)
 			{
-				Text = e;
-				Title = o;
-				Level = ap;
-				Detail = aq;
+				Name = name;
+				Value = value;
+				Kind = kind;
+				Comment = comment;
 			}
 
-			public string Text { get; private set; }
-			public string Title { get; set; }
-			public ParseState Level { get; private set; }
-			public string Detail { get; set; }
+			public string Name { get; private set; }
+			public string Value { get; set; }
+			public ParseState Kind { get; private set; }
+			public string Comment { get; set; }
 		}
 
 		internal sealed partial class ReportSection
 		{
 			private object entries = new global::Licensing.Activation.ListBackedDictionary();
-			private string defaultValue;
-			private int index;
+			private string headerComment;
+			private int nextCommentNumber;
 
-			public ReportSection(string e, string o)
+			public ReportSection(string name, string comment)
 			{
-				Name = e;
-				defaultValue = o;
+				Name = name;
+				headerComment = comment;
 			}
 
 			public string Name { get; private set; }
@@ -79,7 +79,7 @@ namespace App.Licensing
 			/// </summary>
 			public string Comment
 			{
-				get { return defaultValue; }
+				get { return headerComment; }
 			}
 
 			public int ItemCount
@@ -87,53 +87,53 @@ namespace App.Licensing
 				get { return GetEntryCount(entries); }
 			}
 
-			public string this[string e]
+			public string this[string key]
 			{
-				get { return GetValue(e); }
+				get { return GetValue(key); }
 			}
 
-			public ConfigEntry GetItem(int e)
+			public ConfigEntry GetItem(int index)
 			{
-				return (ConfigEntry)GetItemAt(entries, e);
+				return (ConfigEntry)GetItemAt(entries, index);
 			}
 
-			public bool Contains(string e)
+			public bool Contains(string key)
 			{
-				return GetEntry(entries, e) != null;
+				return GetEntry(entries, key) != null;
 			}
 
 			/// <summary>
 			/// The value of the key, or null when the section has no such key.
 			/// </summary>
-			public string GetValue(string e)
+			public string GetValue(string key)
 			{
-				return Contains(e) ? (string)GetEntryText(GetEntry(entries, e)) : null;
+				return Contains(key) ? (string)GetEntryValue(GetEntry(entries, key)) : null;
 			}
 
-			public void SetValue(string e, string o, string ap)
+			public void SetValue(string key, string value, string comment)
 			{
-				if (Contains(e))
+				if (Contains(key))
 				{
-					ConfigEntry entry = (ConfigEntry)GetEntry(entries, e);
-					SetEntryName(entry, o);
-					SetEntryDetail(entry, ap);
+					ConfigEntry entry = (ConfigEntry)GetEntry(entries, key);
+					SetEntryValue(entry, value);
+					SetEntryComment(entry, comment);
 					return;
 				}
-				AddToTable(entries, e, new ConfigEntry(e, o, ParseState.Key, ap));
+				AddToTable(entries, key, new ConfigEntry(key, value, ParseState.Key, comment));
 			}
 		}
 
 		/// <summary>
-		/// The document: its sections in order, read by a TextRecordReader and written by an
+		/// The document: its sections in order, read by a TextRecordReader and written by a
 		/// ReportWriter.
 		/// </summary>
 		internal sealed class ReportDocument
 		{
 			private SectionCollection sections = new SectionCollection();
 
-			public ReportDocument(Stream e)
+			public ReportDocument(Stream stream)
 			{
-				Load(new TextRecordReader(new StreamReader(e)));
+				Load(new TextRecordReader(new StreamReader(stream)));
 			}
 
 			public SectionCollection Sections
@@ -144,66 +144,66 @@ namespace App.Licensing
 			/// <summary>
 			/// Adds the sections of the file at this path.
 			/// </summary>
-			public void Load(string e)
+			public void Load(string path)
 			{
-				Load(new TextRecordReader(e));
+				Load(new TextRecordReader(path));
 			}
 
 			/// <summary>
 			/// A key line before the first section throws; comment and blank lines before it are
 			/// dropped; a repeated section name throws ArgumentException from AddSection.
 			/// </summary>
-			private void Load(TextRecordReader e)
+			private void Load(TextRecordReader reader)
 			{
-				ReportSection o = null;
-				while (e.ReadNextField())
+				ReportSection section = null;
+				while (reader.ReadNextField())
 				{
-					if (e.Type == ParseState.Section)
+					if (reader.Type == ParseState.Section)
 					{
-						o = new ReportSection(e.Name, e.Comment);
-						sections.AddSection(o);
+						section = new ReportSection(reader.Name, reader.Comment);
+						sections.AddSection(section);
 					}
-					else if (e.Type == ParseState.KeyValue)
+					else if (reader.Type == ParseState.KeyValue)
 					{
-						if (o == null)
+						if (section == null)
 						{
-							throw new RecordFormatException(e, null);
+							throw new RecordFormatException(reader, null);
 						}
-						o.SetValue(e.Name, e.Value, e.Comment);
+						section.SetValue(reader.Name, reader.Value, reader.Comment);
 					}
-					else if (o != null)
+					else if (section != null)
 					{
-						o.ParseEntry(e.Comment);
+						section.AddComment(reader.Comment);
 					}
 				}
-				e.Close2();
+				reader.Close();
 			}
 
 			/// <summary>
 			/// Writes each section and its items in order and flushes; the writer stays open.
 			/// </summary>
-			public void SaveTo(TextWriter e)
+			public void SaveTo(TextWriter writer)
 			{
-				ReportWriter o = new ReportWriter(e);
-				for (int ap = 0; ap < sections.Count; ap++)
+				ReportWriter output = new ReportWriter(writer);
+				for (int i = 0; i < sections.Count; i++)
 				{
-					ReportSection section = sections[ap];
+					ReportSection section = sections[i];
 					if (section.Comment == null)
-						o.WriteSection(section.Name);
+						output.WriteSection(section.Name);
 					else
-						o.WriteKeyValue(section.Name, section.Comment);
-					for (int aq = 0; aq < section.ItemCount; aq++)
+						output.WriteSectionWithComment(section.Name, section.Comment);
+					for (int j = 0; j < section.ItemCount; j++)
 					{
-						ConfigEntry entry = section.GetItem(aq);
-						if (entry.Level == ParseState.Empty)
-							o.WriteComment(entry.Detail);
-						else if (entry.Detail == null)
-							o.WriteEntry(entry.Text, entry.Title);
+						ConfigEntry entry = section.GetItem(j);
+						if (entry.Kind == ParseState.Empty)
+							output.WriteComment(entry.Comment);
+						else if (entry.Comment == null)
+							output.WriteEntry(entry.Name, entry.Value);
 						else
-							o.WriteEntryWithComment(entry.Text, entry.Title, entry.Detail);
+							output.WriteEntryWithComment(entry.Name, entry.Value, entry.Comment);
 					}
 				}
-				o.Flush2();
+				output.Flush();
 			}
 
 			/// <summary>
@@ -211,9 +211,9 @@ namespace App.Licensing
 			/// </summary>
 			public object ExportBlob()
 			{
-				MemoryStream e = new MemoryStream();
-				SaveTo(new StreamWriter(e));
-				return e.ToArray();
+				MemoryStream stream = new MemoryStream();
+				SaveTo(new StreamWriter(stream));
+				return stream.ToArray();
 			}
 		}
 
@@ -222,10 +222,10 @@ namespace App.Licensing
 		/// </summary>
 		internal sealed class RecordFormatException : Exception
 		{
-			public RecordFormatException(TextRecordReader e, string o) : base(o)
+			public RecordFormatException(TextRecordReader reader, string message) : base(message)
 			{
-				LineNumber = e.LineNumber;
-				LinePosition = e.LinePosition;
+				LineNumber = reader.LineNumber;
+				LinePosition = reader.LinePosition;
 			}
 
 			public int LineNumber { get; private set; }
@@ -237,18 +237,18 @@ namespace App.Licensing
 		/// </summary>
 		internal static class StringDecoder
 		{
-			internal static string ColorToHexString(Color e)
+			internal static string ColorToHexString(Color color)
 			{
-				return "#" + e.R.ToString("X2") + e.G.ToString("X2") + e.B.ToString("X2");
+				return "#" + color.R.ToString("X2") + color.G.ToString("X2") + color.B.ToString("X2");
 			}
 
 			/// <summary>
 			/// Reads six hex digits, with or without the leading '#'; the colour is opaque.
 			/// </summary>
-			internal static Color HexStringToColor(object e)
+			internal static Color HexStringToColor(object text)
 			{
-				int o = Convert.ToInt32(((string)e).TrimStart('#'), 16);
-				return Color.FromArgb(o >> 16 & 255, o >> 8 & 255, o & 255);
+				int rgb = Convert.ToInt32(((string)text).TrimStart('#'), 16);
+				return Color.FromArgb(rgb >> 16 & 255, rgb >> 8 & 255, rgb & 255);
 			}
 		}
 	}

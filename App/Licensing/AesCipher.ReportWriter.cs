@@ -6,9 +6,6 @@ namespace App.Licensing
 {
 	internal sealed partial class AesCipher
 	{
-		/// <summary>
-		/// The helpers below follow the Activation copy's ReportWriter.
-		/// </summary>
 		internal partial class ReportWriter
 		{
 			/// <summary>
@@ -26,10 +23,10 @@ namespace App.Licensing
 			/// <summary>
 			/// A comment line; null writes an empty line.
 			/// </summary>
-			public void WriteComment(string e)
+			public void WriteComment(string comment)
 			{
 				EnsureNotClosed();
-				WriteLine(e == null ? "" : commentMarker + " " + e);
+				WriteLine(comment == null ? "" : commentMarker + " " + comment);
 			}
 
 			private void EnsureNotClosed()
@@ -52,36 +49,36 @@ namespace App.Licensing
 				}
 			}
 
-			private void WriteLine(string e)
+			private void WriteLine(string text)
 			{
-				((TextWriter)target).Write(buffer.ToString() + e + (string)lineEnding);
+				((TextWriter)target).Write(indentBuffer.ToString() + text + (string)lineEnding);
 			}
 
 			/// <summary>
 			/// The comment part of a line, " ; text" with the default comment character; "" for null.
 			/// </summary>
-			private string BuildLine(string e)
+			private string FormatComment(string comment)
 			{
-				return e == null ? "" : " " + commentMarker + " " + e;
+				return comment == null ? "" : " " + commentMarker + " " + comment;
 			}
 
 			/// <summary>
-			/// With AutoFlush set the value is put in double quotes; line breaks are stripped.
+			/// With EscapeValues set the value is put in double quotes; line breaks are stripped.
 			/// </summary>
-			private string Quote(string e)
+			private string FormatValue(string value)
 			{
-				return (isBlockOpen ? "\"" + e + "\"" : e).Replace("\r", "").Replace("\n", "");
+				return (escapeValues ? "\"" + value + "\"" : value).Replace("\r", "").Replace("\n", "");
 			}
 
-			internal static void RemoveText(object e, int o, int ap) { ((StringBuilder)e).Remove(o, ap); }
-			internal static int GetTextLength(object e) { return ((StringBuilder)e).Length; }
-			internal static void AppendChar(object e, char o) { ((StringBuilder)e).Append(o); }
-			internal static object GetBaseStream(object e) { return ((StreamWriter)e).BaseStream; }
-			internal static void CloseWriter(object e) { ((TextWriter)e).Close(); }
-			internal static void FlushWriter(object e) { ((TextWriter)e).Flush(); }
-			internal static object Concat3(object e, object o, object ap) { return string.Concat(e, o, ap); }
-			internal static object Concat4(object e, object o, object ap, object aq) { return string.Concat(e, o, ap, aq); }
-			internal static object ConcatAll(object[] e) { return string.Concat(e); }
+			internal static void RemoveText(object builder, int start, int length) { ((StringBuilder)builder).Remove(start, length); }
+			internal static int GetTextLength(object builder) { return ((StringBuilder)builder).Length; }
+			internal static void AppendChar(object builder, char ch) { ((StringBuilder)builder).Append(ch); }
+			internal static object GetBaseStream(object writer) { return ((StreamWriter)writer).BaseStream; }
+			internal static void CloseWriter(object writer) { ((TextWriter)writer).Close(); }
+			internal static void FlushWriter(object writer) { ((TextWriter)writer).Flush(); }
+			internal static object Concat(object first, object second, object third) { return string.Concat(first, second, third); }
+			internal static object Concat(object first, object second, object third, object fourth) { return string.Concat(first, second, third, fourth); }
+			internal static object ConcatAll(object[] parts) { return string.Concat(parts); }
 		}
 	}
 }

@@ -11,139 +11,140 @@ namespace App.Licensing
 		internal sealed partial class ReportSection
 		{
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			public void AddEntry(string e, string o)
+			public void AddEntry(string key, string value)
 			{
 				AesCipher.ConfigEntry entry;
-				if (Contains(e))
+				if (Contains(key))
 				{
-					// An existing key is not rejected. Its title is overwritten with the new value
-					// and its detail is reset to defaultValue, so a comment attached earlier is
+					// An existing key is not rejected. Its value is overwritten and its comment is
+					// set to the section's header comment, so a comment attached earlier is
 					// dropped.
-					entry = (AesCipher.ConfigEntry)GetEntry(entries, e);
-					SetEntryName(entry, o);
-					SetEntryDetail(entry, defaultValue);
+					entry = (AesCipher.ConfigEntry)GetEntry(entries, key);
+					SetEntryValue(entry, value);
+					SetEntryComment(entry, headerComment);
 				}
 				else
 				{
-					// A new key starts as ParseState.Key with a null detail. Only this branch adds
+					// A new key starts as ParseState.Key with a null comment. Only this branch adds
 					// to the table, so a key is never stored twice.
-					entry = new AesCipher.ConfigEntry(e, o, AesCipher.ParseState.Key, null);
-					AddToTable(entries, e, entry);
+					entry = new AesCipher.ConfigEntry(key, value, AesCipher.ParseState.Key, null);
+					AddToTable(entries, key, entry);
 				}
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			public void ParseEntry(string e)
+			public void AddComment(string comment)
 			{
 				// Comment entries get a generated key made of a fixed prefix plus the running
-				// index. No caller-supplied name can be used to look a comment up afterwards.
-				string o = (string)ConcatText(Literals.LiteralTable.GetString(9648), (object)index);
-				AesCipher.ConfigEntry ap = new AesCipher.ConfigEntry(o, null, AesCipher.ParseState.Empty, e);
-				AddToTable(entries, o, ap);
-				// The index is bumped only after the add succeeds, so every comment gets the next
+				// number. No caller-supplied name can be used to look a comment up afterwards.
+				string key = (string)ConcatText(Literals.LiteralTable.GetString(9648), nextCommentNumber);
+				AesCipher.ConfigEntry entry = new AesCipher.ConfigEntry(key, null, AesCipher.ParseState.Empty, comment);
+				AddToTable(entries, key, entry);
+				// The number is bumped only after the add succeeds, so every comment gets the next
 				// number. Removing a comment does not free its number for reuse.
-				index++;
+				nextCommentNumber++;
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			public void ParseDefault()
+			public void AddBlankLine()
 			{
-				// This adds a comment entry with null text. It still consumes one index number.
-				ParseEntry(null);
+				// This adds a comment entry with null text, written as an empty line. It still
+				// consumes one comment number.
+				AddComment(null);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			public void RemoveEntry(string e)
+			public void RemoveEntry(string key)
 			{
 				// Removing a key that is absent does nothing.
-				if (Contains(e))
+				if (Contains(key))
 				{
-					RemoveFromTable(entries, e);
+					RemoveFromTable(entries, key);
 				}
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static int GetEntryCount(object e)
+			internal static int GetEntryCount(object table)
 			{
-				return ((global::Licensing.Activation.ListBackedDictionary)e).Count;
+				return ((global::Licensing.Activation.ListBackedDictionary)table).Count;
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static object GetEntry(object e, object o)
+			internal static object GetEntry(object table, object key)
 			{
-				return ((global::Licensing.Activation.ListBackedDictionary)e)[o];
+				return ((global::Licensing.Activation.ListBackedDictionary)table)[key];
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static object GetEntryText(object e)
+			internal static object GetEntryValue(object entry)
 			{
-				return ((AesCipher.ConfigEntry)e).Title;
+				return ((AesCipher.ConfigEntry)entry).Value;
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static object GetItemAt(object e, int o)
+			internal static object GetItemAt(object table, int index)
 			{
-				return ((global::Licensing.Activation.ListBackedDictionary)e).ValueAt(o);
+				return ((global::Licensing.Activation.ListBackedDictionary)table).ValueAt(index);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static AesCipher.ParseState GetEntryKind(object e)
+			internal static AesCipher.ParseState GetEntryKind(object entry)
 			{
-				return ((AesCipher.ConfigEntry)e).Level;
+				return ((AesCipher.ConfigEntry)entry).Kind;
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static object ReadRawValue(object e)
+			internal static object GetEntryName(object entry)
 			{
-				return ((AesCipher.ConfigEntry)e).Text;
+				return ((AesCipher.ConfigEntry)entry).Name;
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static int AppendItem(object e, object o)
+			internal static int AppendItem(object list, object item)
 			{
-				return ((ArrayList)e).Add(o);
+				return ((ArrayList)list).Add(item);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static int CountItems(object e)
+			internal static int CountItems(object list)
 			{
-				return ((ArrayList)e).Count;
+				return ((ArrayList)list).Count;
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static void CopyItemsTo(object e, object o, int ap)
+			internal static void CopyItemsTo(object list, object array, int index)
 			{
-				((ArrayList)e).CopyTo((Array)o, ap);
+				((ArrayList)list).CopyTo((Array)array, index);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static void SetEntryName(object e, object o)
+			internal static void SetEntryValue(object entry, object value)
 			{
-				((AesCipher.ConfigEntry)e).Title = (string)o;
+				((AesCipher.ConfigEntry)entry).Value = (string)value;
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static void SetEntryDetail(object e, object o)
+			internal static void SetEntryComment(object entry, object comment)
 			{
-				((AesCipher.ConfigEntry)e).Detail = (string)o;
+				((AesCipher.ConfigEntry)entry).Comment = (string)comment;
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static void AddToTable(object e, object o, object ap)
+			internal static void AddToTable(object table, object key, object entry)
 			{
-				((global::Licensing.Activation.ListBackedDictionary)e).Add(o, ap);
+				((global::Licensing.Activation.ListBackedDictionary)table).Add(key, entry);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static object ConcatText(object e, object o)
+			internal static object ConcatText(object first, object second)
 			{
-				return string.Concat(e, o);
+				return string.Concat(first, second);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static void RemoveFromTable(object e, object o)
+			internal static void RemoveFromTable(object table, object key)
 			{
-				((global::Licensing.Activation.ListBackedDictionary)e).Remove(o);
+				((global::Licensing.Activation.ListBackedDictionary)table).Remove(key);
 			}
 		}
 
@@ -154,21 +155,21 @@ namespace App.Licensing
 			/// <summary>
 			/// This is positional access through ValueAt, separate from lookup by name.
 			/// </summary>
-			public ReportSection this[int e]
+			public ReportSection this[int index]
 			{
 				[MethodImpl(MethodImplOptions.NoInlining)]
 				get
 				{
-					return (ReportSection)GetSectionAt(table, e);
+					return (ReportSection)GetSectionAt(table, index);
 				}
 			}
 
-			public ReportSection this[string e]
+			public ReportSection this[string name]
 			{
 				[MethodImpl(MethodImplOptions.NoInlining)]
 				get
 				{
-					return (ReportSection)GetItemByKey(table, e);
+					return (ReportSection)GetItemByKey(table, name);
 				}
 			}
 
@@ -200,35 +201,35 @@ namespace App.Licensing
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			public void AddSection(ReportSection e)
+			public void AddSection(ReportSection section)
 			{
 				// ArgumentException is raised before anything is added, so a rejected section
 				// leaves the table unchanged.
-				if (ContainsSection(table, GetSectionName(e)))
+				if (ContainsSection(table, GetSectionName(section)))
 				{
 					throw new ArgumentException(Literals.LiteralTable.GetString(9668));
 				}
 				// The table is keyed by the section's Name, which the string indexer uses for
 				// lookup.
-				AddKeyed(table, GetSectionName(e), e);
+				AddKeyed(table, GetSectionName(section), section);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			public void RemoveSection(string e)
+			public void RemoveSection(string name)
 			{
-				RemoveKeyed(table, e);
+				RemoveKeyed(table, name);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			public void CopyTo(Array e, int o)
+			public void CopyTo(Array array, int index)
 			{
-				CopyKeyedTo(table, e, o);
+				CopyKeyedTo(table, array, index);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			public void CopyToArray(ReportSection[] e, int o)
+			public void CopyToArray(ReportSection[] array, int index)
 			{
-				CopyCollectionTo(table, e, o);
+				CopyCollectionTo(table, array, index);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
@@ -244,75 +245,75 @@ namespace App.Licensing
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static object GetSectionAt(object e, int o)
+			internal static object GetSectionAt(object table, int index)
 			{
-				return ((global::Licensing.Activation.ListBackedDictionary)e).ValueAt(o);
+				return ((global::Licensing.Activation.ListBackedDictionary)table).ValueAt(index);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static object GetItemByKey(object e, object o)
+			internal static object GetItemByKey(object table, object key)
 			{
-				return ((global::Licensing.Activation.ListBackedDictionary)e)[o];
+				return ((global::Licensing.Activation.ListBackedDictionary)table)[key];
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static int GetCount(object e)
+			internal static int GetCount(object table)
 			{
-				return ((global::Licensing.Activation.ListBackedDictionary)e).Count;
+				return ((global::Licensing.Activation.ListBackedDictionary)table).Count;
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static object GetSyncRoot(object e)
+			internal static object GetSyncRoot(object table)
 			{
-				return ((global::Licensing.Activation.ListBackedDictionary)e).SyncRoot;
+				return ((global::Licensing.Activation.ListBackedDictionary)table).SyncRoot;
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static bool GetIsSynchronized(object e)
+			internal static bool GetIsSynchronized(object table)
 			{
-				return ((global::Licensing.Activation.ListBackedDictionary)e).IsSynchronized;
+				return ((global::Licensing.Activation.ListBackedDictionary)table).IsSynchronized;
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static bool ContainsSection(object e, object o)
+			internal static bool ContainsSection(object table, object name)
 			{
-				return ((global::Licensing.Activation.ListBackedDictionary)e).Contains(o);
+				return ((global::Licensing.Activation.ListBackedDictionary)table).Contains(name);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static object GetSectionName(object e)
+			internal static object GetSectionName(object section)
 			{
-				return ((AesCipher.ReportSection)e).Name;
+				return ((AesCipher.ReportSection)section).Name;
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static void AddKeyed(object e, object o, object ap)
+			internal static void AddKeyed(object table, object key, object value)
 			{
-				((global::Licensing.Activation.ListBackedDictionary)e).Add(o, ap);
+				((global::Licensing.Activation.ListBackedDictionary)table).Add(key, value);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static void RemoveKeyed(object e, object o)
+			internal static void RemoveKeyed(object table, object key)
 			{
-				((global::Licensing.Activation.ListBackedDictionary)e).Remove(o);
+				((global::Licensing.Activation.ListBackedDictionary)table).Remove(key);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static void CopyKeyedTo(object e, object o, int ap)
+			internal static void CopyKeyedTo(object table, object array, int index)
 			{
-				((global::Licensing.Activation.ListBackedDictionary)e).CopyTo((Array)o, ap);
+				((global::Licensing.Activation.ListBackedDictionary)table).CopyTo((Array)array, index);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static void CopyCollectionTo(object e, object o, int ap)
+			internal static void CopyCollectionTo(object collection, object array, int index)
 			{
-				((ICollection)e).CopyTo((Array)o, ap);
+				((ICollection)collection).CopyTo((Array)array, index);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static object GetSectionEnumerator(object e)
+			internal static object GetSectionEnumerator(object table)
 			{
-				return ((global::Licensing.Activation.ListBackedDictionary)e).GetEnumerator2();
+				return ((global::Licensing.Activation.ListBackedDictionary)table).GetEnumerator2();
 			}
 		}
 
@@ -320,7 +321,7 @@ namespace App.Licensing
 		{
 			private int indentLevel;
 
-			private bool isBlockOpen;
+			private bool escapeValues;
 
 			private WriterState currentState;
 
@@ -332,7 +333,7 @@ namespace App.Licensing
 
 			private object lineEnding;
 
-			private object buffer;
+			private object indentBuffer;
 
 			private object stream;
 
@@ -357,25 +358,25 @@ namespace App.Licensing
 					indentLevel = value;
 					// The buffer is cleared before refilling, so lowering the indent leaves no
 					// stale spaces. For example, setting 4 and then 2 leaves exactly two spaces.
-					RemoveText(buffer, 0, GetTextLength(buffer));
-					for (int o = 0; o < value; o++)
+					RemoveText(indentBuffer, 0, GetTextLength(indentBuffer));
+					for (int i = 0; i < value; i++)
 					{
-						AppendChar(buffer, ' ');
+						AppendChar(indentBuffer, ' ');
 					}
 				}
 			}
 
-			public bool AutoFlush
+			public bool EscapeValues
 			{
 				[MethodImpl(MethodImplOptions.NoInlining)]
 				get
 				{
-					return isBlockOpen;
+					return escapeValues;
 				}
 				[MethodImpl(MethodImplOptions.NoInlining)]
 				set
 				{
-					isBlockOpen = value;
+					escapeValues = value;
 				}
 			}
 
@@ -426,18 +427,18 @@ namespace App.Licensing
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			public ReportWriter(TextWriter e)
+			public ReportWriter(TextWriter writer)
 			{
 				// The defaults are ';' for comments and '=' between key and value. Both can be
 				// changed later through CommentChar and SeparatorChar.
 				commentMarker = ';';
 				separatorMarker = '=';
 				lineEnding = Literals.LiteralTable.GetString(9780);
-				buffer = new StringBuilder();
-				target = e;
+				indentBuffer = new StringBuilder();
+				target = writer;
 				// BaseStream is filled only when the target is a StreamWriter. For any other
 				// TextWriter it stays null.
-				StreamWriter streamWriter = e as StreamWriter;
+				StreamWriter streamWriter = writer as StreamWriter;
 				if (streamWriter != null)
 				{
 					stream = GetBaseStream(streamWriter);
@@ -445,7 +446,7 @@ namespace App.Licensing
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			public void Dispose2()
+			public void Close()
 			{
 				CloseWriter(target);
 				// The state becomes Closed only after CloseWriter returns. If closing throws, the
@@ -454,7 +455,7 @@ namespace App.Licensing
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			public void Flush2()
+			public void Flush()
 			{
 				FlushWriter(target);
 			}
@@ -468,51 +469,51 @@ namespace App.Licensing
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			public void WriteSection(string e)
+			public void WriteSection(string name)
 			{
 				EnsureNotClosed();
 				currentState = WriterState.Section;
-				WriteLine((string)Concat3(Literals.LiteralTable.GetString(9788), e, Literals.LiteralTable.GetString(9794)));
+				WriteLine((string)Concat(Literals.LiteralTable.GetString(9788), name, Literals.LiteralTable.GetString(9794)));
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			public void WriteKeyValue(string e, string o)
+			public void WriteSectionWithComment(string name, string comment)
 			{
 				EnsureNotClosed();
 				currentState = WriterState.Section;
-				WriteLine((string)Concat4(Literals.LiteralTable.GetString(9800), e, Literals.LiteralTable.GetString(9806), BuildLine(o)));
+				WriteLine((string)Concat(Literals.LiteralTable.GetString(9800), name, Literals.LiteralTable.GetString(9806), FormatComment(comment)));
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			public void WriteEntry(string e, string o)
+			public void WriteEntry(string key, string value)
 			{
 				EnsureState();
 				// The separator is read at write time, so changing SeparatorChar affects only
 				// lines written afterwards.
 				WriteLine((string)ConcatAll(new object[5]
 				{
-					e,
+					key,
 					Literals.LiteralTable.GetString(9812),
 					separatorMarker,
 					Literals.LiteralTable.GetString(9818),
-					Quote(o)
+					FormatValue(value)
 				}));
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			public void WriteEntryWithComment(string e, string o, string ap)
+			public void WriteEntryWithComment(string key, string value, string comment)
 			{
 				EnsureState();
-				// The comment text is passed through BuildLine and placed after the quoted value
+				// The comment text is passed through FormatComment and placed after the value
 				// on the same line.
 				WriteLine((string)ConcatAll(new object[6]
 				{
-					e,
+					key,
 					Literals.LiteralTable.GetString(9824),
 					separatorMarker,
 					Literals.LiteralTable.GetString(9830),
-					Quote(o),
-					BuildLine(ap)
+					FormatValue(value),
+					FormatComment(comment)
 				}));
 			}
 		}

@@ -11,21 +11,21 @@ namespace App.Licensing
         {
             private bool endOfInput;
             // Line and column of the next character, both from 1.
-            private int stepIndex;
-            private int bufferStep;
+            private int lineNumber;
+            private int linePosition;
             // Comment characters.
-            private char[] fieldSeparators;
+            private char[] commentChars;
             // Characters between key and value.
-            private char[] e3pRRafkO9;
+            private char[] assignmentChars;
             private TextReader reader;
             private ParseState parseState;
             private ReadState readState;
             private StringBuilder keyBuilder;
             private StringBuilder valueBuilder;
-            private StringBuilder recordBuilder;
+            private StringBuilder commentBuilder;
             private bool disposed;
             // True when the last line read had a comment.
-            private bool pendingFlush;
+            private bool hasComment;
 
             /// <summary>
             /// The key or section name of the last line read.
@@ -35,75 +35,75 @@ namespace App.Licensing
             /// <summary>
             /// The comment of the last line read, or null when it had none.
             /// </summary>
-            public string Comment { get { return pendingFlush ? recordBuilder.ToString() : null; } }
+            public string Comment { get { return hasComment ? commentBuilder.ToString() : null; } }
             public ParseState Type { get { return parseState; } }
-            internal int LineNumber { get { return stepIndex; } }
-            internal int LinePosition { get { return bufferStep; } }
+            internal int LineNumber { get { return lineNumber; } }
+            internal int LinePosition { get { return linePosition; } }
 
-            private int eyfoEZwu0()
+            private int Peek()
             {
                 return reader.Peek();
             }
 
-            private int ec4eXn0Ar()
+            private int ReadChar()
             {
-                int e = reader.Read();
-                if (e == '\n')
+                int ch = reader.Read();
+                if (ch == '\n')
                 {
-                    stepIndex++;
-                    bufferStep = 1;
+                    lineNumber++;
+                    linePosition = 1;
                 }
                 else
                 {
-                    bufferStep++;
+                    linePosition++;
                 }
-                return e;
+                return ch;
             }
 
-            private bool eccZPpE0H(int e)
+            private bool IsCommentChar(int ch)
             {
-                return Array.IndexOf(fieldSeparators, (char)e) >= 0;
+                return Array.IndexOf(commentChars, (char)ch) >= 0;
             }
 
-            private bool etowlLY5b(int e)
+            private bool IsEndOfLine(int ch)
             {
-                return e == '\n' || e == -1;
+                return ch == '\n' || ch == -1;
             }
 
-            private bool eNfieGfit(int e)
+            private bool IsAssignmentChar(int ch)
             {
-                return Array.IndexOf(e3pRRafkO9, (char)e) >= 0;
+                return Array.IndexOf(assignmentChars, (char)ch) >= 0;
             }
 
             /// <summary>
             /// Skips whitespace up to the end of the line; the line feed itself stays.
             /// </summary>
-            private void eOnl1Cw7e()
+            private void SkipWhitespace()
             {
-                while (eyfoEZwu0() != '\n' && char.IsWhiteSpace((char)eyfoEZwu0()))
+                while (Peek() != '\n' && char.IsWhiteSpace((char)Peek()))
                 {
-                    ec4eXn0Ar();
+                    ReadChar();
                 }
             }
 
             /// <summary>
             /// "[name]": the name goes to keyBuilder, trimmed. A line without ']' throws.
             /// </summary>
-            private void eJSAWZWUx()
+            private void ReadSectionHeader()
             {
-                ec4eXn0Ar();
+                ReadChar();
                 parseState = ParseState.Section;
-                while (eyfoEZwu0() != ']')
+                while (Peek() != ']')
                 {
-                    if (etowlLY5b(eyfoEZwu0()))
+                    if (IsEndOfLine(Peek()))
                     {
                         throw new RecordFormatException(this, null);
                     }
-                    keyBuilder.Append((char)ec4eXn0Ar());
+                    keyBuilder.Append((char)ReadChar());
                 }
-                ec4eXn0Ar();
-                CommitField(keyBuilder);
-                ecxQ9SjmY();
+                ReadChar();
+                TrimBuilder(keyBuilder);
+                ReadRestOfLine();
             }
 
             /// <summary>
@@ -111,44 +111,44 @@ namespace App.Licensing
             /// without one throws); any other value runs to a comment character or the end of
             /// the line and is trimmed.
             /// </summary>
-            private void e14mayJSm()
+            private void ReadValue()
             {
-                eOnl1Cw7e();
-                if (eyfoEZwu0() == '"')
+                SkipWhitespace();
+                if (Peek() == '"')
                 {
-                    ec4eXn0Ar();
-                    while (eyfoEZwu0() != '"')
+                    ReadChar();
+                    while (Peek() != '"')
                     {
-                        if (etowlLY5b(eyfoEZwu0()))
+                        if (IsEndOfLine(Peek()))
                         {
                             throw new RecordFormatException(this, null);
                         }
-                        valueBuilder.Append((char)ec4eXn0Ar());
+                        valueBuilder.Append((char)ReadChar());
                     }
-                    ec4eXn0Ar();
+                    ReadChar();
                     return;
                 }
-                while (!etowlLY5b(eyfoEZwu0()) && !eccZPpE0H(eyfoEZwu0()))
+                while (!IsEndOfLine(Peek()) && !IsCommentChar(Peek()))
                 {
-                    valueBuilder.Append((char)ec4eXn0Ar());
+                    valueBuilder.Append((char)ReadChar());
                 }
-                CommitField(valueBuilder);
+                TrimBuilder(valueBuilder);
             }
 
             /// <summary>
             /// Reads a comment after a section header or value, then the rest of the line
             /// including its line feed. Other text after a closing ']' or '"' is dropped.
             /// </summary>
-            private void ecxQ9SjmY()
+            private void ReadRestOfLine()
             {
-                eOnl1Cw7e();
-                if (eccZPpE0H(eyfoEZwu0()))
+                SkipWhitespace();
+                if (IsCommentChar(Peek()))
                 {
-                    ec4eXn0Ar();
-                    ReadToDelimiter();
+                    ReadChar();
+                    ReadComment();
                     return;
                 }
-                while (!etowlLY5b(ec4eXn0Ar()))
+                while (!IsEndOfLine(ReadChar()))
                 {
                 }
             }

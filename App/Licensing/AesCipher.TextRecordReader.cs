@@ -17,34 +17,34 @@ namespace App.Licensing
                 set{endOfInput=value;}
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            public TextRecordReader(string e)
+            public TextRecordReader(string path)
             {
-                stepIndex=1;
-                // Starts as true and is only changed through the property in the shown code.
+                lineNumber=1;
+                // Starts as true and is only changed through the EndOfInput property.
                 endOfInput=true;
-                fieldSeparators=new char[]{';'};
-                this.reader=new StreamReader(e);
+                commentChars=new char[]{';'};
+                this.reader=new StreamReader(path);
                 this.parseState=ParseState.Start;
-                this.bufferStep=1;
+                this.linePosition=1;
                 this.keyBuilder=new StringBuilder();
                 this.valueBuilder=new StringBuilder();
-                this.recordBuilder=new StringBuilder();
-                this.e3pRRafkO9=new char[]{'='};
+                this.commentBuilder=new StringBuilder();
+                this.assignmentChars=new char[]{'='};
                 this.readState=ReadState.Initial;
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            public TextRecordReader(TextReader e)
+            public TextRecordReader(TextReader reader)
             {
-                this.stepIndex=1;
+                this.lineNumber=1;
                 this.endOfInput=true;
-                this.reader=e;
+                this.reader=reader;
                 this.parseState=ParseState.Start;
-                this.bufferStep=1;
+                this.linePosition=1;
                 this.keyBuilder=new StringBuilder();
                 this.valueBuilder=new StringBuilder();
-                this.recordBuilder=new StringBuilder();
-                this.e3pRRafkO9=new char[]{'='};
-                this.fieldSeparators=new char[]{';'};
+                this.commentBuilder=new StringBuilder();
+                this.assignmentChars=new char[]{'='};
+                this.commentChars=new char[]{';'};
                 this.readState=ReadState.Initial;
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -54,25 +54,25 @@ namespace App.Licensing
                 return this.ReadField();
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            public bool MoveToNextRecord()
+            public bool MoveToNextSection()
             {
                 // Keeps reading until a section header is reached or input ends; returns false
                 // only when input runs out first.
-                bool e84v=false;
+                bool more=false;
                 do
                 {
-                    e84v=this.ReadNextField();
+                    more=this.ReadNextField();
                 }
-                while(this.parseState!=ParseState.Section&&e84v);
-                return e84v;
+                while(this.parseState!=ParseState.Section&&more);
+                return more;
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            public bool ContainsRecord()
+            public bool MoveToNextKey()
             {
-                bool e84v=false;
+                bool more=false;
                 do
                 {
-                    e84v=this.ReadNextField();
+                    more=this.ReadNextField();
                     // A section header ends the search, so keys are looked for only within the
                     // current section.
                     if(this.parseState==ParseState.Section)
@@ -83,18 +83,18 @@ namespace App.Licensing
                     // skipped by looping.
                     if(this.parseState==ParseState.KeyValue)
                     {
-                        return e84v;
+                        return more;
                     }
                 }
-                while(e84v);
-                return e84v;
+                while(more);
+                return more;
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            public void Close2()
+            public void Close()
             {
                 // Builders and parse state are reset before closing, so nothing from the last
                 // field survives a close.
-                this.FlushBuilders();
+                this.ClearLastField();
                 this.readState=ReadState.Closed;
                 // The reader may be null here; closing is skipped rather than throwing.
                 if(this.reader==null)
@@ -114,31 +114,31 @@ namespace App.Licensing
                 return new char[0];
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            public void ResetBuffer(char[] e){}
+            public void IgnoreChars(char[] chars){}
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            public char[] GetDelimiters()
+            public char[] GetAssignmentChars()
             {
-                // A copy is returned so callers cannot change the delimiters in use by editing the
-                // result.
-                char[] e=new char[this.e3pRRafkO9.Length];
-                Array.Copy(this.e3pRRafkO9,0,e,0,this.e3pRRafkO9.Length);
-                return e;
+                // A copy is returned so callers cannot change the assignment characters in use by
+                // editing the result.
+                char[] copy=new char[this.assignmentChars.Length];
+                Array.Copy(this.assignmentChars,0,copy,0,this.assignmentChars.Length);
+                return copy;
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            public void SetDelimiters(char[] e)
+            public void SetAssignmentChars(char[] chars)
             {
                 // An empty array is rejected because the key reader's error message reads the
-                // first delimiter.
-                if(e.Length<1)
+                // first assignment character.
+                if(chars.Length<1)
                 {
                     throw new ArgumentException(Literals.LiteralTable.GetString(9396));
                 }
                 // The caller's array is stored as given, so later edits to it change the
-                // delimiters this reader uses.
-                this.e3pRRafkO9=e;
+                // assignment characters this reader uses.
+                this.assignmentChars=chars;
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            protected virtual void Dispose(bool e)
+            protected virtual void Dispose(bool disposing)
             {
                 // The flag makes repeated Dispose calls close the reader only once.
                 if(!this.disposed)
@@ -147,50 +147,50 @@ namespace App.Licensing
                     this.disposed=true;
                     // Finalization is suppressed only on an explicit Dispose call, not when
                     // running from a finalizer.
-                    if(e)
+                    if(disposing)
                     {
                         GC.SuppressFinalize(this);
                     }
                 }
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            private void FlushBuilders()
+            private void ClearLastField()
             {
                 this.keyBuilder.Remove(0,this.keyBuilder.Length);
                 this.valueBuilder.Remove(0,this.valueBuilder.Length);
-                this.recordBuilder.Remove(0,this.recordBuilder.Length);
+                this.commentBuilder.Remove(0,this.commentBuilder.Length);
                 this.parseState=ParseState.Start;
-                this.pendingFlush=false;
+                this.hasComment=false;
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             private bool ReadField()
             {
                 bool result=true;
-                int e=this.eyfoEZwu0();
+                int next=this.Peek();
                 // Builders are cleared before every field, so a caller sees only the text of the
                 // most recent field.
-                this.FlushBuilders();
-                if(this.eccZPpE0H(e))
+                this.ClearLastField();
+                if(this.IsCommentChar(next))
                 {
                     this.parseState=ParseState.Start;
-                    this.ec4eXn0Ar();
-                    this.ReadToDelimiter();
+                    this.ReadChar();
+                    this.ReadComment();
                     return result;
                 }
                 // Codes above 13 are split into space (32), '[' (91) and everything else, which
                 // starts a key-value pair.
-                if(e>13)
+                if(next>13)
                 {
-                    if(e==32)
+                    if(next==32)
                     {
-                        this.eOnl1Cw7e();
+                        this.SkipWhitespace();
                         // The whole leading whitespace run is skipped, then the field is read by
                         // one nested call.
                         this.ReadField();
                     }
-                    else if(e==91)
+                    else if(next==91)
                     {
-                        this.eJSAWZWUx();
+                        this.ReadSectionHeader();
                     }
                     else
                     {
@@ -200,22 +200,22 @@ namespace App.Licensing
                 }
                 // -1 is end of input; only this branch returns false, and it marks the read state
                 // as end of file.
-                if(e==-1)
+                if(next==-1)
                 {
                     this.readState=ReadState.EndOfFile;
                     return false;
                 }
-                switch(e)
+                switch(next)
                 {
                     case 9:
                     case 13:
-                        this.eOnl1Cw7e();
+                        this.SkipWhitespace();
                         this.ReadField();
                         break;
                     // A line feed (10) is consumed and the call still returns true, so an empty
                     // line counts as a read step without producing a key.
                     case 10:
-                        this.ec4eXn0Ar();
+                        this.ReadChar();
                         break;
                     default:
                         this.ReadKeyValue();
@@ -224,61 +224,62 @@ namespace App.Licensing
                 return result;
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            private void ReadToDelimiter()
+            private void ReadComment()
             {
-                int num=-1;
-                this.eOnl1Cw7e();
-                // Marks a flush as pending while the rest of the line is collected.
-                this.pendingFlush=true;
+                int ch=-1;
+                this.SkipWhitespace();
+                // Marks the line as having a comment; the rest of the line is its text.
+                this.hasComment=true;
                 do
                 {
-                    num=this.ec4eXn0Ar();
+                    ch=this.ReadChar();
                     // The line feed that ends the loop is appended too and dropped by the trim
-                    // in CommitField; the end of input (-1) is not appended.
-                    if(num!=-1)
+                    // in TrimBuilder; the end of input (-1) is not appended.
+                    if(ch!=-1)
                     {
-                        this.recordBuilder.Append((char)num);
+                        this.commentBuilder.Append((char)ch);
                     }
                 }
-                while(!this.etowlLY5b(num));
-                this.CommitField(this.recordBuilder);
+                while(!this.IsEndOfLine(ch));
+                this.TrimBuilder(this.commentBuilder);
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            private void CommitField(StringBuilder e)
+            private void TrimBuilder(StringBuilder builder)
             {
                 // Trims the builder in place, e.g. "  key " becomes "key", so callers read the
                 // trimmed text from the same builder.
-                string text=e.ToString();
-                e.Remove(0,e.Length);
-                e.Append(text.Trim());
+                string text=builder.ToString();
+                builder.Remove(0,builder.Length);
+                builder.Append(text.Trim());
             }
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             private void ReadKeyValue()
             {
-                int num=-1;
-                // Set before reading so ContainsRecord sees KeyValue even when this method throws.
+                int ch=-1;
+                // Set before reading so MoveToNextKey sees KeyValue even when this method throws.
                 this.parseState=ParseState.KeyValue;
                 while(true)
                 {
-                    num=this.eyfoEZwu0();
-                    if(this.eNfieGfit(num))
+                    ch=this.Peek();
+                    if(this.IsAssignmentChar(ch))
                     {
                         break;
                     }
-                    if(this.etowlLY5b(num))
+                    if(this.IsEndOfLine(ch))
                     {
-                        // A delimiter hit before the loop's end condition means the line has no
-                        // valid key, and parsing stops with an exception naming the first
-                        // delimiter.
-                        throw new RecordFormatException(this,string.Format(Literals.LiteralTable.GetString(9468),this.e3pRRafkO9[0]));
+                        // The end of the line before any assignment character means the line has
+                        // no valid key, and parsing stops with an exception naming the first
+                        // assignment character.
+                        throw new RecordFormatException(this,string.Format(Literals.LiteralTable.GetString(9468),this.assignmentChars[0]));
                     }
-                    this.keyBuilder.Append((char)this.ec4eXn0Ar());
+                    this.keyBuilder.Append((char)this.ReadChar());
                 }
-                // Consumes the character that ended the key loop before the value is read.
-                this.ec4eXn0Ar();
-                this.e14mayJSm();
-                this.ecxQ9SjmY();
-                this.CommitField(this.keyBuilder);
+                // Consumes the assignment character that ended the key loop before the value is
+                // read.
+                this.ReadChar();
+                this.ReadValue();
+                this.ReadRestOfLine();
+                this.TrimBuilder(this.keyBuilder);
             }
         }
     }

@@ -22,214 +22,214 @@ namespace App.Licensing {
         return false;
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object GetLabelObject(object e) {
-        return ((LicenseKey)e).GetSigner();
+      internal static object GetSigner(object key) {
+        return ((LicenseKey)key).GetSigner();
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static void ClearAsymmetricKey(object e) {
-        ((AsymmetricAlgorithm)e).Clear();
+      internal static void ClearAsymmetricKey(object algorithm) {
+        ((AsymmetricAlgorithm)algorithm).Clear();
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static void ImportKeyParts(object e, object o, object ap, object aq) {
-        ((ReportSection)e).SetValue((string)o, (string)ap, (string)aq);
+      internal static void SetSectionValue(object section, object key, object value, object comment) {
+        ((ReportSection)section).SetValue((string)key, (string)value, (string)comment);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object ReadNameObject(object e) {
-        return ((LicenseKey)e).GetKeyBytes();
+      internal static object GetKeyBytes(object key) {
+        return ((LicenseKey)key).GetKeyBytes();
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object ConcatTwo(object e, object o) {
+      internal static object ConcatTwo(object first, object second) {
         // string.Concat treats a null argument as "".
-        return string.Concat((string)e, (string)o);
+        return string.Concat((string)first, (string)second);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object ReadItemObject(object e) {
-        return ((LicenseKey)e).ExportKeyText();
+      internal static object ExportKeyText(object key) {
+        return ((LicenseKey)key).ExportKeyText();
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object GetHashtableEnumerator(object e) {
-        return ((Hashtable)e).GetEnumerator();
+      internal static object GetHashtableEnumerator(object table) {
+        return ((Hashtable)table).GetEnumerator();
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object GetEntryKey(object e) {
-        return ((IDictionaryEnumerator)e).Key;
+      internal static object GetEntryKey(object enumerator) {
+        return ((IDictionaryEnumerator)enumerator).Key;
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object ReplaceText(object e, object o, object ap) {
+      internal static object ReplaceText(object text, object oldValue, object newValue) {
         // An empty old value throws ArgumentException, and a null new value removes each match.
-        return ((string)e).Replace((string)o, (string)ap);
+        return ((string)text).Replace((string)oldValue, (string)newValue);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object GetEntryValue(object e) {
-        return ((IDictionaryEnumerator)e).Value;
+      internal static object GetEntryValue(object enumerator) {
+        return ((IDictionaryEnumerator)enumerator).Value;
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object ConcatStrings(object e) {
+      internal static object ConcatStrings(object parts) {
         // Null elements become ""; a null array throws.
-        return string.Concat((string[])e);
+        return string.Concat((string[])parts);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static bool MoveNextEnumerator(object e) {
-        return ((IEnumerator)e).MoveNext();
+      internal static bool MoveNextEnumerator(object enumerator) {
+        return ((IEnumerator)enumerator).MoveNext();
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object ExportKeyBlob(object e) {
-        return ((ReportDocument)e).ExportBlob();
+      internal static object ExportDocumentBlob(object document) {
+        return ((ReportDocument)document).ExportBlob();
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static void WriteItemTo(object e, object o) {
-        ((SectionCollection)e).AddSection((ReportSection)o);
+      internal static void AddSection(object sections, object section) {
+        ((SectionCollection)sections).AddSection((ReportSection)section);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object ConcatThree(object e, object o, object ap) {
-        return string.Concat((string)e, (string)o, (string)ap);
+      internal static object ConcatThree(object first, object second, object third) {
+        return string.Concat((string)first, (string)second, (string)third);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object ColorToName(Color e) {
-        return StringDecoder.ColorToHexString(e);
+      internal static object ColorToHexString(Color color) {
+        return StringDecoder.ColorToHexString(color);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object ToBase64Text(object e) {
-        return System.Convert.ToBase64String((byte[])e);
+      internal static object ToBase64Text(object bytes) {
+        return System.Convert.ToBase64String((byte[])bytes);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static void SaveToWriter(object e, object o) {
-        ((ReportDocument)e).SaveTo((TextWriter)o);
+      internal static void SaveToWriter(object document, object writer) {
+        ((ReportDocument)document).SaveTo((TextWriter)writer);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object MemoryStreamToArray(object e) {
+      internal static object MemoryStreamToArray(object stream) {
         // ToArray still works after the stream has been closed.
-        return ((MemoryStream)e).ToArray();
+        return ((MemoryStream)stream).ToArray();
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static void CloseWriter(object e) {
-        ((TextWriter)e).Close();
+      internal static void CloseWriter(object writer) {
+        ((TextWriter)writer).Close();
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static void CloseStream(object e) {
-        ((Stream)e).Close();
+      internal static void CloseStream(object stream) {
+        ((Stream)stream).Close();
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object ReadFromMemory(object e, object o, bool ap) {
-        return ((AesCipher)e).EncryptStream((MemoryStream)o, ap);
+      internal static object EncryptStream(object cipher, object source, bool useAlternateKey) {
+        return ((AesCipher)cipher).EncryptStream((MemoryStream)source, useAlternateKey);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object Evaluate(object e, object o) {
-        return LicenseKey.SignData(e, o);
+      internal static object SignData(object signer, object data) {
+        return LicenseKey.SignData(signer, data);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static void WriteBytes(object e, object o, int ap, int aq) {
-        ((Stream)e).Write((byte[])o, ap, aq);
+      internal static void WriteBytes(object stream, object buffer, int offset, int count) {
+        ((Stream)stream).Write((byte[])buffer, offset, count);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object GetDirectoryPath(object e) {
+      internal static object GetDirectoryPath(object path) {
         // This returns null for a root path such as "C:\" and for null input.
-        return System.IO.Path.GetDirectoryName((string)e);
+        return System.IO.Path.GetDirectoryName((string)path);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object ToUpperText(object e) {
+      internal static object ToUpperText(object text) {
         // ToUpper uses the current culture, so the result can differ between machines, for example
         // with a Turkish locale.
-        return ((string)e).ToUpper();
+        return ((string)text).ToUpper();
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static int IndexOfText(object e, object o) {
+      internal static int IndexOfText(object text, object value) {
         // This is a culture-sensitive search. It returns -1 when the text is absent and 0 for an
         // empty search string.
-        return ((string)e).IndexOf((string)o);
+        return ((string)text).IndexOf((string)value);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static int GetTextLength(object e) {
-        return ((string)e).Length;
+      internal static int GetTextLength(object text) {
+        return ((string)text).Length;
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object SubstringFrom(object e, int o) {
+      internal static object SubstringFrom(object text, int start) {
         // A start equal to Length gives ""; a larger start throws ArgumentOutOfRangeException.
-        return ((string)e).Substring(o);
+        return ((string)text).Substring(start);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object TrimChars(object e, object o) {
+      internal static object TrimChars(object text, object trimChars) {
         // A null or empty char array trims whitespace instead.
-        return ((string)e).Trim((char[])o);
+        return ((string)text).Trim((char[])trimChars);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static char GetCharAt(object e, int o) {
-        return ((string)e)[o];
+      internal static char GetCharAt(object text, int index) {
+        return ((string)text)[index];
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static bool IsRootedPath(object e) {
-        return System.IO.Path.IsPathRooted((string)e);
+      internal static bool IsRootedPath(object path) {
+        return System.IO.Path.IsPathRooted((string)path);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object ConcatObjects(object e, object o, object ap) {
+      internal static object ConcatObjects(object first, object second, object third) {
         // Each argument is turned into text with ToString, and null adds nothing.
-        return string.Concat(e, o, ap);
+        return string.Concat(first, second, third);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object TrimText(object e) {
-        return ((string)e).Trim();
+      internal static object TrimText(object text) {
+        return ((string)text).Trim();
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static void SetText(object e, object o) {
-        ((ReportDocument)e).Load((string)o);
+      internal static void LoadDocument(object document, object path) {
+        ((ReportDocument)document).Load((string)path);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
       internal static object ParseText(object e, object o) {
         return ((SectionCollection)e)[(string)o];
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object ResolveText(object e, object o) {
-        return ((ReportSection)e).GetValue((string)o);
+      internal static object GetSectionValue(object section, object key) {
+        return ((ReportSection)section).GetValue((string)key);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static bool ParseBool(object e) {
+      internal static bool ParseBool(object text) {
         // Accepts "true" or "false" in any case, with surrounding whitespace. Anything else throws
         // FormatException, and null throws ArgumentNullException.
-        return bool.Parse((string)e);
+        return bool.Parse((string)text);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static int ParseInt(object e) {
+      internal static int ParseInt(object text) {
         // Convert.ToInt32 on a null string returns 0 instead of throwing. Text outside the int
         // range throws OverflowException.
-        return System.Convert.ToInt32((string)e);
+        return System.Convert.ToInt32((string)text);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
       internal static void SetLabel(object e, object o) {
         ((LicenseKey)e).ParseKeyText((string)o);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object SplitText(object e, object o) {
+      internal static object SplitText(object text, object separators) {
         // A null or empty separator array splits on whitespace. Empty entries between adjacent
         // separators are kept.
-        return ((string)e).Split((char[])o);
+        return ((string)text).Split((char[])separators);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
       internal static void AddHashEntry(object e, object o, object ap) {
         ((Hashtable)e).Add(o, ap);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static System.Type GetTypeFromHandle(System.RuntimeTypeHandle e) {
-        return System.Type.GetTypeFromHandle(e);
+      internal static System.Type GetTypeFromHandle(System.RuntimeTypeHandle handle) {
+        return System.Type.GetTypeFromHandle(handle);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object ParseEnum(System.Type e, object o) {
+      internal static object ParseEnum(System.Type enumType, object text) {
         // Matching is case-sensitive. Numeric text parses even when no member has that value, and
         // comma-separated names combine as flags.
-        return System.Enum.Parse(e, (string)o);
+        return System.Enum.Parse(enumType, (string)text);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static bool StringEquals(object e, object o) {
+      internal static bool StringEquals(object first, object second) {
         // This is an ordinal value comparison: two nulls are equal, and null never equals "".
-        return (string)e == (string)o;
+        return (string)first == (string)second;
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object SubstringRange(object e, int o, int ap) {
+      internal static object SubstringRange(object text, int start, int length) {
         // The start plus the length must not exceed Length.
-        return ((string)e).Substring(o, ap);
+        return ((string)text).Substring(start, length);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static Color ColorFromValue(object e) {
-        return StringDecoder.HexStringToColor(e);
+      internal static Color HexStringToColor(object text) {
+        return StringDecoder.HexStringToColor(text);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
       internal static object FromBase64Bytes(object e) {
@@ -237,43 +237,43 @@ namespace App.Licensing {
         return System.Convert.FromBase64String((string)e);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static byte ParseByte(object e) {
+      internal static byte ParseByte(object text) {
         // A null string gives 0 here too, and "256" or any negative value throws
         // OverflowException.
-        return System.Convert.ToByte((string)e);
+        return System.Convert.ToByte((string)text);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static void SetStreamPosition(object e, long o) {
-        ((Stream)e).Position = o;
+      internal static void SetStreamPosition(object stream, long position) {
+        ((Stream)stream).Position = position;
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
       internal static void ClearHashtable(object e) {
         ((Hashtable)e).Clear();
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static object ReadMemoryStream(object e, object o, bool ap) {
-        return ((AesCipher)e).DecryptToBytes((MemoryStream)o, ap);
+      internal static object DecryptToBytes(object cipher, object input, bool useAlternate) {
+        return ((AesCipher)cipher).DecryptToBytes((MemoryStream)input, useAlternate);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static long GetStreamLength(object e) {
-        return ((Stream)e).Length;
+      internal static long GetStreamLength(object stream) {
+        return ((Stream)stream).Length;
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static int ReadStreamBytes(object e, object o, int ap, int aq) {
+      internal static int ReadStreamBytes(object stream, object buffer, int offset, int count) {
         // A read may return fewer bytes than asked for, and 0 at the end of the stream, so callers
         // must loop.
-        return ((Stream)e).Read((byte[])o, ap, aq);
+        return ((Stream)stream).Read((byte[])buffer, offset, count);
       }
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-      internal static bool ComparePair(object e, object o, object ap) {
-        return LicenseKey.VerifyData(e, o, ap);
+      internal static bool VerifyData(object signer, object data, object signature) {
+        return LicenseKey.VerifyData(signer, data, signature);
       }
     }
 
     private struct StoragePropertyQuery {
         public StoragePropertyId Key;
         public DiskQueryFlag Value;
-        public IntPtr Handle;
+        public IntPtr AdditionalParameters;
     }
 
     internal struct NameBuffer {
@@ -282,23 +282,23 @@ namespace App.Licensing {
         /// so that the terminator fits, which leaves 15 usable characters.
         /// </summary>
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 16)]
-        public string Name;
+        public string Text;
     }
 
     internal struct ChainRecord {
-        public IntPtr Handle;
-        public NameBuffer FirstName;
-        public NameBuffer SecondName;
-        public int Flags;
+        public IntPtr Next;
+        public NameBuffer IpAddress;
+        public NameBuffer IpMask;
+        public int Context;
     }
 
     internal struct AdapterInfo {
-        public IntPtr Handle;
-        public int Attributes;
+        public IntPtr Next;
+        public int ComboIndex;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
-        public string FileName;
+        public string AdapterName;
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 132)]
-        public string AlternateName;
+        public string Description;
         public uint AddressLength;
         /// <summary>
         /// ByValArray needs exactly 8 elements when marshalled to native; an array of any other
@@ -306,49 +306,45 @@ namespace App.Licensing {
         /// </summary>
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = 8)]
         public byte[] Address;
-        public int Count2;
-        /// <summary>
-        /// LowPart and HighPart form one 64-bit value: ((ulong)HighPart &lt;&lt; 32) | LowPart. For
-        /// example, HighPart 1 and LowPart 5 give 4294967301.
-        /// </summary>
-        public uint LowPart;
-        public uint HighPart;
-        public IntPtr Token;
-        public ChainRecord Primary;
-        public ChainRecord Secondary;
-        public ChainRecord Tertiary;
+        public int Index;
+        public uint Type;
+        public uint DhcpEnabled;
+        public IntPtr CurrentIpAddress;
+        public ChainRecord IpAddressList;
+        public ChainRecord GatewayList;
+        public ChainRecord DhcpServer;
         /// <summary>
         /// A bool field marshals as a 4-byte Win32 BOOL by default, not as 1 byte.
         /// </summary>
-        public bool IsValid;
+        public bool HaveWins;
         /// <summary>
         /// Sequential layout places every field in declaration order. Moving, adding or removing a
         /// field shifts every later offset and breaks the native read.
         /// </summary>
-        public ChainRecord Quaternary;
-        public ChainRecord Quinary;
-        public int Width;
-        public int Height;
+        public ChainRecord PrimaryWinsServer;
+        public ChainRecord SecondaryWinsServer;
+        public int LeaseObtained;
+        public int LeaseExpires;
     }
 
     private struct StorageBuffer {
-        public uint Ascent;
-        public uint Descent;
+        public uint Version;
+        public uint Size;
         /// <summary>
         /// Under the default ANSI charset a char field marshals as 1 byte, not 2, which shifts the
         /// offsets of the fields that follow.
         /// </summary>
-        public char Prefix;
-        public char Suffix;
-        public byte Weight;
-        public byte Style;
-        public uint Leading;
-        public uint Spacing;
-        public uint Baseline;
+        public char DeviceType;
+        public char DeviceTypeModifier;
+        public byte RemovableMedia;
+        public byte CommandQueueing;
+        public uint VendorIdOffset;
+        public uint ProductIdOffset;
+        public uint ProductRevisionOffset;
         public uint Extent;
-        public StorageBusType Face;
-        public uint Offset;
-        public IntPtr Handle;
+        public StorageBusType BusType;
+        public uint RawPropertiesLength;
+        public IntPtr RawDeviceProperties;
     }
   }
 }

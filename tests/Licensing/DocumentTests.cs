@@ -35,8 +35,8 @@ namespace Tests.Licensing
             for (int i = 0; i < s.ItemCount; i++)
             {
                 var e = s.GetItem(i);
-                sb.Append(e.Level == AesCipher.ParseState.Key ? e.Text + "=" + e.Title : "#")
-                  .Append(e.Detail == null ? "" : "(" + e.Detail + ")").Append('|');
+                sb.Append(e.Kind == AesCipher.ParseState.Key ? e.Name + "=" + e.Value : "#")
+                  .Append(e.Comment == null ? "" : "(" + e.Comment + ")").Append('|');
             }
             return sb.ToString();
         }
@@ -114,10 +114,10 @@ namespace Tests.Licensing
             var w = new AesCipher.ReportWriter(sw);
             Assert.Throws<InvalidOperationException>(() => w.WriteEntry("k", "v"));
             w.WriteSection("s");
-            w.AutoFlush = true;
+            w.EscapeValues = true;
             w.WriteEntry("k", "a\r\nb");
             Assert.Contains("\"ab\"", sw.ToString());
-            w.Dispose2();
+            w.Close();
             Assert.Throws<InvalidOperationException>(() => w.WriteSection("t"));
         }
 
