@@ -94,18 +94,18 @@ namespace Licensing
 
 			public static implicit operator BigNumber(int value) { return new BigNumber(value); }
 			public static implicit operator BigNumber(uint value) { return new BigNumber(value); }
-			public static BigNumber operator %(BigNumber a, BigNumber b) { return new BigNumber(a.value % b.value); }
-			public static uint operator %(BigNumber a, uint b) { return (uint)(a.value % b); }
-			public static BigNumber operator *(BigNumber a, BigNumber b) { return new BigNumber(a.value * b.value); }
-			public static BigNumber operator -(BigNumber a, BigNumber b) { return new BigNumber(a.value - b.value); }
-			public static BigNumber operator <<(BigNumber a, int shift) { return new BigNumber(a.value << shift); }
-			public static BigNumber operator >>(BigNumber a, int shift) { return new BigNumber(a.value >> shift); }
-			public static bool operator ==(BigNumber a, BigNumber b) { return a.value == b.value; }
-			public static bool operator !=(BigNumber a, BigNumber b) { return a.value != b.value; }
-			public static bool operator ==(BigNumber a, uint b) { return a.value == b; }
-			public static bool operator !=(BigNumber a, uint b) { return a.value != b; }
-			public static bool operator >=(BigNumber a, BigNumber b) { return a.value >= b.value; }
-			public static bool operator <=(BigNumber a, BigNumber b) { return a.value <= b.value; }
+			public static BigNumber operator %(BigNumber left, BigNumber right) { return new BigNumber(left.value % right.value); }
+			public static uint operator %(BigNumber left, uint right) { return (uint)(left.value % right); }
+			public static BigNumber operator *(BigNumber left, BigNumber right) { return new BigNumber(left.value * right.value); }
+			public static BigNumber operator -(BigNumber left, BigNumber right) { return new BigNumber(left.value - right.value); }
+			public static BigNumber operator <<(BigNumber left, int shift) { return new BigNumber(left.value << shift); }
+			public static BigNumber operator >>(BigNumber left, int shift) { return new BigNumber(left.value >> shift); }
+			public static bool operator ==(BigNumber left, BigNumber right) { return left.value == right.value; }
+			public static bool operator !=(BigNumber left, BigNumber right) { return left.value != right.value; }
+			public static bool operator ==(BigNumber left, uint right) { return left.value == right; }
+			public static bool operator !=(BigNumber left, uint right) { return left.value != right; }
+			public static bool operator >=(BigNumber left, BigNumber right) { return left.value >= right.value; }
+			public static bool operator <=(BigNumber left, BigNumber right) { return left.value <= right.value; }
 		}
 
 		/// <summary>Arithmetic modulo a fixed modulus (AesCipher's ModularContext is this type).</summary>
@@ -118,10 +118,10 @@ namespace Licensing
 				this.modulus = modulus;
 			}
 
-			/// <summary>(a - b) mod m, in 0..m-1.</summary>
-			public BigNumber SubtractModulo(BigNumber a, BigNumber b)
+			/// <summary>(left - right) mod modulus, in 0..modulus-1.</summary>
+			public BigNumber SubtractModulo(BigNumber left, BigNumber right)
 			{
-				BigInteger result = (a.value - b.value) % this.modulus.value;
+				BigInteger result = (left.value - right.value) % this.modulus.value;
 				return new BigNumber(result.Sign < 0 ? result + this.modulus.value : result);
 			}
 		}
@@ -136,20 +136,20 @@ namespace Licensing
 
 		private sealed partial class ModularMathHelpers
 		{
-			internal static ReductionResult ReduceCore(object e, object o)
+			internal static ReductionResult ReduceCore(object dividend, object divisor)
 			{
-				BigNumber[] parts = BigNumber.DivRem((BigNumber)e, (BigNumber)o);
+				BigNumber[] parts = BigNumber.DivRem((BigNumber)dividend, (BigNumber)divisor);
 				return new ReductionResult { Quotient = parts[0], Remainder = parts[1] };
 			}
 
-			internal static object ShiftCore(object e, uint o)
+			internal static object ShiftCore(object value, uint shift)
 			{
-				return (BigNumber)e << (int)o;
+				return (BigNumber)value << (int)shift;
 			}
 
-			internal static object DivideCore(object e, object o)
+			internal static object DivideCore(object dividend, object divisor)
 			{
-				return BigNumber.DivRem((BigNumber)e, (BigNumber)o);
+				return BigNumber.DivRem((BigNumber)dividend, (BigNumber)divisor);
 			}
 		}
 	}

@@ -4,14 +4,14 @@ using System.Runtime.CompilerServices;
 
 namespace Licensing
 {
-    // The one-line helpers of Activation.QueriesAndEncoding.cs and Activation.Wrappers.cs. The four Rijndael wrappers hand
-    // on to the AesCipher copy's AesCipher, which holds the cipher code and its key texts.
+    // The one-line helpers of Activation.QueriesAndEncoding.cs and Activation.Wrappers.cs. The four
+    // Rijndael wrappers call App.Licensing.AesCipher, which holds the cipher code and its key texts.
     internal sealed partial class Activation
     {
         [MethodImpl(MethodImplOptions.NoInlining)] internal static object EncryptStream(object activation, object stream, bool useAlternate) { return new App.Licensing.AesCipher().EncryptStream((MemoryStream)stream, useAlternate); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static object DecryptStream(object activation, object stream, bool useAlternate) { return new App.Licensing.AesCipher().DecryptToBytes((MemoryStream)stream, useAlternate); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object EncryptStreamWithKey(object activation, object stream, object key, bool flag) { return new App.Licensing.AesCipher().EncryptStreamWithKey((MemoryStream)stream, (byte[])key, flag); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object DecryptStreamWithKey(object activation, object stream, object key, bool flag) { return new App.Licensing.AesCipher().DecryptWithKeyBytes((MemoryStream)stream, (byte[])key, flag); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object EncryptStreamWithKey(object activation, object stream, object key, bool useAlternateIv) { return new App.Licensing.AesCipher().EncryptStreamWithKey((MemoryStream)stream, (byte[])key, useAlternateIv); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object DecryptStreamWithKey(object activation, object stream, object key, bool useAlternateIv) { return new App.Licensing.AesCipher().DecryptWithKeyBytes((MemoryStream)stream, (byte[])key, useAlternateIv); }
         // The three-digit byte text: each byte in the table's byte format (BytesToHex).
         [MethodImpl(MethodImplOptions.NoInlining)] internal static object BytesToString(object bytes) { return BytesToHex(bytes); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetStreamPosition(object stream, long offset) { ((Stream)stream).Position = offset; }

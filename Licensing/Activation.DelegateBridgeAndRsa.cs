@@ -14,15 +14,15 @@ namespace Licensing
             /// inlined at the call site.
             /// </summary>
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object BuildFlagState(bool e, bool o, bool t, bool u)
+            internal static object BuildDescriptionFromFlags(bool useMachineModel, bool useCpuName, bool useCpuInfo, bool useDiskModel)
             {
-                return Activation.BuildDescriptionFromFlags(e, o, t, u);
+                return Activation.BuildDescriptionFromFlags(useMachineModel, useCpuName, useCpuInfo, useDiskModel);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object WrapObject(object e)
+            internal static object HashObjectBytes(object text)
             {
-                return Activation.HashObjectBytes(e);
+                return Activation.HashObjectBytes(text);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -32,31 +32,31 @@ namespace Licensing
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object TransformObject(object e)
+            internal static object TransformObject(object data)
             {
-                return Activation.Transformer.Transform(e);
+                return Activation.Transformer.Transform(data);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object ConcatPair(object e, object o)
+            internal static object ConcatPair(object first, object second)
             {
                 // Both arguments must be strings. The casts throw InvalidCastException for any
                 // other type.
-                return (string)e + (string)o;
+                return (string)first + (string)second;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object SubstringOf(object e, int o, int t)
+            internal static object SubstringOf(object text, int start, int length)
             {
                 // The usual Substring range rules apply. An index or length outside the string
                 // throws ArgumentOutOfRangeException.
-                return ((string)e).Substring(o, t);
+                return ((string)text).Substring(start, length);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object ConcatArray(object e)
+            internal static object ConcatArray(object parts)
             {
-                return string.Concat((string[])e);
+                return string.Concat((string[])parts);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -72,39 +72,39 @@ namespace Licensing
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object CreateModulusFlags(bool e, bool o, bool t, bool u)
+            internal static object BuildSummaryFromFlags(bool useDriveSerial, bool useCpuName, bool useCpuInfo, bool useDiskModel)
             {
-                return Activation.BuildSummaryFromFlags(e, o, t, u);
+                return Activation.BuildSummaryFromFlags(useDriveSerial, useCpuName, useCpuInfo, useDiskModel);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object CreateExponentFlags(bool e, bool o, bool t, bool u)
+            internal static object BuildSummary(bool useFirst, bool useSecond, bool useThird, bool useFourth)
             {
-                return Activation.BuildExponentFlags(e, o, t, u);
+                return Activation.BuildSummary(useFirst, useSecond, useThird, useFourth);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object CreatePrimeFlags(bool e, bool o, bool t, bool u)
+            internal static object BuildAlternateSummary(bool useFirst, bool useSecond, bool useThird, bool useFourth)
             {
-                return Activation.BuildPrimeFlags(e, o, t, u);
+                return Activation.BuildAlternateSummary(useFirst, useSecond, useThird, useFourth);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object CreateExponentPFlags(bool e, bool o, bool t, bool u)
+            internal static object ComputeMd5Hex(bool useFirst, bool useSecond, bool useThird, bool useFourth)
             {
-                return Activation.BuildExponentPFlags(e, o, t, u);
+                return Activation.ComputeMd5Hex(useFirst, useSecond, useThird, useFourth);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object WrapBytes(object e)
+            internal static object HashObjectBytesChecked(object text)
             {
-                return Activation.HashObjectBytesChecked(e);
+                return Activation.HashObjectBytesChecked(text);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object CreatePrimeQFlags(bool e, bool o, bool t, bool u)
+            internal static object ComputeMd5Digest(bool useFirst, bool useSecond, bool useThird, bool useFourth)
             {
-                return Activation.BuildPrimeQFlags(e, o, t, u);
+                return Activation.ComputeMd5Digest(useFirst, useSecond, useThird, useFourth);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
@@ -114,37 +114,37 @@ namespace Licensing
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static object ConcatTriple(object e, object o, object t)
+            internal static object ConcatTriple(object first, object second, object third)
             {
-                return (string)e + (string)o + (string)t;
+                return (string)first + (string)second + (string)third;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static byte ParseByte(object e)
+            internal static byte ParseByte(object text)
             {
                 // The text is parsed as a decimal byte. Values outside 0 to 255 throw
                 // OverflowException, and non-numeric text throws FormatException.
-                return Convert.ToByte((string)e);
+                return Convert.ToByte((string)text);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static Color ColorFromArgb(int e, int o, int t)
+            internal static Color ColorFromArgb(int red, int green, int blue)
             {
                 // Each component must be in 0 to 255, or Color.FromArgb throws. Alpha is always
                 // fully opaque.
-                return Color.FromArgb(e, o, t);
+                return Color.FromArgb(red, green, blue);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static void DrawIconAt(object e, object o, int t, int u)
+            internal static void DrawIconAt(object graphics, object icon, int x, int y)
             {
-                ((Graphics)e).DrawIcon((Icon)o, t, u);
+                ((Graphics)graphics).DrawIcon((Icon)icon, x, y);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            internal static int GetStringLength(object e)
+            internal static int GetStringLength(object text)
             {
-                return ((string)e).Length;
+                return ((string)text).Length;
             }
         }
 
@@ -155,9 +155,9 @@ namespace Licensing
             private const int PaddingOaep = 2;
 
             // DER DigestInfo heads: MD2/MD4/MD5 with the algorithm byte (13) left 0, and SHA-1.
-            private static object ObjectIdPrefix = new byte[] { 0x30, 0x20, 0x30, 0x0C, 0x06, 0x08, 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x02, 0x00, 0x05, 0x00, 0x04, 0x10 };
+            private static object mdDigestInfoPrefix = new byte[] { 0x30, 0x20, 0x30, 0x0C, 0x06, 0x08, 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x02, 0x00, 0x05, 0x00, 0x04, 0x10 };
 
-            private static object DigestInfoPrefix = new byte[] { 0x30, 0x21, 0x30, 0x09, 0x06, 0x05, 0x2B, 0x0E, 0x03, 0x02, 0x1A, 0x05, 0x00, 0x04, 0x14 };
+            private static object sha1DigestInfoPrefix = new byte[] { 0x30, 0x21, 0x30, 0x09, 0x06, 0x05, 0x2B, 0x0E, 0x03, 0x02, 0x1A, 0x05, 0x00, 0x04, 0x14 };
 
             private int blockSize;
 
@@ -167,11 +167,11 @@ namespace Licensing
 
             private object primeP;
 
-            private object exponentDq;
+            private object primeQ;
 
             private object exponentDp;
 
-            private object exponentQ;
+            private object exponentDq;
 
             private object coefficient;
 
@@ -187,48 +187,46 @@ namespace Licensing
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public LegacyRsaProvider(int e)
+            public LegacyRsaProvider(int keySize)
             {
                 InitializeResources();
                 SetupInstance(this);
                 // The key size argument is in bits. A value that is not a multiple of 8 is
                 // truncated, for example 1030 gives 128 bytes.
-                this.blockSize = e / 8;
+                this.blockSize = keySize / 8;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public override void ImportParameters(RSAParameters e)
+            public override void ImportParameters(RSAParameters parameters)
             {
                 // Modulus and Exponent are always wrapped. A null in either of them is not guarded
                 // here, while every private part may be null.
-                this.modulus = new Activation.BigNumber(e.Modulus);
-                this.exponent = new Activation.BigNumber(e.Exponent);
+                this.modulus = new Activation.BigNumber(parameters.Modulus);
+                this.exponent = new Activation.BigNumber(parameters.Exponent);
                 // Missing private parts stay null. A public-only import therefore makes
                 // ApplyPrivateKey throw and leaves ValidateKeyParts without the primes.
-                this.primeP = !IsSameReference(e.P, null) ? new Activation.BigNumber(e.P) : null;
-                // Q is kept in exponentDq, DP in exponentDp and DQ in exponentQ. ExportParameters
-                // reads them back in the same pairing, so both methods must change together.
-                this.exponentDq = !IsSameReference(e.Q, null) ? new Activation.BigNumber(e.Q) : null;
-                this.exponentDp = !IsSameReference(e.DP, null) ? new Activation.BigNumber(e.DP) : null;
-                this.exponentQ = !IsSameReference(e.DQ, null) ? new Activation.BigNumber(e.DQ) : null;
-                this.coefficient = !IsSameReference(e.InverseQ, null) ? new Activation.BigNumber(e.InverseQ) : null;
-                this.privateExponent = !IsSameReference(e.D, null) ? new Activation.BigNumber(e.D) : null;
+                this.primeP = !IsSameReference(parameters.P, null) ? new Activation.BigNumber(parameters.P) : null;
+                this.primeQ = !IsSameReference(parameters.Q, null) ? new Activation.BigNumber(parameters.Q) : null;
+                this.exponentDp = !IsSameReference(parameters.DP, null) ? new Activation.BigNumber(parameters.DP) : null;
+                this.exponentDq = !IsSameReference(parameters.DQ, null) ? new Activation.BigNumber(parameters.DQ) : null;
+                this.coefficient = !IsSameReference(parameters.InverseQ, null) ? new Activation.BigNumber(parameters.InverseQ) : null;
+                this.privateExponent = !IsSameReference(parameters.D, null) ? new Activation.BigNumber(parameters.D) : null;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public override RSAParameters ExportParameters(bool e)
+            public override RSAParameters ExportParameters(bool includePrivateParameters)
             {
                 RSAParameters result = default(RSAParameters);
                 result.Modulus = (byte[])ToByteArray(this.modulus);
                 result.Exponent = (byte[])ToByteArray(this.exponent);
                 // Private parts are exported only on request. Otherwise they are left null in the
                 // returned structure.
-                if (e)
+                if (includePrivateParameters)
                 {
                     result.P = (byte[])ToByteArray(this.primeP);
-                    result.Q = (byte[])ToByteArray(this.exponentDq);
+                    result.Q = (byte[])ToByteArray(this.primeQ);
                     result.DP = (byte[])ToByteArray(this.exponentDp);
-                    result.DQ = (byte[])ToByteArray(this.exponentQ);
+                    result.DQ = (byte[])ToByteArray(this.exponentDq);
                     result.InverseQ = (byte[])ToByteArray(this.coefficient);
                     result.D = (byte[])ToByteArray(this.privateExponent);
                 }
@@ -236,11 +234,11 @@ namespace Licensing
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public byte[] ApplyPublicKey(byte[] e)
+            public byte[] ApplyPublicKey(byte[] block)
             {
                 // Input must be exactly one block long. Callers pad first, and a shorter number is
                 // not accepted here.
-                if (e.Length != this.blockSize)
+                if (block.Length != this.blockSize)
                 {
                     throw new ArgumentException(Resources2.StringTable.GetString(6690));
                 }
@@ -248,7 +246,7 @@ namespace Licensing
                 {
                     throw new ArgumentException(Resources2.StringTable.GetString(6762));
                 }
-                Activation.BigNumber number = new Activation.BigNumber(e);
+                Activation.BigNumber number = new Activation.BigNumber(block);
                 // The value must be below the modulus, or the modular result would not round-trip.
                 if (IsGreaterOrEqual(number, this.modulus))
                 {
@@ -263,9 +261,9 @@ namespace Licensing
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public byte[] ApplyPrivateKey(byte[] e)
+            public byte[] ApplyPrivateKey(byte[] block)
             {
-                if (e.Length != this.blockSize)
+                if (block.Length != this.blockSize)
                 {
                     throw new ArgumentException(Resources2.StringTable.GetString(6834));
                 }
@@ -275,7 +273,7 @@ namespace Licensing
                 {
                     throw new ArgumentException(Resources2.StringTable.GetString(6906));
                 }
-                Activation.BigNumber number = new Activation.BigNumber(e);
+                Activation.BigNumber number = new Activation.BigNumber(block);
                 if (IsGreaterOrEqual(number, this.modulus))
                 {
                     throw new ArgumentException(Resources2.StringTable.GetString(6948));
@@ -290,15 +288,14 @@ namespace Licensing
             [MethodImpl(MethodImplOptions.NoInlining)]
             public bool ValidateKeyParts()
             {
-                // This first confirms that the two stored primes multiply to the modulus. The
-                // first field holds P and exponentDq holds Q, as assigned in ImportParameters.
-                Activation.BigNumber product = (Activation.BigNumber)Multiply(this.primeP, this.exponentDq);
+                // This first confirms that the two stored primes, P and Q, multiply to the modulus.
+                Activation.BigNumber product = (Activation.BigNumber)Multiply(this.primeP, this.primeQ);
                 if (NotEquals(product, this.modulus))
                 {
                     return false;
                 }
                 Activation.BigNumber firstFactor = (Activation.BigNumber)Subtract(this.primeP, FromInt(1));
-                Activation.BigNumber secondFactor = (Activation.BigNumber)Subtract(this.exponentDq, FromInt(1));
+                Activation.BigNumber secondFactor = (Activation.BigNumber)Subtract(this.primeQ, FromInt(1));
                 Activation.BigNumber totient = (Activation.BigNumber)Multiply(firstFactor, secondFactor);
                 // The key counts as consistent only when e * d leaves a remainder of exactly 1
                 // modulo (p-1)(q-1).
@@ -307,15 +304,15 @@ namespace Licensing
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public byte[] PadForEncryption(byte[] e, bool o)
+            public byte[] PadForEncryption(byte[] message, bool useOaep)
             {
-                // Only the PKCS #1 v1.5 layout is built here. Passing true for the second argument
-                // always throws.
-                if (o)
+                // Only the PKCS #1 v1.5 layout is built here. Passing true for useOaep always
+                // throws.
+                if (useOaep)
                 {
                     throw new ArgumentException(Resources2.StringTable.GetString(6994));
                 }
-                int length = e.Length;
+                int length = message.Length;
                 // Three bytes go to the 0x00, 0x02 header and the zero separator. With a 128-byte
                 // block and a 20-byte message, paddingLength is 105. Fewer than 8 padding bytes is
                 // rejected, so the longest message for a 128-byte block is 117 bytes.
@@ -349,19 +346,19 @@ namespace Licensing
                 }
                 CopyBytes(padding, 0, block, 2, paddingLength);
                 block[paddingLength + 2] = 0;
-                CopyBytes(e, 0, block, paddingLength + 3, length);
+                CopyBytes(message, 0, block, paddingLength + 3, length);
                 return this.ApplyPublicKey(block);
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public byte[] UnpadDecryption(byte[] e, bool o)
+            public byte[] UnpadDecryption(byte[] data, bool useOaep)
             {
-                // Only the PKCS #1 v1.5 layout is accepted. Passing true always throws.
-                if (o)
+                // Only the PKCS #1 v1.5 layout is accepted. Passing true for useOaep always throws.
+                if (useOaep)
                 {
                     throw new ArgumentException(Resources2.StringTable.GetString(7096));
                 }
-                byte[] block = this.ApplyPrivateKey(e);
+                byte[] block = this.ApplyPrivateKey(data);
                 // The block must begin 0x00, 0x02, the header that PadForEncryption writes.
                 if (block[0] != 0 || block[1] != 2)
                 {
@@ -389,15 +386,15 @@ namespace Licensing
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public Activation.HashId ResolveHashId(string e)
+            public Activation.HashId ResolveHashId(string hashName)
             {
                 // Names are matched case-insensitively against the resolved identifier of each
                 // supported hash. Any other name throws instead of falling back to a default.
-                if (CompareStrings(e, MapNameToOid(Resources2.StringTable.GetString(7250)), true) == 0)
+                if (CompareStrings(hashName, MapNameToOid(Resources2.StringTable.GetString(7250)), true) == 0)
                 {
                     return Activation.HashId.Primary;
                 }
-                if (CompareStrings(e, MapNameToOid(Resources2.StringTable.GetString(7260)), true) == 0)
+                if (CompareStrings(hashName, MapNameToOid(Resources2.StringTable.GetString(7260)), true) == 0)
                 {
                     return Activation.HashId.Secondary;
                 }
@@ -405,11 +402,11 @@ namespace Licensing
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
-            public byte[] SignDigest(byte[] e, string o)
+            public byte[] SignDigest(byte[] hash, string hashName)
             {
                 // An unsupported hash name throws before any encoding is done.
-                Activation.HashId hashId = this.ResolveHashId(o);
-                return this.EncodeKey(e, hashId);
+                Activation.HashId hashId = this.ResolveHashId(hashName);
+                return this.SignHash(hash, hashId);
             }
         }
     }

@@ -8,54 +8,57 @@ namespace Licensing
     // of the WMI readers in Activation.Identifiers.cs.
     internal sealed partial class Activation
     {
-        // One text and flag pair per cached reader; the static constructor sets them to "" and false.
-        private static string cachedKeyText;
-        private static bool cachedKeyReady;
-        private static string cachedIvText;
-        private static bool cachedIvReady;
-        private static string lazyValue3;
-        private static bool lazyReady3;
-        private static string fourthResult;
-        private static bool fourthResultReady;
-        private static string lazyValue5;
-        private static bool lazyReady5;
-        private static string lazyValue6;
-        private static bool lazyReady6;
-        private static string lazyValue7;
-        private static bool lazyReady7;
-        private static string lazyValue8;
-        private static bool lazyReady8;
-        private static string hashText;
-        private static bool hashReady;
-        private static string lazyValue10;
-        private static bool e7JbVmLshe;
-        private static string lazyValue11;
-        private static bool lazyReady11;
-        private static string lazyValue12;
-        private static bool lazyReady12;
-        private static string headerText;
-        private static bool headerReady;
+        // One text and flag pair per cached reader, and three pairs that nothing reads; the static
+        // constructor sets them all to "" and false.
+        private static string firstIdentifier;
+        private static bool firstIdentifierReady;
+        private static string secondIdentifier;
+        private static bool secondIdentifierReady;
+        private static string associatedIdentifier;
+        private static bool associatedIdentifierReady;
+        private static string driveSerial;
+        private static bool driveSerialReady;
+        private static string machineModel;
+        private static bool machineModelReady;
+        private static string cpuName;
+        private static bool cpuNameReady;
+        private static string cpuInfo;
+        private static bool cpuInfoReady;
+        private static string diskModel;
+        private static bool diskModelReady;
+        private static string adapterAddress;
+        private static bool adapterAddressReady;
+        private static string firstNonEmptyProperty;
+        private static bool firstNonEmptyPropertyReady;
+        // The next three pairs are only set by the static constructor; no code reads them.
+        private static string spareText;
+        private static bool spareReady;
+        private static string unusedText;
+        private static bool unusedReady;
+        private static string reservedText;
+        private static bool reservedReady;
 
         // Machine model, CPU name, CPU info and hard-disk model, as BuildDescriptionFromFlags names
         // them. The code holds no WMI names for these four, so the Win32 ones are written here.
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string ReadMachineModel() { return ReadOnce(ref lazyValue5, ref lazyReady5, () => ReadFirstValue("Win32_ComputerSystem", "Model")); }
+        internal static string ReadMachineModel() { return ReadOnce(ref machineModel, ref machineModelReady, () => ReadFirstValue("Win32_ComputerSystem", "Model")); }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string ReadCpuName() { return ReadOnce(ref lazyValue6, ref lazyReady6, () => ReadFirstValue("Win32_Processor", "Name")); }
+        internal static string ReadCpuName() { return ReadOnce(ref cpuName, ref cpuNameReady, () => ReadFirstValue("Win32_Processor", "Name")); }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string ReadCpuInfo() { return ReadOnce(ref lazyValue7, ref lazyReady7, () => ReadFirstValue("Win32_Processor", "ProcessorId")); }
+        internal static string ReadCpuInfo() { return ReadOnce(ref cpuInfo, ref cpuInfoReady, () => ReadFirstValue("Win32_Processor", "ProcessorId")); }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string ReadDiskModel() { return ReadOnce(ref lazyValue8, ref lazyReady8, () => ReadFirstValue("Win32_DiskDrive", "Model")); }
+        internal static string ReadDiskModel() { return ReadOnce(ref diskModel, ref diskModelReady, () => ReadFirstValue("Win32_DiskDrive", "Model")); }
         // The first adapter's address through iphlpapi, as AdapterQuery gives GetSenaryValue.
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string ReadAdapterAddress() { return ReadOnce(ref hashText, ref hashReady, MacAddressReader.ReadMacAddress); }
+        internal static string ReadAdapterAddress() { return ReadOnce(ref adapterAddress, ref adapterAddressReady, MacAddressReader.ReadMacAddress); }
         // QueryFirstNonEmptyProperty, whose class and property are hidden texts (GetSeptenaryValue).
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string ReadFirstNonEmptyProperty() { return ReadOnce(ref lazyValue10, ref e7JbVmLshe, QueryFirstNonEmptyProperty); }
+        internal static string ReadFirstNonEmptyProperty() { return ReadOnce(ref firstNonEmptyProperty, ref firstNonEmptyPropertyReady, QueryFirstNonEmptyProperty); }
 
-        // The storage query is written once, on the AesCipher copy; GetFourthIdentifier catches its throws.
+        // The serial of the first physical drive, from AesCipher.DiskDeviceNative; ReadDriveSerial
+        // caches it and catches its throws.
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static string ComputeFourthIdentifier() { return App.Licensing.AesCipher.DiskDeviceNative.ReadDeviceSerial(); }
+        private static string QueryDriveSerial() { return App.Licensing.AesCipher.DiskDeviceNative.ReadDeviceSerial(); }
 
         // The flag is set before the read, so the first answer, even "", is kept for the process.
         private static string ReadOnce(ref string cache, ref bool ready, Func<string> read)
@@ -99,20 +102,19 @@ namespace Licensing
             return "";
         }
 
-        // The four flag builders hand on to their twins on the AesCipher copy.
+        // The four flag builders call the AesCipher methods of the same name.
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string BuildExponentFlags(bool a, bool b, bool c, bool d) { return App.Licensing.AesCipher.BuildSummary(a, b, c, d); }
+        internal static string BuildSummary(bool useFirst, bool useSecond, bool useThird, bool useFourth) { return App.Licensing.AesCipher.BuildSummary(useFirst, useSecond, useThird, useFourth); }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string BuildPrimeFlags(bool a, bool b, bool c, bool d) { return App.Licensing.AesCipher.BuildAlternateSummary(a, b, c, d); }
+        internal static string BuildAlternateSummary(bool useFirst, bool useSecond, bool useThird, bool useFourth) { return App.Licensing.AesCipher.BuildAlternateSummary(useFirst, useSecond, useThird, useFourth); }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string BuildExponentPFlags(bool a, bool b, bool c, bool d) { return App.Licensing.AesCipher.ComputeMd5Hex(a, b, c, d); }
+        internal static string ComputeMd5Hex(bool useFirst, bool useSecond, bool useThird, bool useFourth) { return App.Licensing.AesCipher.ComputeMd5Hex(useFirst, useSecond, useThird, useFourth); }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string BuildPrimeQFlags(bool a, bool b, bool c, bool d) { return App.Licensing.AesCipher.ComputeMd5Digest(a, b, c, d); }
+        internal static string ComputeMd5Digest(bool useFirst, bool useSecond, bool useThird, bool useFourth) { return App.Licensing.AesCipher.ComputeMd5Digest(useFirst, useSecond, useThird, useFourth); }
 
-        // True when the texts differ: the callers skip an entry when it is false, where the AesCipher
-        // twin (GetMacAddress) skips on ==.
+        // True when the texts differ: the callers skip an entry when it is false.
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static bool MatchesText(object text, object pattern) { return (string)text != (string)pattern; }
+        internal static bool TextsDiffer(object text, object other) { return (string)text != (string)other; }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string NormalizeText(object text) { return ((string)text).ToUpper(); }
         [MethodImpl(MethodImplOptions.NoInlining)]

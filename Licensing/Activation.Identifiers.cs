@@ -12,11 +12,11 @@ namespace Licensing
         {
             // Reads the value once per process and caches it. Any exception leaves an empty string
             // as the result.
-            if (!cachedKeyReady)
+            if (!firstIdentifierReady)
             {
                 // The flag is set before the lookup, so a failed or empty read is cached too and
                 // never retried; later calls return whatever was stored here.
-                cachedKeyReady = true;
+                firstIdentifierReady = true;
                 try
                 {
                     string text = string.Empty;
@@ -102,21 +102,21 @@ namespace Licensing
                     {
                         text = "";
                     }
-                    cachedKeyText = text;
-                    if (GetStringLength(cachedKeyText) > 0)
+                    firstIdentifier = text;
+                    if (GetStringLength(firstIdentifier) > 0)
                     {
                         // Only the text after the last backslash is kept. For example "A\B\C"
                         // becomes "C", and a value with no backslash is kept whole.
-                        string[] parts = cachedKeyText.ToString().Split(new char[] { '\\' });
-                        cachedKeyText = parts[parts.Length - 1];
+                        string[] parts = firstIdentifier.ToString().Split(new char[] { '\\' });
+                        firstIdentifier = parts[parts.Length - 1];
                     }
                 }
                 catch
                 {
-                    cachedKeyText = "";
+                    firstIdentifier = "";
                 }
             }
-            return (string) cachedKeyText;
+            return firstIdentifier;
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -124,10 +124,10 @@ namespace Licensing
         {
             // Same pattern as ReadFirstIdentifier, with its own cache, class and filter strings.
             // Failures also cache an empty string.
-            if (!cachedIvReady)
+            if (!secondIdentifierReady)
             {
                 // Set before the lookup, so an exception or empty result is never retried.
-                cachedIvReady = true;
+                secondIdentifierReady = true;
                 try
                 {
                     string text = string.Empty;
@@ -192,20 +192,20 @@ namespace Licensing
                     {
                         text = "";
                     }
-                    cachedIvText = text;
-                    if (GetStringLength(cachedIvText) > 0)
+                    secondIdentifier = text;
+                    if (GetStringLength(secondIdentifier) > 0)
                     {
                         // Keeps the last backslash-separated segment, so "X\Y" yields "Y".
-                        string[] parts = cachedIvText.ToString().Split(new char[] { '\\' });
-                        cachedIvText = parts[parts.Length - 1];
+                        string[] parts = secondIdentifier.ToString().Split(new char[] { '\\' });
+                        secondIdentifier = parts[parts.Length - 1];
                     }
                 }
                 catch
                 {
-                    cachedIvText = "";
+                    secondIdentifier = "";
                 }
             }
-            return (string) cachedIvText;
+            return secondIdentifier;
         }
 
         /// <summary>
@@ -218,11 +218,11 @@ namespace Licensing
         {
             // Returns the cached result on every call after the first, including an empty one left
             // by a failure.
-            if (lazyReady3)
+            if (associatedIdentifierReady)
             {
-                return (string) lazyValue3;
+                return associatedIdentifier;
             }
-            lazyReady3 = true;
+            associatedIdentifierReady = true;
             try
             {
                 ArrayList list = new ArrayList();
@@ -239,23 +239,23 @@ namespace Licensing
                         {
                             continue;
                         }
-                        if (!MatchesText(current[StringTable.GetString(4048)].ToString(), StringTable.GetString(4078)))
+                        if (!TextsDiffer(current[StringTable.GetString(4048)].ToString(), StringTable.GetString(4078)))
                         {
                             continue;
                         }
-                        if (!MatchesText(current[StringTable.GetString(4088)].ToString(), StringTable.GetString(4118)))
+                        if (!TextsDiffer(current[StringTable.GetString(4088)].ToString(), StringTable.GetString(4118)))
                         {
                             continue;
                         }
                         // An entry whose property equals the table text is excluded from both
                         // passes.
-                        bool flag = true;
+                        bool included = true;
                         if (current[StringTable.GetString(4130)] != null
                             && AreStringsEqual(current[StringTable.GetString(4152)].ToString(), StringTable.GetString(4174)))
                         {
-                            flag = false;
+                            included = false;
                         }
-                        if (!flag)
+                        if (!included)
                         {
                             continue;
                         }
@@ -269,8 +269,8 @@ namespace Licensing
                                 && !AreStringsEqual(TrimText(serial.ToString()), string.Empty)
                                 && GetCharAt(serial.ToString(), 0) != ToCharacter(31))
                             {
-                                lazyValue3 = TrimText(serial.ToString());
-                                return (string) lazyValue3;
+                                associatedIdentifier = TrimText(serial.ToString());
+                                return associatedIdentifier;
                             }
                         }
                         // This entry had no usable serial, so its identifier is kept for the
@@ -324,8 +324,8 @@ namespace Licensing
                             }
                             // Trims the serial and removes every occurrence of the table text. For
                             // example, with "-" as that text, " 12-34 " would become "1234".
-                            lazyValue3 = TrimText(serial.ToString()).Replace(StringTable.GetString(4430), "");
-                            return (string) lazyValue3;
+                            associatedIdentifier = TrimText(serial.ToString()).Replace(StringTable.GetString(4430), "");
+                            return associatedIdentifier;
                         }
                     }
                     finally
@@ -340,7 +340,7 @@ namespace Licensing
             catch
             {
                 // Any failure in either query caches an empty string.
-                lazyValue3 = "";
+                associatedIdentifier = "";
             }
             // Reached when no identifier produced a serial. The call returns empty, and later
             // calls return the cached field through the early exit.
@@ -348,25 +348,25 @@ namespace Licensing
         }
 
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static string GetFourthIdentifier()
+        private static string ReadDriveSerial()
         {
             // Caches the computed value once. The flag is set first, so a throwing computation is
             // not retried.
-            if (!fourthResultReady)
+            if (!driveSerialReady)
             {
-                fourthResultReady = true;
+                driveSerialReady = true;
                 try
                 {
-                    fourthResult = ComputeFourthIdentifier();
+                    driveSerial = QueryDriveSerial();
                 }
                 catch
                 {
                     // If the computation throws, a fixed string from the table is cached and
                     // returned in place of an empty one.
-                    fourthResult = StringTable.GetString(4436);
+                    driveSerial = StringTable.GetString(4436);
                 }
             }
-            return (string) fourthResult;
+            return driveSerial;
         }
     }
 }

@@ -8,14 +8,13 @@ namespace Licensing
 		private sealed partial class ModularMathHelpers
 		{
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			public static Activation.BigNumber ModInverseBig(object e, object o)
+			public static Activation.BigNumber GreatestCommonDivisor(object firstValue, object secondValue)
 			{
-				Activation.BigNumber left = (Activation.BigNumber)e;
-				Activation.BigNumber right = (Activation.BigNumber)o;
+				Activation.BigNumber left = (Activation.BigNumber)firstValue;
+				Activation.BigNumber right = (Activation.BigNumber)secondValue;
 				Activation.BigNumber previous = right;
 				// Euclid on big values until the left operand fits in one 32-bit word, so the rest
-				// can run on plain uints. Despite the name, this method computes a greatest common
-				// divisor, not an inverse.
+				// can run on plain uints.
 				while (left.DataLength > 1u)
 				{
 					previous = left;
@@ -68,13 +67,13 @@ namespace Licensing
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			public static uint ModInverseUInt(object e, uint o)
+			public static uint ModInverseUInt(object value, uint modulus)
 			{
-				// Single-word extended Euclid. It returns the inverse of e modulo o, or 0 when
-				// none exists because e and o share a factor. The factors stay non-negative and
-				// the last step subtracts from o.
-				uint dividend = o;
-				uint divisor = ModuloUInt(e, o);
+				// Single-word extended Euclid. It returns the inverse of value modulo modulus, or 0
+				// when none exists because value and modulus share a factor. The factors stay
+				// non-negative and the last step subtracts from modulus.
+				uint dividend = modulus;
+				uint divisor = ModuloUInt(value, modulus);
 				uint lowFactor = 0u;
 				uint highFactor = 1u;
 				while (true)
@@ -88,7 +87,7 @@ namespace Licensing
 					{
 						return highFactor;
 					}
-					// For e = 3 and o = 7: divisor 3 and dividend 7 give lowFactor 2, then
+					// For value 3 and modulus 7: divisor 3 and dividend 7 give lowFactor 2, then
 					// dividend 1, and the result is 7 - 2 = 5. Check: 3 * 5 = 15 ≡ 1 (mod 7).
 					lowFactor += dividend / divisor * highFactor;
 					dividend %= divisor;
@@ -99,8 +98,8 @@ namespace Licensing
 					if (dividend == 1u)
 					{
 						// The inverse is the negated accumulated factor, expressed in the range
-						// 0..o-1.
-						return o - lowFactor;
+						// 0..modulus-1.
+						return modulus - lowFactor;
 					}
 					highFactor += divisor / dividend * lowFactor;
 					divisor %= dividend;
@@ -108,14 +107,14 @@ namespace Licensing
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			public static Activation.BigNumber ModInverseExtended(object e, object o)
+			public static Activation.BigNumber ModInverseExtended(object value, object modulusValue)
 			{
-				Activation.BigNumber modulus = (Activation.BigNumber)o;
+				Activation.BigNumber modulus = (Activation.BigNumber)modulusValue;
 				// A one-word modulus takes the cheaper uint path; the result is 0 when no inverse
 				// exists.
 				if (modulus.DataLength == 1u)
 				{
-					return (Activation.BigNumber)BoxUInt(ModInverseSmall(e, ((uint[])modulus.Data)[0]));
+					return (Activation.BigNumber)BoxUInt(ModInverseSmall(value, ((uint[])modulus.Data)[0]));
 				}
 				// Extended Euclid keeping only the last two factors, quotients and remainders.
 				// Each factor update uses the quotient from two steps back, which is why updates
@@ -129,7 +128,7 @@ namespace Licensing
 				remainders[1] = (Activation.BigNumber)BoxInt(0);
 				int step = 0;
 				Activation.BigNumber dividend = modulus;
-				Activation.BigNumber divisor = (Activation.BigNumber)e;
+				Activation.BigNumber divisor = (Activation.BigNumber)value;
 				// Factor updates run modulo the original modulus, so they never grow beyond it or
 				// go negative.
 				Activation.ModulusContext context = new Activation.ModulusContext(modulus);
@@ -137,7 +136,7 @@ namespace Licensing
 				{
 					if (step > 1)
 					{
-						Activation.BigNumber next = (Activation.BigNumber)ModularStep(context, factors[0], Multiply(factors[1], quotients[0]));
+						Activation.BigNumber next = (Activation.BigNumber)SubtractModulo(context, factors[0], Multiply(factors[1], quotients[0]));
 						factors[0] = factors[1];
 						factors[1] = next;
 					}
@@ -151,7 +150,7 @@ namespace Licensing
 					divisor = result[1];
 					step++;
 				}
-				// The last non-zero remainder is the gcd; anything other than 1 means e has no
+				// The last non-zero remainder is the gcd; anything other than 1 means value has no
 				// inverse modulo this modulus.
 				if (NotEqualsUInt(remainders[0], 1u))
 				{
@@ -159,7 +158,7 @@ namespace Licensing
 				}
 				// One final factor step, because the loop exits before applying the update for the
 				// last quotient.
-				return (Activation.BigNumber)ModularStep(context, factors[0], Multiply(factors[1], quotients[0]));
+				return (Activation.BigNumber)SubtractModulo(context, factors[0], Multiply(factors[1], quotients[0]));
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -169,93 +168,93 @@ namespace Licensing
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static void ReleaseValue(object e)
+			internal static void ReleaseValue(object value)
 			{
-				((Activation.BigNumber)e).Clear();
+				((Activation.BigNumber)value).Clear();
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static object BoxUInt(uint e)
+			internal static object BoxUInt(uint value)
 			{
-				return (Activation.BigNumber)e;
+				return (Activation.BigNumber)value;
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static Activation.ReductionResult Reduce(object e, object o)
+			internal static Activation.ReductionResult Reduce(object dividend, object divisor)
 			{
-				return ReduceCore(e, o);
+				return ReduceCore(dividend, divisor);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static object BoxInt(int e)
+			internal static object BoxInt(int value)
 			{
-				return (Activation.BigNumber)e;
+				return (Activation.BigNumber)value;
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static object ShiftValue(object e, uint o)
+			internal static object ShiftValue(object value, uint shift)
 			{
-				return ShiftCore(e, o);
+				return ShiftCore(value, shift);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static object ShiftLeft(object e, int o)
+			internal static object ShiftLeft(object value, int shift)
 			{
-				return (Activation.BigNumber)e << o;
+				return (Activation.BigNumber)value << shift;
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static object ShiftRight(object e, int o)
+			internal static object ShiftRight(object value, int shift)
 			{
-				return (Activation.BigNumber)e >> o;
+				return (Activation.BigNumber)value >> shift;
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static object Modulo(object e, object o)
+			internal static object Modulo(object value, object divisor)
 			{
-				return (Activation.BigNumber)e % (Activation.BigNumber)o;
+				return (Activation.BigNumber)value % (Activation.BigNumber)divisor;
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static bool EqualsUInt(object e, uint o)
+			internal static bool EqualsUInt(object left, uint right)
 			{
-				return (Activation.BigNumber)e == o;
+				return (Activation.BigNumber)left == right;
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static uint ModuloUInt(object e, uint o)
+			internal static uint ModuloUInt(object value, uint divisor)
 			{
-				return (Activation.BigNumber)e % o;
+				return (Activation.BigNumber)value % divisor;
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static uint ModInverseSmall(object e, uint o)
+			internal static uint ModInverseSmall(object value, uint modulus)
 			{
-				return ModInverseUInt(e, o);
+				return ModInverseUInt(value, modulus);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static object Multiply(object e, object o)
+			internal static object Multiply(object left, object right)
 			{
-				return (Activation.BigNumber)e * (Activation.BigNumber)o;
+				return (Activation.BigNumber)left * (Activation.BigNumber)right;
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static object ModularStep(object e, object o, object t)
+			internal static object SubtractModulo(object context, object left, object right)
 			{
-				return ((Activation.ModulusContext)e).SubtractModulo((Activation.BigNumber)o, (Activation.BigNumber)t);
+				return ((Activation.ModulusContext)context).SubtractModulo((Activation.BigNumber)left, (Activation.BigNumber)right);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static object DivideAndRemainder(object e, object o)
+			internal static object DivideAndRemainder(object dividend, object divisor)
 			{
-				return DivideCore(e, o);
+				return DivideCore(dividend, divisor);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static bool NotEqualsUInt(object e, uint o)
+			internal static bool NotEqualsUInt(object left, uint right)
 			{
-				return (Activation.BigNumber)e != o;
+				return (Activation.BigNumber)left != right;
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -268,7 +267,7 @@ namespace Licensing
 		internal class MacAddressReader
 		{
 			[DllImport("iphlpapi.dll", CharSet = CharSet.Ansi, EntryPoint = "GetAdaptersInfo")]
-			public static extern int GetAdaptersInfo(IntPtr p0, ref long p1);
+			public static extern int GetAdaptersInfo(IntPtr adapterInfo, ref long bufferSize);
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 			internal static string ReadMacAddress()
@@ -290,10 +289,9 @@ namespace Licensing
 					}
 					if (result == 0)
 					{
-						IntPtr current = buffer;
 						// Only the first adapter record is read; any records linked after it are
 						// ignored.
-						App.Licensing.AesCipher.AdapterInfo adapter = (App.Licensing.AesCipher.AdapterInfo)ReadStructure(current, typeof(App.Licensing.AesCipher.AdapterInfo));
+						App.Licensing.AesCipher.AdapterInfo adapter = (App.Licensing.AesCipher.AdapterInfo)ReadStructure(buffer, typeof(App.Licensing.AesCipher.AdapterInfo));
 						// Each address byte is formatted separately and appended, so the text
 						// length follows AddressLength.
 						for (int i = 0; i < adapter.AddressLength; i++)
@@ -322,51 +320,51 @@ namespace Licensing
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static Type TypeFromHandle(RuntimeTypeHandle e)
+			internal static Type TypeFromHandle(RuntimeTypeHandle handle)
 			{
-				return Type.GetTypeFromHandle(e);
+				return Type.GetTypeFromHandle(handle);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static int MarshalSizeOf(Type e)
+			internal static int MarshalSizeOf(Type type)
 			{
-				return Marshal.SizeOf(e);
+				return Marshal.SizeOf(type);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static IntPtr AllocateUnmanaged(IntPtr e)
+			internal static IntPtr AllocateUnmanaged(IntPtr size)
 			{
-				return Marshal.AllocHGlobal(e);
+				return Marshal.AllocHGlobal(size);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static IntPtr ReallocateUnmanaged(IntPtr e, IntPtr o)
+			internal static IntPtr ReallocateUnmanaged(IntPtr pointer, IntPtr size)
 			{
-				return Marshal.ReAllocHGlobal(e, o);
+				return Marshal.ReAllocHGlobal(pointer, size);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static object ReadStructure(IntPtr e, Type o)
+			internal static object ReadStructure(IntPtr pointer, Type type)
 			{
-				return Marshal.PtrToStructure(e, o);
+				return Marshal.PtrToStructure(pointer, type);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static object ConcatStrings(object e, object o)
+			internal static object ConcatStrings(object first, object second)
 			{
-				return string.Concat((string)e, (string)o);
+				return string.Concat((string)first, (string)second);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static void FreeUnmanaged(IntPtr e)
+			internal static void FreeUnmanaged(IntPtr pointer)
 			{
-				Marshal.FreeHGlobal(e);
+				Marshal.FreeHGlobal(pointer);
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-			internal static bool StringsEqual(object e, object o)
+			internal static bool StringsEqual(object first, object second)
 			{
-				return (string)e == (string)o;
+				return (string)first == (string)second;
 			}
 
 			[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -406,17 +404,17 @@ namespace Licensing
 			private const int ShareModeFlag = 1;
 
 			[DllImport("kernel32.dll", EntryPoint = "CreateFile")]
-			private static extern IntPtr CreateFile(string p0, uint p1, int p2, IntPtr p3, int p4, int p5, IntPtr p6);
+			private static extern IntPtr CreateFile(string fileName, uint desiredAccess, int shareMode, IntPtr securityAttributes, int creationDisposition, int flagsAndAttributes, IntPtr templateFile);
 
 			[DllImport("kernel32.dll", EntryPoint = "CloseHandle")]
-			private static extern bool CloseHandle(IntPtr p0);
+			private static extern bool CloseHandle(IntPtr handle);
 
 			/// <summary>
 			/// SetLastError is enabled so Marshal.GetLastWin32Error can report why an I/O control
 			/// request failed.
 			/// </summary>
 			[DllImport("kernel32.dll", EntryPoint = "DeviceIoControl", SetLastError = true)]
-			internal static extern bool DeviceIoControl(IntPtr p0, uint p1, IntPtr p2, uint p3, [Out] IntPtr p4, uint p5, ref uint p6, IntPtr p7);
+			internal static extern bool DeviceIoControl(IntPtr device, uint controlCode, IntPtr inBuffer, uint inBufferSize, [Out] IntPtr outBuffer, uint outBufferSize, ref uint bytesReturned, IntPtr overlapped);
 		}
 	}
 }

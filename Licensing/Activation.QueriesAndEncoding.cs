@@ -75,12 +75,12 @@ namespace Licensing
 
         /// <summary>
         /// Runs three independent queries. Each sits in its own try block, so a failing or empty
-        /// class only leaves its part out, and a partially filled source is still returned.
+        /// class only leaves its part out, and a partially filled report is still returned.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static ReportDocument CollectHardwareReport()
         {
-            ReportDocument source = new ReportDocument();
+            ReportDocument report = new ReportDocument();
             ManagementObjectCollection instances = null;
             ManagementClass managementClass = null;
 
@@ -96,29 +96,29 @@ namespace Licensing
                     if (enumerator.MoveNext())
                     {
                         ManagementObject current = (ManagementObject)enumerator.Current;
-                        ReportSection data = new ReportSection(Resources2.StringTable.GetString(5326));
+                        ReportSection section = new ReportSection(Resources2.StringTable.GetString(5326));
 
                         // A null property still adds an entry, under a different key and with
                         // empty text. This keeps the set of entries stable whether or not the
                         // value exists.
                         if (current.Properties[Resources2.StringTable.GetString(5338)].Value == null)
-                            SetHostValues(data, Resources2.StringTable.GetString(5422), "", "");
+                            SetSectionEntry(section, Resources2.StringTable.GetString(5422), "", "");
                         else
-                            SetHostValues(data, Resources2.StringTable.GetString(5366), current.Properties[Resources2.StringTable.GetString(5394)].Value.ToString(), "");
+                            SetSectionEntry(section, Resources2.StringTable.GetString(5366), current.Properties[Resources2.StringTable.GetString(5394)].Value.ToString(), "");
 
                         if (current.Properties[Resources2.StringTable.GetString(5450)].Value == null)
-                            SetHostValues(data, Resources2.StringTable.GetString(5504), "", "");
+                            SetSectionEntry(section, Resources2.StringTable.GetString(5504), "", "");
                         else
-                            SetHostValues(data, Resources2.StringTable.GetString(5468), current.Properties[Resources2.StringTable.GetString(5486)].Value.ToString(), "");
+                            SetSectionEntry(section, Resources2.StringTable.GetString(5468), current.Properties[Resources2.StringTable.GetString(5486)].Value.ToString(), "");
 
                         if (current.Properties[Resources2.StringTable.GetString(5522)].Value == null)
-                            SetHostValues(data, Resources2.StringTable.GetString(5636), "", "");
+                            SetSectionEntry(section, Resources2.StringTable.GetString(5636), "", "");
                         else
-                            SetHostValues(data, Resources2.StringTable.GetString(5560), current.Properties[Resources2.StringTable.GetString(5598)].Value.ToString(), "");
+                            SetSectionEntry(section, Resources2.StringTable.GetString(5560), current.Properties[Resources2.StringTable.GetString(5598)].Value.ToString(), "");
 
-                        // Data is appended only after all of its properties are set, so a failure
+                        // A section is added only after all of its properties are set, so a failure
                         // partway through a block adds nothing from that block.
-                        WriteHostTo(ReadHostValues(source), data);
+                        AddReportSection(GetReportSections(report), section);
                     }
                 }
                 finally
@@ -143,14 +143,14 @@ namespace Licensing
                     if (enumerator.MoveNext())
                     {
                         ManagementObject current = (ManagementObject)enumerator.Current;
-                        ReportSection data = new ReportSection(Resources2.StringTable.GetString(5708));
+                        ReportSection section = new ReportSection(Resources2.StringTable.GetString(5708));
 
                         if (current.Properties[Resources2.StringTable.GetString(5722)].Value == null)
-                            SetHostValues(data, Resources2.StringTable.GetString(5806), "", "");
+                            SetSectionEntry(section, Resources2.StringTable.GetString(5806), "", "");
                         else
-                            SetHostValues(data, Resources2.StringTable.GetString(5750), current.Properties[Resources2.StringTable.GetString(5778)].Value.ToString(), "");
+                            SetSectionEntry(section, Resources2.StringTable.GetString(5750), current.Properties[Resources2.StringTable.GetString(5778)].Value.ToString(), "");
 
-                        WriteHostTo(ReadHostValues(source), data);
+                        AddReportSection(GetReportSections(report), section);
                     }
                 }
                 finally
@@ -173,24 +173,24 @@ namespace Licensing
                     if (enumerator.MoveNext())
                     {
                         ManagementObject current = (ManagementObject)enumerator.Current;
-                        ReportSection data = new ReportSection(Resources2.StringTable.GetString(5868));
+                        ReportSection section = new ReportSection(Resources2.StringTable.GetString(5868));
 
                         if (current.Properties[Resources2.StringTable.GetString(5890)].Value == null)
-                            SetHostValues(data, Resources2.StringTable.GetString(5974), "", "");
+                            SetSectionEntry(section, Resources2.StringTable.GetString(5974), "", "");
                         else
-                            SetHostValues(data, Resources2.StringTable.GetString(5918), current.Properties[Resources2.StringTable.GetString(5946)].Value.ToString(), "");
+                            SetSectionEntry(section, Resources2.StringTable.GetString(5918), current.Properties[Resources2.StringTable.GetString(5946)].Value.ToString(), "");
 
                         if (current.Properties[Resources2.StringTable.GetString(6002)].Value == null)
-                            SetHostValues(data, Resources2.StringTable.GetString(6038), "", "");
+                            SetSectionEntry(section, Resources2.StringTable.GetString(6038), "", "");
                         else
-                            SetHostValues(data, Resources2.StringTable.GetString(6014), current.Properties[Resources2.StringTable.GetString(6026)].Value.ToString(), "");
+                            SetSectionEntry(section, Resources2.StringTable.GetString(6014), current.Properties[Resources2.StringTable.GetString(6026)].Value.ToString(), "");
 
                         if (current.Properties[Resources2.StringTable.GetString(6050)].Value == null)
-                            SetHostValues(data, Resources2.StringTable.GetString(6128), "", "");
+                            SetSectionEntry(section, Resources2.StringTable.GetString(6128), "", "");
                         else
-                            SetHostValues(data, Resources2.StringTable.GetString(6076), current.Properties[Resources2.StringTable.GetString(6102)].Value.ToString(), "");
+                            SetSectionEntry(section, Resources2.StringTable.GetString(6076), current.Properties[Resources2.StringTable.GetString(6102)].Value.ToString(), "");
 
-                        WriteHostTo(ReadHostValues(source), data);
+                        AddReportSection(GetReportSections(report), section);
                     }
                 }
                 finally
@@ -203,7 +203,7 @@ namespace Licensing
             {
             }
 
-            return source;
+            return report;
         }
 
         /// <summary>
@@ -216,11 +216,11 @@ namespace Licensing
             byte[] reportBytes = BuildReportBytes();
             string hex = "";
 
-            int t = 0;
-            while (t < reportBytes.Length)
+            int i = 0;
+            while (i < reportBytes.Length)
             {
-                hex = hex + reportBytes[t].ToString(Resources2.StringTable.GetString(6154));
-                t += 1;
+                hex = hex + reportBytes[i].ToString(Resources2.StringTable.GetString(6154));
+                i += 1;
             }
 
             return hex;
@@ -240,7 +240,7 @@ namespace Licensing
             dateBytes[1] = Convert.ToByte(date.Year.ToString(Resources2.StringTable.GetString(6170)).Substring(2, 2));
             dateBytes[2] = (byte)date.Month;
             dateBytes[3] = (byte)date.Day;
-            return (string)HashToHexText(dateBytes);
+            return (string)EncryptBytesToText(dateBytes);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -251,13 +251,13 @@ namespace Licensing
             // 31. Characters left over when the length is not a multiple of three are ignored.
             byte[] buffer = new byte[encodedText.Length / 3];
 
-            int t = 0;
-            while (t < encodedText.Length / 3)
+            int i = 0;
+            while (i < encodedText.Length / 3)
             {
                 // A group above 255 or with non-digits makes Convert.ToByte throw, and the
                 // exception reaches the caller.
-                buffer[t] = Convert.ToByte(encodedText.Substring(t * 3, 3));
-                t += 1;
+                buffer[i] = Convert.ToByte(encodedText.Substring(i * 3, 3));
+                i += 1;
             }
 
             MemoryStream stream = new MemoryStream();
@@ -283,11 +283,11 @@ namespace Licensing
         {
             string hex = "";
 
-            int t = 0;
-            while (t < ((Array)bytes).Length)
+            int i = 0;
+            while (i < ((Array)bytes).Length)
             {
-                hex = hex + ((byte[])bytes)[t].ToString(Resources2.StringTable.GetString(6194));
-                t += 1;
+                hex = hex + ((byte[])bytes)[i].ToString(Resources2.StringTable.GetString(6194));
+                i += 1;
             }
 
             return hex;

@@ -60,20 +60,20 @@ namespace Licensing
             // packing used on the encrypt side, so byte 65 becomes 'A'.
             for (int i = 0; i < decrypted.Length; i++)
             {
-                result = (string)ConcatValues(result, (object)(char)decrypted[i]);
+                result = (string)ConcatValues(result, (char)decrypted[i]);
             }
             return result;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static string HashStringToHex(object text)
+        public static string EncryptStringToText(object text)
         {
             byte[] bytes = new byte[GetStringLength(text)];
             for (int i = 0; i < GetStringLength(text); i++)
             {
                 bytes[i] = ToByteValue(GetCharAt(text, i));
             }
-            return (string)HashToHexText(bytes);
+            return (string)EncryptBytesToText(bytes);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -101,7 +101,7 @@ namespace Licensing
             string result = "";
             for (int i = 0; i < bytes.Length; i++)
             {
-                result = (string)ConcatValues(result, (object)ByteToChar(bytes[i]));
+                result = (string)ConcatValues(result, ByteToChar(bytes[i]));
             }
             return result;
         }
@@ -113,35 +113,35 @@ namespace Licensing
             // strings rather than empty ones.
             if (Resources2.StringTable.IsFlagSet(48))
                 return;
-            InitializeStaticHolder();
+            InitializeHostServices();
             // Each text field starts empty and its paired flag starts false, so every pair begins
             // in the same state.
-            cachedKeyText = "";
-            cachedKeyReady = false;
-            cachedIvText = "";
-            cachedIvReady = false;
-            lazyValue3 = "";
-            lazyReady3 = false;
-            fourthResult = "";
-            fourthResultReady = false;
-            lazyValue5 = "";
-            lazyReady5 = false;
-            lazyValue6 = "";
-            lazyReady6 = false;
-            lazyValue7 = "";
-            lazyReady7 = false;
-            lazyValue8 = "";
-            lazyReady8 = false;
-            hashText = "";
-            hashReady = false;
-            lazyValue10 = "";
-            e7JbVmLshe = false;
-            lazyValue11 = "";
-            lazyReady11 = false;
-            lazyValue12 = "";
-            lazyReady12 = false;
-            headerText = "";
-            headerReady = false;
+            firstIdentifier = "";
+            firstIdentifierReady = false;
+            secondIdentifier = "";
+            secondIdentifierReady = false;
+            associatedIdentifier = "";
+            associatedIdentifierReady = false;
+            driveSerial = "";
+            driveSerialReady = false;
+            machineModel = "";
+            machineModelReady = false;
+            cpuName = "";
+            cpuNameReady = false;
+            cpuInfo = "";
+            cpuInfoReady = false;
+            diskModel = "";
+            diskModelReady = false;
+            adapterAddress = "";
+            adapterAddressReady = false;
+            firstNonEmptyProperty = "";
+            firstNonEmptyPropertyReady = false;
+            spareText = "";
+            spareReady = false;
+            unusedText = "";
+            unusedReady = false;
+            reservedText = "";
+            reservedReady = false;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static int GetStringLength(object text)
@@ -151,7 +151,7 @@ namespace Licensing
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object ConcatStrings(object first, object second)
         {
-            return (object)String.Concat((string)first, (string)second);
+            return String.Concat((string)first, (string)second);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool ReturnTrue()
@@ -164,7 +164,7 @@ namespace Licensing
             return false;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void InitializeStaticHolder()
+        internal static void InitializeHostServices()
         {
             ApplicationHelpers.HostServices.Initialize();
         }
@@ -237,7 +237,7 @@ namespace Licensing
             ((System.Security.Cryptography.SymmetricAlgorithm)algorithm).Mode = mode;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object CreateEncryptor2(object algorithm, object key, object iv)
+        internal static object CreateEncryptor(object algorithm, object key, object iv)
         {
             return ((System.Security.Cryptography.SymmetricAlgorithm)algorithm).CreateEncryptor((byte[])key, (byte[])iv);
         }
@@ -249,14 +249,14 @@ namespace Licensing
             return ((System.IO.MemoryStream)stream).ToArray();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void FlushFinalBlock2(object stream)
+        internal static void FlushFinalBlock(object stream)
         {
             ((System.Security.Cryptography.CryptoStream)stream).FlushFinalBlock();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object ConcatFourStrings(object first, object second, object third, object fourth)
         {
-            return (object)String.Concat((string)first, (string)second, (string)third, (string)fourth);
+            return String.Concat((string)first, (string)second, (string)third, (string)fourth);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static System.Windows.Forms.DialogResult ShowMessageBox(object text)
@@ -264,7 +264,7 @@ namespace Licensing
             return System.Windows.Forms.MessageBox.Show((string)text);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object CreateDecryptor2(object algorithm, object key, object iv)
+        internal static object CreateDecryptor(object algorithm, object key, object iv)
         {
             return ((System.Security.Cryptography.SymmetricAlgorithm)algorithm).CreateDecryptor((byte[])key, (byte[])iv);
         }
@@ -301,19 +301,19 @@ namespace Licensing
             return ((System.Management.PropertyData)property).Value;
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void SetHostValues(object data, object first, object second, object third)
+        internal static void SetSectionEntry(object section, object key, object value, object comment)
         {
-            ((Activation.ReportSection)data).SetValue((string)first, (string)second, (string)third);
+            ((Activation.ReportSection)section).SetValue((string)key, (string)value, (string)comment);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object ReadHostValues(object source)
+        internal static object GetReportSections(object report)
         {
-            return ((Activation.ReportDocument)source).GetSections();
+            return ((Activation.ReportDocument)report).GetSections();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void WriteHostTo(object sink, object data)
+        internal static void AddReportSection(object sections, object section)
         {
-            ((Activation.SectionCollection)sink).AddSection((Activation.ReportSection)data);
+            ((Activation.SectionCollection)sections).AddSection((Activation.ReportSection)section);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static bool MoveNextEntry(object enumerator)
@@ -328,9 +328,9 @@ namespace Licensing
             ((System.IDisposable)target).Dispose();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void WriteReaderTo(object source, object writer)
+        internal static void SaveReportTo(object report, object writer)
         {
-            ((Activation.ReportDocument)source).SaveTo((System.IO.TextWriter)writer);
+            ((Activation.ReportDocument)report).SaveTo((System.IO.TextWriter)writer);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object CreateSha256()
@@ -339,40 +339,40 @@ namespace Licensing
             return System.Security.Cryptography.SHA256.Create();
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object ComputeHash2(object algorithm, object data)
+        internal static object ComputeHash(object algorithm, object data)
         {
             return ((System.Security.Cryptography.HashAlgorithm)algorithm).ComputeHash((byte[])data);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object HashToHexText(object data)
+        internal static object EncryptBytesToText(object bytes)
         {
-            return PackToString(data);
+            return PackToString(bytes);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static void ReverseArray(object array) { System.Array.Reverse((System.Array)array); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static object ToBase64String(object bytes) { return System.Convert.ToBase64String((byte[])bytes); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetDefaultKeyName() { return CollectHardwareReport(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetHolderValue(object value) { return Activation.ReportSerializer.ToBytes(value); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueOne() { return ReadMachineModel(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueTwo() { return ReadCpuName(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueThree() { return ReadCpuInfo(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueFour() { return ReadDiskModel(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueFive() { return GetFourthIdentifier(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueSix() { return ReadAdapterAddress(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueSeven() { return ReadFirstNonEmptyProperty(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetHardwareReport() { return CollectHardwareReport(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object SerializeReport(object report) { return Activation.ReportSerializer.ToBytes(report); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetMachineModel() { return ReadMachineModel(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetCpuName() { return ReadCpuName(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetCpuInfo() { return ReadCpuInfo(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetDiskModel() { return ReadDiskModel(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetDriveSerial() { return ReadDriveSerial(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetAdapterAddress() { return ReadAdapterAddress(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetFirstNonEmptyProperty() { return ReadFirstNonEmptyProperty(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetFirstIdentifier() { return ReadFirstIdentifier(); }
         /// <summary>
         /// Sets a process-wide static flag, which affects every RSACryptoServiceProvider created
         /// afterwards in this process.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueEight() { return ReadFirstIdentifier(); }
         [MethodImpl(MethodImplOptions.NoInlining)] internal static void SetMachineKeyStore(bool value) { System.Security.Cryptography.RSACryptoServiceProvider.UseMachineKeyStore = value; }
         /// <summary>
         /// A null argument is treated as an empty string, so the result is never null.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)] internal static object ConcatThreeStrings(object first, object second, object third) { return String.Concat((string)first, (string)second, (string)third); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueNine() { return ReadSecondIdentifier(); }
-        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetStaticValueTen() { return CollectAssociatedIdentifiers(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetSecondIdentifier() { return ReadSecondIdentifier(); }
+        [MethodImpl(MethodImplOptions.NoInlining)] internal static object GetAssociatedIdentifier() { return CollectAssociatedIdentifiers(); }
         /// <summary>
         /// An ordinal, case-sensitive comparison. Two nulls compare equal, and null never equals
         /// "".

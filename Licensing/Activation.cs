@@ -16,80 +16,80 @@ namespace Licensing
         [MethodImpl(MethodImplOptions.NoInlining)]
         public byte[] BuildReportBytes()
         {
-            // Every section below is written into this one source, so the order of the three
+            // Every section below is written into this one report, so the order of the three
             // blocks sets the order of the report.
-            Activation.ReportDocument configInfo = new Activation.ReportDocument();
+            Activation.ReportDocument report = new Activation.ReportDocument();
             System.Management.ManagementClass wmiClass = new System.Management.ManagementClass(Resources2.StringTable.GetString(2012));
-            System.Management.ManagementObjectCollection moc = wmiClass.GetInstances();
-            using (System.Management.ManagementObjectCollection.ManagementObjectEnumerator enumerator = moc.GetEnumerator())
+            System.Management.ManagementObjectCollection instances = wmiClass.GetInstances();
+            using (System.Management.ManagementObjectCollection.ManagementObjectEnumerator enumerator = instances.GetEnumerator())
             {
                 if (enumerator.MoveNext())
                 {
-                    System.Management.ManagementObject mo = (System.Management.ManagementObject)enumerator.Current;
-                    Activation.ReportSection wmiQuery = new Activation.ReportSection(Resources2.StringTable.GetString(2036));
+                    System.Management.ManagementObject current = (System.Management.ManagementObject)enumerator.Current;
+                    Activation.ReportSection section = new Activation.ReportSection(Resources2.StringTable.GetString(2036));
                     // A missing property still produces an entry, with an empty value. This keeps
                     // the same set of keys in the report whether or not the machine exposes the
                     // value.
-                    if (mo[Resources2.StringTable.GetString(2048)] == null)
-                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2132), "", "");
+                    if (current[Resources2.StringTable.GetString(2048)] == null)
+                        SetSectionEntry(section, Resources2.StringTable.GetString(2132), "", "");
                     else
-                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2076), mo[Resources2.StringTable.GetString(2104)].ToString(), "");
-                    if (mo[Resources2.StringTable.GetString(2160)] == null)
-                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2214), "", "");
+                        SetSectionEntry(section, Resources2.StringTable.GetString(2076), current[Resources2.StringTable.GetString(2104)].ToString(), "");
+                    if (current[Resources2.StringTable.GetString(2160)] == null)
+                        SetSectionEntry(section, Resources2.StringTable.GetString(2214), "", "");
                     else
-                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2178), mo[Resources2.StringTable.GetString(2196)].ToString(), "");
-                    if (mo[Resources2.StringTable.GetString(2232)] == null)
-                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2346), "", "");
+                        SetSectionEntry(section, Resources2.StringTable.GetString(2178), current[Resources2.StringTable.GetString(2196)].ToString(), "");
+                    if (current[Resources2.StringTable.GetString(2232)] == null)
+                        SetSectionEntry(section, Resources2.StringTable.GetString(2346), "", "");
                     else
-                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2270), mo[Resources2.StringTable.GetString(2308)].ToString(), "");
+                        SetSectionEntry(section, Resources2.StringTable.GetString(2270), current[Resources2.StringTable.GetString(2308)].ToString(), "");
                     // The section is written only after all of its properties are set. Moving this
                     // call above the property checks would write a section with fewer entries.
-                    WriteHostTo(ReadHostValues(configInfo), wmiQuery);
+                    AddReportSection(GetReportSections(report), section);
                 }
             }
             wmiClass = new System.Management.ManagementClass(Resources2.StringTable.GetString(2384));
-            moc = wmiClass.GetInstances();
-            using (System.Management.ManagementObjectCollection.ManagementObjectEnumerator enumerator = moc.GetEnumerator())
+            instances = wmiClass.GetInstances();
+            using (System.Management.ManagementObjectCollection.ManagementObjectEnumerator enumerator = instances.GetEnumerator())
             {
                 if (enumerator.MoveNext())
                 {
-                    System.Management.ManagementObject moCpu = (System.Management.ManagementObject)enumerator.Current;
-                    Activation.ReportSection wmiQuery = new Activation.ReportSection(Resources2.StringTable.GetString(2418));
-                    if (moCpu[Resources2.StringTable.GetString(2432)] == null)
-                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2516), "", "");
+                    System.Management.ManagementObject current = (System.Management.ManagementObject)enumerator.Current;
+                    Activation.ReportSection section = new Activation.ReportSection(Resources2.StringTable.GetString(2418));
+                    if (current[Resources2.StringTable.GetString(2432)] == null)
+                        SetSectionEntry(section, Resources2.StringTable.GetString(2516), "", "");
                     else
-                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2460), moCpu[Resources2.StringTable.GetString(2488)].ToString(), "");
-                    WriteHostTo(ReadHostValues(configInfo), wmiQuery);
+                        SetSectionEntry(section, Resources2.StringTable.GetString(2460), current[Resources2.StringTable.GetString(2488)].ToString(), "");
+                    AddReportSection(GetReportSections(report), section);
                 }
             }
             wmiClass = new System.Management.ManagementClass(Resources2.StringTable.GetString(2544));
-            moc = wmiClass.GetInstances();
-            using (System.Management.ManagementObjectCollection.ManagementObjectEnumerator enumerator = moc.GetEnumerator())
+            instances = wmiClass.GetInstances();
+            using (System.Management.ManagementObjectCollection.ManagementObjectEnumerator enumerator = instances.GetEnumerator())
             {
                 if (enumerator.MoveNext())
                 {
-                    System.Management.ManagementObject mohdd = (System.Management.ManagementObject)enumerator.Current;
-                    Activation.ReportSection wmiQuery = new Activation.ReportSection(Resources2.StringTable.GetString(2578));
-                    if (mohdd[Resources2.StringTable.GetString(2600)] == null)
-                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2684), "", "");
+                    System.Management.ManagementObject current = (System.Management.ManagementObject)enumerator.Current;
+                    Activation.ReportSection section = new Activation.ReportSection(Resources2.StringTable.GetString(2578));
+                    if (current[Resources2.StringTable.GetString(2600)] == null)
+                        SetSectionEntry(section, Resources2.StringTable.GetString(2684), "", "");
                     else
-                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2628), mohdd[Resources2.StringTable.GetString(2656)].ToString(), "");
-                    if (mohdd[Resources2.StringTable.GetString(2712)] == null)
-                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2748), "", "");
+                        SetSectionEntry(section, Resources2.StringTable.GetString(2628), current[Resources2.StringTable.GetString(2656)].ToString(), "");
+                    if (current[Resources2.StringTable.GetString(2712)] == null)
+                        SetSectionEntry(section, Resources2.StringTable.GetString(2748), "", "");
                     else
-                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2724), mohdd[Resources2.StringTable.GetString(2736)].ToString(), "");
-                    if (mohdd[Resources2.StringTable.GetString(2760)] == null)
-                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2838), "", "");
+                        SetSectionEntry(section, Resources2.StringTable.GetString(2724), current[Resources2.StringTable.GetString(2736)].ToString(), "");
+                    if (current[Resources2.StringTable.GetString(2760)] == null)
+                        SetSectionEntry(section, Resources2.StringTable.GetString(2838), "", "");
                     else
-                        SetHostValues(wmiQuery, Resources2.StringTable.GetString(2786), mohdd[Resources2.StringTable.GetString(2812)].ToString(), "");
-                    WriteHostTo(ReadHostValues(configInfo), wmiQuery);
+                        SetSectionEntry(section, Resources2.StringTable.GetString(2786), current[Resources2.StringTable.GetString(2812)].ToString(), "");
+                    AddReportSection(GetReportSections(report), section);
                 }
             }
             // The bytes are taken from the memory stream after the writer has filled it. The
             // result has no fixed length; it depends on the collected values.
             System.IO.MemoryStream ms = new System.IO.MemoryStream();
             System.IO.StreamWriter sw = new System.IO.StreamWriter(ms);
-            WriteReaderTo(configInfo, sw);
+            SaveReportTo(report, sw);
             return ms.ToArray();
         }
 
@@ -99,22 +99,21 @@ namespace Licensing
         /// hash methods below.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static string HashObjectToText(object e)
+        public static string HashObjectToText(object text)
         {
-            byte[] o = ((Encoding)GetUnicodeEncoding()).GetBytes((string)e);
-            System.Security.Cryptography.HashAlgorithm x = (HashAlgorithm)CreateSha256();
+            byte[] bytes = ((Encoding)GetUnicodeEncoding()).GetBytes((string)text);
+            System.Security.Cryptography.HashAlgorithm sha256 = (HashAlgorithm)CreateSha256();
             // SHA-256 always yields 32 bytes, whatever the input length.
-            byte[] m = x.ComputeHash(o);
-            return (string)HashToHexText(m);
+            byte[] hash = sha256.ComputeHash(bytes);
+            return (string)EncryptBytesToText(hash);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static byte[] HashObjectBytes(object e)
+        public static byte[] HashObjectBytes(object text)
         {
-            byte[] o = ((Encoding)GetUnicodeEncoding()).GetBytes((string)e);
-            System.Security.Cryptography.HashAlgorithm x = (HashAlgorithm)CreateSha256();
-            byte[] m = x.ComputeHash(o);
-            return m;
+            byte[] bytes = ((Encoding)GetUnicodeEncoding()).GetBytes((string)text);
+            System.Security.Cryptography.HashAlgorithm sha256 = (HashAlgorithm)CreateSha256();
+            return sha256.ComputeHash(bytes);
         }
 
         /// <summary>
@@ -122,40 +121,39 @@ namespace Licensing
         /// differs from HashObjectBytes, and the two results cannot be compared with each other.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static byte[] HashObjectBytesChecked(object e)
+        public static byte[] HashObjectBytesChecked(object text)
         {
-            byte[] o = ((Encoding)GetUnicodeEncoding()).GetBytes((string)e);
-            ReverseArray(o);
-            System.Security.Cryptography.HashAlgorithm x = (HashAlgorithm)CreateSha256();
-            byte[] m = x.ComputeHash(o);
-            return m;
+            byte[] bytes = ((Encoding)GetUnicodeEncoding()).GetBytes((string)text);
+            ReverseArray(bytes);
+            System.Security.Cryptography.HashAlgorithm sha256 = (HashAlgorithm)CreateSha256();
+            return sha256.ComputeHash(bytes);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static string HashObjectToEncodedText(object e)
+        public static string HashObjectToEncodedText(object text)
         {
-            byte[] o = ((Encoding)GetUnicodeEncoding()).GetBytes((string)e);
-            System.Security.Cryptography.HashAlgorithm x = (HashAlgorithm)CreateSha256();
-            byte[] m = x.ComputeHash(o);
+            byte[] bytes = ((Encoding)GetUnicodeEncoding()).GetBytes((string)text);
+            System.Security.Cryptography.HashAlgorithm sha256 = (HashAlgorithm)CreateSha256();
+            byte[] hash = sha256.ComputeHash(bytes);
             // Base64 of the 32-byte digest is always 44 characters, ending in one '=' padding
             // character.
-            return System.Convert.ToBase64String(m);
+            return System.Convert.ToBase64String(hash);
         }
 
         /// <summary>
-        /// Joins the selected values in a fixed order: first value, CPU name, CPU info, disk model.
+        /// Joins the selected values in a fixed order: machine model, CPU name, CPU info, disk model.
         /// If every flag is false, the result is an empty string.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string BuildDescriptionFromFlags(bool objMachineModelName, bool objCPUName, bool objCPUInfo, bool objHardDiskModel)
+        internal static string BuildDescriptionFromFlags(bool useMachineModel, bool useCpuName, bool useCpuInfo, bool useDiskModel)
         {
             string returnString = "";
-            if (objMachineModelName == true)
+            if (useMachineModel == true)
             {
-                returnString = (string)GetStaticValueOne();
+                returnString = (string)GetMachineModel();
             }
 
-            if (objCPUName == true)
+            if (useCpuName == true)
             {
                 // A separator is added only when text already precedes the item. The result
                 // therefore never starts with a separator, even when the first flag is false.
@@ -163,77 +161,77 @@ namespace Licensing
                 {
                     returnString = String.Concat(returnString, Resources2.StringTable.GetString(2864));
                 }
-                returnString = String.Concat(returnString, GetStaticValueTwo());
+                returnString = String.Concat(returnString, GetCpuName());
             }
 
-            if (objCPUInfo == true)
+            if (useCpuInfo == true)
             {
                 if (returnString.Length > 0)
                 {
                     returnString = String.Concat(returnString, Resources2.StringTable.GetString(2870));
                 }
-                returnString = String.Concat(returnString, GetStaticValueThree());
+                returnString = String.Concat(returnString, GetCpuInfo());
             }
-            if (objHardDiskModel == true)
+            if (useDiskModel == true)
             {
                 if (returnString.Length > 0)
                     returnString = String.Concat(returnString, Resources2.StringTable.GetString(2876));
-                returnString = String.Concat(returnString, GetStaticValueFour());
+                returnString = String.Concat(returnString, GetDiskModel());
             }
             return returnString;
         }
 
         /// <summary>
         /// Follows the same rules as BuildDescriptionFromFlags. It differs only in the first value
-        /// and in the separator strings. The CPU and disk values come from the same sources as in
-        /// the description.
+        /// (the drive serial in place of the machine model) and in the separator strings. The CPU
+        /// and disk values come from the same sources as in the description.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static string BuildSummaryFromFlags(bool objMachineModelName, bool objCPUName, bool objCPUInfo, bool objHardDiskModel)
+        internal static string BuildSummaryFromFlags(bool useDriveSerial, bool useCpuName, bool useCpuInfo, bool useDiskModel)
         {
             string returnString = "";
-            if (objMachineModelName == true)
+            if (useDriveSerial == true)
             {
-                returnString = (string)GetStaticValueFive();
+                returnString = (string)GetDriveSerial();
             }
 
-            if (objCPUName == true)
+            if (useCpuName == true)
             {
                 if (returnString.Length > 0)
                 {
                     returnString = String.Concat(returnString, Resources2.StringTable.GetString(2882));
                 }
-                returnString = String.Concat(returnString, GetStaticValueTwo());
+                returnString = String.Concat(returnString, GetCpuName());
             }
 
-            if (objCPUInfo == true)
+            if (useCpuInfo == true)
             {
                 if (returnString.Length > 0)
                 {
                     returnString = String.Concat(returnString, Resources2.StringTable.GetString(2888));
                 }
-                returnString = String.Concat(returnString, GetStaticValueThree());
+                returnString = String.Concat(returnString, GetCpuInfo());
             }
-            if (objHardDiskModel == true)
+            if (useDiskModel == true)
             {
                 if (returnString.Length > 0)
                     returnString = String.Concat(returnString, Resources2.StringTable.GetString(2894));
-                returnString = String.Concat(returnString, GetStaticValueFour());
+                returnString = String.Concat(returnString, GetDiskModel());
             }
             return returnString;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void SaveReportToFile(object e)
+        public static void SaveReportToFile(object path)
         {
-            // The report bytes come from the holder for the default source, not from
-            // BuildReportBytes on this instance.
-            Activation.ReportDocument obj = (Activation.ReportDocument)GetDefaultKeyName();
-            byte[] objData = (byte[])GetHolderValue(obj);
+            // The report bytes come from CollectHardwareReport, not from BuildReportBytes on this
+            // instance.
+            Activation.ReportDocument report = (Activation.ReportDocument)GetHardwareReport();
+            byte[] reportBytes = (byte[])SerializeReport(report);
             // FileMode.Create replaces the contents of an existing file at this path. The cast
             // requires the argument to be a path string.
-            System.IO.FileStream fs = new System.IO.FileStream((string)e, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite);
-            fs.Write(objData, 0, objData.Length);
+            System.IO.FileStream fs = new System.IO.FileStream((string)path, System.IO.FileMode.Create, System.IO.FileAccess.ReadWrite);
+            fs.Write(reportBytes, 0, reportBytes.Length);
             fs.Close();
         }
     }

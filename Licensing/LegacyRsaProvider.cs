@@ -11,7 +11,7 @@ namespace Licensing
 		internal partial class LegacyRsaProvider : global::System.Security.Cryptography.RSA
 		{
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			public byte[] EncodeKey(byte[] hash, Activation.HashId hashId)
+			public byte[] SignHash(byte[] hash, Activation.HashId hashId)
 			{
 				int hashLength = hash.Length;
 				int paddingLength = 0;
@@ -54,12 +54,12 @@ namespace Licensing
 				case Activation.HashId.Md2:
 				case Activation.HashId.Md4:
 				case Activation.HashId.Md5:
-					CopyBytes(ObjectIdPrefix, 0, block, paddingLength + 3, 18);
+					CopyBytes(mdDigestInfoPrefix, 0, block, paddingLength + 3, 18);
 					block[paddingLength + 3 + 13] = (byte)hashId;
 					CopyBytes(hash, 0, block, paddingLength + 3 + 18, hashLength);
 					break;
 				case Activation.HashId.Sha1:
-					CopyBytes(DigestInfoPrefix, 0, block, paddingLength + 3, 15);
+					CopyBytes(sha1DigestInfoPrefix, 0, block, paddingLength + 3, 15);
 					CopyBytes(hash, 0, block, paddingLength + 3 + 15, hashLength);
 					break;
 				case Activation.HashId.None:
@@ -120,7 +120,7 @@ namespace Licensing
 						return false;
 					}
 					block[index + 13] = 0;
-					if (!this.MatchBytes(block, index, (byte[])ObjectIdPrefix, 0, 18))
+					if (!this.MatchBytes(block, index, (byte[])mdDigestInfoPrefix, 0, 18))
 					{
 						return false;
 					}
@@ -128,7 +128,7 @@ namespace Licensing
 				}
 				if (remaining == 35 && hashId == Activation.HashId.Sha1)
 				{
-					if (!this.MatchBytes(block, index, (byte[])DigestInfoPrefix, 0, 15))
+					if (!this.MatchBytes(block, index, (byte[])sha1DigestInfoPrefix, 0, 15))
 					{
 						return false;
 					}
@@ -150,7 +150,7 @@ namespace Licensing
 			{
 				Activation.HashId hashId = this.GetHashFormat(algorithm);
 				byte[] hash = (byte[])ComputeHash(algorithm, data);
-				return this.EncodeKey(hash, hashId);
+				return this.SignHash(hash, hashId);
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
@@ -210,9 +210,9 @@ namespace Licensing
 			{
 				this.privateExponent = null;
 				this.coefficient = null;
-				this.exponentQ = null;
-				this.exponentDp = null;
 				this.exponentDq = null;
+				this.exponentDp = null;
+				this.primeQ = null;
 				this.primeP = null;
 				this.exponent = null;
 				this.modulus = null;
@@ -250,7 +250,7 @@ namespace Licensing
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			private string DecodeString(Activation.BigNumber value)
+			private string ToBase64Text(Activation.BigNumber value)
 			{
 				byte[] original = (byte[])ToByteArray(value);
 				return (string)BytesToText(original);
@@ -303,7 +303,7 @@ namespace Licensing
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static XmlNodeType MoveToContent2(object reader)
+			internal static XmlNodeType MoveToContent(object reader)
 			{
 				return ((global::System.Xml.XmlReader)reader).MoveToContent();
 			}
@@ -321,7 +321,7 @@ namespace Licensing
 			}
 
 			[MethodImpl(MethodImplOptions.NoInlining)]
-			internal static void ReadEndElement2(object reader)
+			internal static void ReadEndElement(object reader)
 			{
 				((global::System.Xml.XmlReader)reader).ReadEndElement();
 			}

@@ -15,8 +15,8 @@ namespace Tests.Licensing
         {
             Func<bool, bool, bool, bool, string>[] builders =
             {
-                Activation.BuildDescriptionFromFlags, Activation.BuildSummaryFromFlags, Activation.BuildExponentFlags,
-                Activation.BuildPrimeFlags,
+                Activation.BuildDescriptionFromFlags, Activation.BuildSummaryFromFlags, Activation.BuildSummary,
+                Activation.BuildAlternateSummary,
             };
             foreach (var build in builders)
                 Assert.Equal("", build(false, false, false, false));
@@ -30,7 +30,7 @@ namespace Tests.Licensing
             {
                 File.WriteAllText(path, new string('x', 4096));
                 Activation.SaveReportToFile(path);
-                Assert.Equal((byte[])Activation.GetHolderValue(Activation.CollectHardwareReport()), File.ReadAllBytes(path));
+                Assert.Equal((byte[])Activation.SerializeReport(Activation.CollectHardwareReport()), File.ReadAllBytes(path));
             }
             finally
             {

@@ -67,9 +67,9 @@ namespace Tests.Licensing
             Random r = new Random(11);
             BigInteger g = Big(r) >> 512, a = Big(r) * g, b = Big(r) * g;
             BigInteger gcd = BigInteger.GreatestCommonDivisor(a, b);
-            Assert.Equal(gcd, FromBN(Call(typeof(Act), "ModularMathHelpers", "ModInverseBig", ToBN(a), ToBN(b))));
-            Assert.Equal(gcd, FromBN(Call(typeof(Aes), "ModularMath", "ModPow", ToBN(a), ToBN(b))));
-            Assert.Equal(BigInteger.GreatestCommonDivisor(a * 12, 18), FromBN(Call(typeof(Act), "ModularMathHelpers", "ModInverseBig", ToBN(a * 12), (BN)18u)));
+            Assert.Equal(gcd, FromBN(Call(typeof(Act), "ModularMathHelpers", "GreatestCommonDivisor", ToBN(a), ToBN(b))));
+            Assert.Equal(gcd, FromBN(Call(typeof(Aes), "ModularMath", "GreatestCommonDivisor", ToBN(a), ToBN(b))));
+            Assert.Equal(BigInteger.GreatestCommonDivisor(a * 12, 18), FromBN(Call(typeof(Act), "ModularMathHelpers", "GreatestCommonDivisor", ToBN(a * 12), (BN)18u)));
 
             BigInteger m = Big(r) | 1, x = Big(r);
             while (BigInteger.GreatestCommonDivisor(x, m) != 1) x++;
@@ -212,14 +212,14 @@ namespace Tests.Licensing
         {
             var p = (Act.LegacyRsaProvider)Loaded("Activation").Alg;
             var k = (Aes.KeyProtector)Loaded("AesCipher").Alg;
-            Assert.Throws<ArgumentException>(() => p.EncodeKey(new byte[16], Act.HashId.Sha1));
-            Assert.Throws<ArgumentException>(() => k.DecodeOaep(new byte[20], Aes.PaddingKind.Md5));
-            Assert.Throws<ArgumentException>(() => k.DecodeOaep(new byte[118], Aes.PaddingKind.None));
+            Assert.Throws<ArgumentException>(() => p.SignHash(new byte[16], Act.HashId.Sha1));
+            Assert.Throws<ArgumentException>(() => k.SignHash(new byte[20], Aes.PaddingKind.Md5));
+            Assert.Throws<ArgumentException>(() => k.SignHash(new byte[118], Aes.PaddingKind.None));
             byte[] md2 = new byte[16];
-            Assert.True(p.VerifySignature(md2, p.EncodeKey(md2, Act.HashId.Md2), Act.HashId.Md2));
-            Assert.False(k.VerifyPadded(md2, k.DecodeOaep(md2, Aes.PaddingKind.Md2), Aes.PaddingKind.Md4));
-            Assert.True(k.VerifyPadded(Data, k.DecodeOaep(Data, Aes.PaddingKind.None), Aes.PaddingKind.None));
-            Assert.False(p.VerifySignature(Data, p.EncodeKey(Data, Act.HashId.None), Act.HashId.Sha1));
+            Assert.True(p.VerifySignature(md2, p.SignHash(md2, Act.HashId.Md2), Act.HashId.Md2));
+            Assert.False(k.VerifyPadded(md2, k.SignHash(md2, Aes.PaddingKind.Md2), Aes.PaddingKind.Md4));
+            Assert.True(k.VerifyPadded(Data, k.SignHash(Data, Aes.PaddingKind.None), Aes.PaddingKind.None));
+            Assert.False(p.VerifySignature(Data, p.SignHash(Data, Act.HashId.None), Act.HashId.Sha1));
         }
     }
 }
