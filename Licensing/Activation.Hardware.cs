@@ -48,10 +48,10 @@ namespace Licensing
         internal static string ReadCpuInfo() { return ReadOnce(ref cpuInfo, ref cpuInfoReady, () => ReadFirstValue("Win32_Processor", "ProcessorId")); }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string ReadDiskModel() { return ReadOnce(ref diskModel, ref diskModelReady, () => ReadFirstValue("Win32_DiskDrive", "Model")); }
-        // The first adapter's address through iphlpapi, as AdapterQuery gives GetSenaryValue.
+        // The first adapter's address through iphlpapi, as AdapterQuery.ReadAdapterAddress gives it.
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string ReadAdapterAddress() { return ReadOnce(ref adapterAddress, ref adapterAddressReady, MacAddressReader.ReadMacAddress); }
-        // QueryFirstNonEmptyProperty, whose class and property are hidden texts (GetSeptenaryValue).
+        // QueryFirstNonEmptyProperty, whose class and property are hidden texts.
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string ReadFirstNonEmptyProperty() { return ReadOnce(ref firstNonEmptyProperty, ref firstNonEmptyPropertyReady, QueryFirstNonEmptyProperty); }
 

@@ -288,7 +288,7 @@ namespace Licensing
       /// <summary>
       /// Enumeration walks the list, so entries come out in list order.
       /// </summary>
-      public IEnumerator GetEnumerator2()
+      public IEnumerator GetEnumerator()
       {
         return new ArrayListDictionaryEnumerator((ArrayList)listStore);
       }
@@ -335,7 +335,7 @@ namespace Licensing
         }
       }
 
-      public void CopyTo2(DictionaryEntry[] array, int index)
+      public void CopyTo(DictionaryEntry[] array, int index)
       {
         CopyHashTo(hashTable, array, index);
       }

@@ -92,7 +92,7 @@ namespace Licensing
 			}
 			public IEnumerator GetEnumerator()
 			{
-				return ((Activation.ListBackedDictionary)this.sections).GetEnumerator2();
+				return ((Activation.ListBackedDictionary)this.sections).GetEnumerator();
 			}
 			#endregion
 			#endregion

@@ -271,8 +271,8 @@ namespace App.Licensing {
     }
 
     private struct StoragePropertyQuery {
-        public StoragePropertyId Key;
-        public DiskQueryFlag Value;
+        public StoragePropertyId PropertyId;
+        public DiskQueryFlag QueryType;
         public IntPtr AdditionalParameters;
     }
 
@@ -341,7 +341,7 @@ namespace App.Licensing {
         public uint VendorIdOffset;
         public uint ProductIdOffset;
         public uint ProductRevisionOffset;
-        public uint Extent;
+        public uint SerialNumberOffset;
         public StorageBusType BusType;
         public uint RawPropertiesLength;
         public IntPtr RawDeviceProperties;
