@@ -5,40 +5,40 @@ using System.Runtime.InteropServices;
 
 namespace App.Licensing
 {
-    // The hardware values of ComputeMd5Hex, BuildSummary, BuildAlternateSummary and
-    // ComputeMd5Digest, numbered as their twins GetStaticValueTwo to Ten on the Activation copy, and the
-    // storage query behind GetHardwareFingerprint.
+    // The machine values hashed and joined by ComputeMd5Hex, BuildSummary, BuildAlternateSummary
+    // and ComputeMd5Digest, and the storage query behind ReadHardwareFingerprint.
     internal sealed partial class AesCipher
     {
-        // CPU name: both copies lacked its reader; it is written once, on the Activation copy.
+        // The CPU name, read by the Activation class.
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetSecondaryValue() { return global::Licensing.Activation.ReadCpuName(); }
+        internal static object GetCpuName() { return global::Licensing.Activation.ReadCpuName(); }
 
+        // The first network adapter's address, read once; the first answer, even "", is kept.
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetSenaryValue()
+        internal static object GetAdapterAddress()
         {
-            if (!CachedFlag05)
+            if (!adapterAddressRead)
             {
-                CachedFlag05 = true;
-                CachedText5 = AdapterQuery.GetMacAddress();
+                adapterAddressRead = true;
+                adapterAddress = AdapterQuery.ReadAdapterAddress();
             }
-            return CachedText5;
+            return adapterAddress;
         }
 
-        // QueryFirstNonEmptyProperty: written once, on the Activation copy.
+        // The first non-empty value of a WMI property, read by the Activation class.
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetSeptenaryValue() { return global::Licensing.Activation.ReadFirstNonEmptyProperty(); }
+        internal static object GetFirstNonEmptyProperty() { return global::Licensing.Activation.ReadFirstNonEmptyProperty(); }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetOctonaryValue() { return GetDiskSerial(); }
+        internal static object GetDiskSerial() { return ReadDiskSerial(); }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetNonaryValue() { return GetDiskSerialFallback(); }
+        internal static object GetDiskSerialFallback() { return ReadDiskSerialFallback(); }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetSpecialValue() { return GetMacAddress(); }
+        internal static object GetMacAddress() { return ReadMacAddress(); }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static object GetCachedToken() { return GetHardwareFingerprint(); }
+        internal static object GetHardwareFingerprint() { return ReadHardwareFingerprint(); }
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static string GetConfigurationValue() { return DiskDeviceNative.ReadDeviceSerial(); }
+        private static string GetDeviceSerial() { return DiskDeviceNative.ReadDeviceSerial(); }
 
         // STORAGE_PROPERTY_ID and STORAGE_QUERY_TYPE slots of StoragePropertyQuery.
         private enum StoragePropertyId { StorageDeviceProperty = 0 }
@@ -57,8 +57,8 @@ namespace App.Licensing
                 if (device.ToInt64() == InvalidHandleValue)
                     throw new Win32Exception();
                 StoragePropertyQuery query = new StoragePropertyQuery();
-                query.Key = StoragePropertyId.StorageDeviceProperty;
-                query.Value = DiskQueryFlag.PropertyStandardQuery;
+                query.PropertyId = StoragePropertyId.StorageDeviceProperty;
+                query.QueryType = DiskQueryFlag.PropertyStandardQuery;
                 int querySize = Marshal.SizeOf(query);
                 IntPtr input = Marshal.AllocHGlobal(querySize);
                 IntPtr output = Marshal.AllocHGlobal(1024);
@@ -69,8 +69,8 @@ namespace App.Licensing
                     if (!DeviceIoControl(device, IoctlStorageQueryProperty, input, (uint)querySize, output, 1024, ref returned, IntPtr.Zero))
                         throw new Win32Exception(Marshal.GetLastWin32Error());
                     StorageBuffer descriptor = (StorageBuffer)Marshal.PtrToStructure(output, typeof(StorageBuffer));
-                    // Extent is the serial number's offset in the descriptor; 0 means none.
-                    return descriptor.Extent == 0 ? "" : Marshal.PtrToStringAnsi(new IntPtr(output.ToInt64() + descriptor.Extent)).Trim();
+                    // SerialNumberOffset is the serial number's offset in the descriptor; 0 means none.
+                    return descriptor.SerialNumberOffset == 0 ? "" : Marshal.PtrToStringAnsi(new IntPtr(output.ToInt64() + descriptor.SerialNumberOffset)).Trim();
                 }
                 finally
                 {

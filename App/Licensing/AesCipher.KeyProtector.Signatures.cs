@@ -10,7 +10,7 @@ namespace App.Licensing
         internal partial class KeyProtector : RSA
         {
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            public Byte[] DecodeOaep(Byte[] hash, PaddingKind padding)
+            public Byte[] SignHash(Byte[] hash, PaddingKind padding)
             {
                 int hashLength = hash.Length;
                 int paddingLength = 0;
@@ -72,13 +72,13 @@ namespace App.Licensing
                         CopyBytes(hash, 0, block, paddingLength + 3, hashLength);
                         break;
                     case PaddingKind.Sha1:
-                        CopyBytes(secondPrefix, 0, block, paddingLength + 3, 15);
+                        CopyBytes(sha1DigestInfoPrefix, 0, block, paddingLength + 3, 15);
                         CopyBytes(hash, 0, block, paddingLength + 3 + 15, hashLength);
                         break;
                     case PaddingKind.Md2:
                     case PaddingKind.Md4:
                     case PaddingKind.Md5:
-                        CopyBytes(firstPrefix, 0, block, paddingLength + 3, 18);
+                        CopyBytes(mdDigestInfoPrefix, 0, block, paddingLength + 3, 18);
                         // Overwrites byte 13 of the shared prefix with the enum value. This ties
                         // the numeric values of PaddingKind.Md2/Md4/Md5 to the algorithm byte, so
                         // those enum values must not be renumbered.
@@ -166,7 +166,7 @@ namespace App.Licensing
 
                     block[index + 13] = 0;
 
-                    if (!MatchBytes(block, index, (Byte[])firstPrefix, 0, 18))
+                    if (!MatchBytes(block, index, (Byte[])mdDigestInfoPrefix, 0, 18))
                     {
                         return false;
                     }
@@ -178,7 +178,7 @@ namespace App.Licensing
 
                 if (remaining == 35 && padding == PaddingKind.Sha1)
                 {
-                    if (!MatchBytes(block, index, (Byte[])secondPrefix, 0, 15))
+                    if (!MatchBytes(block, index, (Byte[])sha1DigestInfoPrefix, 0, 15))
                     {
                         return false;
                     }
@@ -208,7 +208,7 @@ namespace App.Licensing
                 // any hashing is done.
                 PaddingKind padding = GetHashMode(hashAlgorithm);
                 Byte[] hash = (Byte[])ComputeHash(hashAlgorithm, data);
-                return DecodeOaep(hash, padding);
+                return SignHash(hash, padding);
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -271,14 +271,14 @@ namespace App.Licensing
             {
                 // Drops references to key material and cached values so they are no longer
                 // reachable from this instance. Base Dispose is not called.
-                nullSentinel = null;
-                tempValue = null;
-                workingValue = null;
-                lastResult = null;
-                scratchValue = null;
-                eSRIUsefN = null;
-                sourceHandle = null;
-                parameterCache = null;
+                privateExponent = null;
+                coefficient = null;
+                exponentDq = null;
+                exponentDp = null;
+                primeQ = null;
+                primeP = null;
+                exponent = null;
+                modulus = null;
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
@@ -324,7 +324,7 @@ namespace App.Licensing
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            private String DecodeToString(BigNumber value)
+            private String ToBase64Text(BigNumber value)
             {
                 Byte[] bytes = (Byte[])ExportBytes(value);
                 return (String)BytesToText(bytes);
@@ -389,7 +389,7 @@ namespace App.Licensing
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            internal static XmlNodeType MoveToContent2(Object reader)
+            internal static XmlNodeType MoveToContent(Object reader)
             {
                 return ((XmlReader)reader).MoveToContent();
             }
@@ -432,7 +432,7 @@ namespace App.Licensing
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            internal static Object DecodeBlock(Object value, Object exponent, Object modulus)
+            internal static Object ModPow(Object value, Object exponent, Object modulus)
             {
                 return ((BigNumber)value).ModPow((BigNumber)exponent, (BigNumber)modulus);
             }
@@ -462,7 +462,7 @@ namespace App.Licensing
             }
 
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-            internal static Object ModPow(Object value, Object other)
+            internal static Object Mod(Object value, Object other)
             {
                 return ((BigNumber)value).Remainder((BigNumber)other);
             }

@@ -20,25 +20,26 @@ namespace App.Licensing
             Md5 = 5
         }
 
-        // The parts below are ported from Licensing.Activation.LegacyRsaProvider, with its texts.
+        // RSA on BigNumber: the raw public- and private-key block operations and PKCS#1 v1.5
+        // signatures.
         internal partial class KeyProtector : RSA
         {
             // DER DigestInfo heads: MD2/MD4/MD5 with the algorithm byte (13) left 0, and SHA-1.
-            private static object firstPrefix = new byte[] { 0x30, 0x20, 0x30, 0x0C, 0x06, 0x08, 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x02, 0x00, 0x05, 0x00, 0x04, 0x10 };
+            private static object mdDigestInfoPrefix = new byte[] { 0x30, 0x20, 0x30, 0x0C, 0x06, 0x08, 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x02, 0x00, 0x05, 0x00, 0x04, 0x10 };
 
-            private static object secondPrefix = new byte[] { 0x30, 0x21, 0x30, 0x09, 0x06, 0x05, 0x2B, 0x0E, 0x03, 0x02, 0x1A, 0x05, 0x00, 0x04, 0x14 };
+            private static object sha1DigestInfoPrefix = new byte[] { 0x30, 0x21, 0x30, 0x09, 0x06, 0x05, 0x2B, 0x0E, 0x03, 0x02, 0x1A, 0x05, 0x00, 0x04, 0x14 };
 
             private int keySizeBytes;
 
-            // Key parts under the names Dispose clears: Modulus, Exponent, P, Q, DP, DQ, InverseQ, D.
-            private object parameterCache;
-            private object sourceHandle;
-            private object eSRIUsefN;
-            private object scratchValue;
-            private object lastResult;
-            private object workingValue;
-            private object tempValue;
-            private object nullSentinel;
+            // The key parts, as BigNumber; Dispose clears them.
+            private object modulus;
+            private object exponent;
+            private object primeP;
+            private object primeQ;
+            private object exponentDp;
+            private object exponentDq;
+            private object coefficient;
+            private object privateExponent;
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public KeyProtector()
@@ -51,31 +52,31 @@ namespace App.Licensing
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override void ImportParameters(RSAParameters parameters)
             {
-                parameterCache = new BigNumber(parameters.Modulus);
-                sourceHandle = new BigNumber(parameters.Exponent);
+                modulus = new BigNumber(parameters.Modulus);
+                exponent = new BigNumber(parameters.Exponent);
                 // Missing private parts stay null, so a public-only key cannot decrypt or sign.
-                eSRIUsefN = !IsSameReference(parameters.P, null) ? new BigNumber(parameters.P) : null;
-                scratchValue = !IsSameReference(parameters.Q, null) ? new BigNumber(parameters.Q) : null;
-                lastResult = !IsSameReference(parameters.DP, null) ? new BigNumber(parameters.DP) : null;
-                workingValue = !IsSameReference(parameters.DQ, null) ? new BigNumber(parameters.DQ) : null;
-                tempValue = !IsSameReference(parameters.InverseQ, null) ? new BigNumber(parameters.InverseQ) : null;
-                nullSentinel = !IsSameReference(parameters.D, null) ? new BigNumber(parameters.D) : null;
+                primeP = !IsSameReference(parameters.P, null) ? new BigNumber(parameters.P) : null;
+                primeQ = !IsSameReference(parameters.Q, null) ? new BigNumber(parameters.Q) : null;
+                exponentDp = !IsSameReference(parameters.DP, null) ? new BigNumber(parameters.DP) : null;
+                exponentDq = !IsSameReference(parameters.DQ, null) ? new BigNumber(parameters.DQ) : null;
+                coefficient = !IsSameReference(parameters.InverseQ, null) ? new BigNumber(parameters.InverseQ) : null;
+                privateExponent = !IsSameReference(parameters.D, null) ? new BigNumber(parameters.D) : null;
             }
 
             [MethodImpl(MethodImplOptions.NoInlining)]
             public override RSAParameters ExportParameters(Boolean includePrivateParameters)
             {
                 RSAParameters result = default(RSAParameters);
-                result.Modulus = (Byte[])ExportBytes(parameterCache);
-                result.Exponent = (Byte[])ExportBytes(sourceHandle);
+                result.Modulus = (Byte[])ExportBytes(modulus);
+                result.Exponent = (Byte[])ExportBytes(exponent);
                 if (includePrivateParameters)
                 {
-                    result.P = (Byte[])ExportBytes(eSRIUsefN);
-                    result.Q = (Byte[])ExportBytes(scratchValue);
-                    result.DP = (Byte[])ExportBytes(lastResult);
-                    result.DQ = (Byte[])ExportBytes(workingValue);
-                    result.InverseQ = (Byte[])ExportBytes(tempValue);
-                    result.D = (Byte[])ExportBytes(nullSentinel);
+                    result.P = (Byte[])ExportBytes(primeP);
+                    result.Q = (Byte[])ExportBytes(primeQ);
+                    result.DP = (Byte[])ExportBytes(exponentDp);
+                    result.DQ = (Byte[])ExportBytes(exponentDq);
+                    result.InverseQ = (Byte[])ExportBytes(coefficient);
+                    result.D = (Byte[])ExportBytes(privateExponent);
                 }
                 return result;
             }
@@ -88,16 +89,16 @@ namespace App.Licensing
                 {
                     throw new ArgumentException(Resources2.StringTable.GetString(6690));
                 }
-                if (IsSameReference(parameterCache, null))
+                if (IsSameReference(modulus, null))
                 {
                     throw new ArgumentException(Resources2.StringTable.GetString(6762));
                 }
                 BigNumber number = new BigNumber(block);
-                if (IsGreaterOrEqual(number, parameterCache))
+                if (IsGreaterOrEqual(number, modulus))
                 {
                     throw new ArgumentException(Resources2.StringTable.GetString(6788));
                 }
-                number = (BigNumber)DecodeBlock(number, sourceHandle, parameterCache);
+                number = (BigNumber)ModPow(number, exponent, modulus);
                 return PadTo((Byte[])ExportBytes(number), keySizeBytes);
             }
 
@@ -109,16 +110,16 @@ namespace App.Licensing
                 {
                     throw new ArgumentException(Resources2.StringTable.GetString(6834));
                 }
-                if (IsSameReference(nullSentinel, null))
+                if (IsSameReference(privateExponent, null))
                 {
                     throw new ArgumentException(Resources2.StringTable.GetString(6906));
                 }
                 BigNumber number = new BigNumber(block);
-                if (IsGreaterOrEqual(number, parameterCache))
+                if (IsGreaterOrEqual(number, modulus))
                 {
                     throw new ArgumentException(Resources2.StringTable.GetString(6948));
                 }
-                number = (BigNumber)DecodeBlock(number, nullSentinel, parameterCache);
+                number = (BigNumber)ModPow(number, privateExponent, modulus);
                 return PadTo((Byte[])ExportBytes(number), keySizeBytes);
             }
 

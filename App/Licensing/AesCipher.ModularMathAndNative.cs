@@ -13,13 +13,14 @@ namespace App.Licensing
         private sealed partial class ModularMath
         {
             /// <summary>
-            /// Returns the greatest common divisor of e and o. Euclid's remainder steps run on full
-            /// numbers until first fits in one word, then a binary gcd finishes on 32-bit values.
+            /// Returns the greatest common divisor of the two numbers. Euclid's remainder steps run
+            /// on full numbers until first fits in one word, then a binary gcd finishes on 32-bit
+            /// values.
             /// </summary>
-            public static BigNumber ModPow(object e, object o)
+            public static BigNumber GreatestCommonDivisor(object firstValue, object secondValue)
             {
-                BigNumber first = (BigNumber)e;
-                BigNumber second = (BigNumber)o;
+                BigNumber first = (BigNumber)firstValue;
+                BigNumber second = (BigNumber)secondValue;
                 BigNumber previous = second;
                 while (first.DataLength > 1u)
                 {
@@ -69,15 +70,15 @@ namespace App.Licensing
             }
 
             /// <summary>
-            /// Inverse of e modulo o, built by alternating extended-Euclid steps on a and b with
-            /// coefficients r and s. Returns 0 when no inverse exists, that is, when the gcd is not
-            /// 1. For example, e=3 and o=7 give r=2 and then a=1, so it returns 7-2=5, and 3*5=15
-            /// leaves 1 mod 7.
+            /// Inverse of value modulo modulus, built by alternating extended-Euclid steps on a and b
+            /// with coefficients r and s. Returns 0 when no inverse exists, that is, when the gcd is
+            /// not 1. For example, value=3 and modulus=7 give r=2 and then a=1, so it returns
+            /// 7-2=5, and 3*5=15 leaves 1 mod 7.
             /// </summary>
-            public static uint ModInverse(object e, uint o)
+            public static uint ModInverse(object value, uint modulus)
             {
-                uint a = o;
-                uint b = (BigNumber)e % o;
+                uint a = modulus;
+                uint b = (BigNumber)value % modulus;
                 uint r = 0u;
                 uint s = 1u;
                 while (b != 0u)
@@ -94,9 +95,9 @@ namespace App.Licensing
                     }
                     if (a == 1u)
                     {
-                        // When a reaches 1, its coefficient is the negated r, so o-r gives the
-                        // positive inverse.
-                        return o - r;
+                        // When a reaches 1, its coefficient is the negated r, so modulus-r gives
+                        // the positive inverse.
+                        return modulus - r;
                     }
                     s += b / a * r;
                     b %= a;
@@ -104,13 +105,13 @@ namespace App.Licensing
                 return 0u;
             }
 
-            public static BigNumber ExtendedEuclid(object e, object o)
+            public static BigNumber ExtendedEuclid(object value, object modulusValue)
             {
-                BigNumber modulus = (BigNumber)o;
+                BigNumber modulus = (BigNumber)modulusValue;
                 // A single-word modulus uses the word-sized routine.
                 if (modulus.DataLength == 1u)
                 {
-                    return (BigNumber)ModInverse(e, modulus.Data[0]);
+                    return (BigNumber)ModInverse(value, modulus.Data[0]);
                 }
                 BigNumber[] coefficients = new BigNumber[2];
                 coefficients[0] = (BigNumber)0;
@@ -121,7 +122,7 @@ namespace App.Licensing
                 remainders[1] = (BigNumber)0;
                 int step = 0;
                 BigNumber dividend = modulus;
-                BigNumber divisor = (BigNumber)e;
+                BigNumber divisor = (BigNumber)value;
                 ModularContext context = new ModularContext(modulus);
                 while (divisor != 0u)
                 {
@@ -156,29 +157,29 @@ namespace App.Licensing
         internal class AdapterQuery
         {
             [DllImport("iphlpapi.dll", EntryPoint = "GetAdaptersInfo", CharSet = CharSet.Ansi)]
-            public static extern int GetAdaptersInfo(IntPtr p, ref long psize);
+            public static extern int GetAdaptersInfo(IntPtr adapterInfo, ref long bufferSize);
 
-            internal static string GetMacAddress()
+            internal static string ReadAdapterAddress()
             {
                 string result = string.Empty;
                 try
                 {
-                    // The first call uses room for one adapter. If that is too small, psize is
+                    // The first call uses room for one adapter. If that is too small, bufferSize is
                     // updated to the size required.
-                    long psize = (long)System.Runtime.InteropServices.Marshal.SizeOf(typeof(AdapterInfo));
-                    IntPtr mintpr = System.Runtime.InteropServices.Marshal.AllocHGlobal(new IntPtr(psize));
-                    int result2 = GetAdaptersInfo(mintpr, ref psize);
+                    long bufferSize = (long)System.Runtime.InteropServices.Marshal.SizeOf(typeof(AdapterInfo));
+                    IntPtr buffer = System.Runtime.InteropServices.Marshal.AllocHGlobal(new IntPtr(bufferSize));
+                    int status = GetAdaptersInfo(buffer, ref bufferSize);
                     // 111 is the buffer-overflow result. The buffer is enlarged to the reported
                     // size and the call is retried once.
-                    if (result2 == 111)
+                    if (status == 111)
                     {
-                        mintpr = System.Runtime.InteropServices.Marshal.ReAllocHGlobal(mintpr, new IntPtr(psize));
-                        result2 = GetAdaptersInfo(mintpr, ref psize);
+                        buffer = System.Runtime.InteropServices.Marshal.ReAllocHGlobal(buffer, new IntPtr(bufferSize));
+                        status = GetAdaptersInfo(buffer, ref bufferSize);
                     }
-                    if (result2 == 0)
+                    if (status == 0)
                     {
                         // Only the first adapter in the list is read.
-                        AdapterInfo adapterInfo = (AdapterInfo)System.Runtime.InteropServices.Marshal.PtrToStructure(mintpr, typeof(AdapterInfo));
+                        AdapterInfo adapterInfo = (AdapterInfo)System.Runtime.InteropServices.Marshal.PtrToStructure(buffer, typeof(AdapterInfo));
                         for (int i = 0; i < adapterInfo.AddressLength; i++)
                         {
                             // Each address byte is appended in order, so the result length is set
@@ -186,7 +187,7 @@ namespace App.Licensing
                             result += adapterInfo.Address[i].ToString(Literals.LiteralTable.GetString(8792));
                         }
                     }
-                    System.Runtime.InteropServices.Marshal.FreeHGlobal(mintpr);
+                    System.Runtime.InteropServices.Marshal.FreeHGlobal(buffer);
                 }
                 catch
                 {
@@ -201,7 +202,7 @@ namespace App.Licensing
         internal partial class DiskDeviceNative
         {
             [DllImport("kernel32.dll", EntryPoint = "CreateFile")]
-            private static extern IntPtr CreateFile(string fileName, uint desiredAccess, int shareMode, IntPtr ha, int creationDisposition, int flagsAndAttributes, IntPtr template);
+            private static extern IntPtr CreateFile(string fileName, uint desiredAccess, int shareMode, IntPtr securityAttributes, int creationDisposition, int flagsAndAttributes, IntPtr template);
 
             [DllImport("kernel32.dll", EntryPoint = "CloseHandle")]
             private static extern bool CloseHandle(IntPtr handle);

@@ -313,7 +313,7 @@ namespace App.Licensing
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			internal static object GetSectionEnumerator(object table)
 			{
-				return ((global::Licensing.Activation.ListBackedDictionary)table).GetEnumerator2();
+				return ((global::Licensing.Activation.ListBackedDictionary)table).GetEnumerator();
 			}
 		}
 

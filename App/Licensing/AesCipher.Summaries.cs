@@ -21,7 +21,7 @@ namespace App.Licensing
             byte[] bytes;
             if (useFirst)
             {
-                bytes = (byte[])ComputeHashBytes(md5Provider, GetEncodingBytes(GetUnicodeEncoding(), GetSecondaryValue()));
+                bytes = (byte[])ComputeHashBytes(md5Provider, GetEncodingBytes(GetUnicodeEncoding(), GetCpuName()));
                 // MD5 output is always 16 bytes, so indices 0 to 15 are the only valid picks.
                 md5String = (string)ConcatStrings(md5String, bytes[3].ToString(Literals.LiteralTable.GetString(3876)));
                 md5String = (string)ConcatThreeStrings(md5String, bytes[11].ToString(Literals.LiteralTable.GetString(3884)), Literals.LiteralTable.GetString(3892));
@@ -34,7 +34,7 @@ namespace App.Licensing
             }
             if (useSecond)
             {
-                bytes = (byte[])ComputeHashBytes(md5Provider, GetEncodingBytes(GetUnicodeEncoding(), GetSeptenaryValue()));
+                bytes = (byte[])ComputeHashBytes(md5Provider, GetEncodingBytes(GetUnicodeEncoding(), GetFirstNonEmptyProperty()));
                 md5String = (string)ConcatStrings(md5String, bytes[3].ToString(Literals.LiteralTable.GetString(3912)));
                 md5String = (string)ConcatThreeStrings(md5String, bytes[11].ToString(Literals.LiteralTable.GetString(3920)), Literals.LiteralTable.GetString(3928));
             }
@@ -49,7 +49,7 @@ namespace App.Licensing
             }
             if (useThird)
             {
-                bytes = (byte[])ComputeHashBytes(md5Provider, GetEncodingBytes(GetUnicodeEncoding(), GetOctonaryValue()));
+                bytes = (byte[])ComputeHashBytes(md5Provider, GetEncodingBytes(GetUnicodeEncoding(), GetDiskSerial()));
                 md5String = (string)ConcatStrings(md5String, bytes[3].ToString(Literals.LiteralTable.GetString(3956)));
                 md5String = (string)ConcatThreeStrings(md5String, bytes[11].ToString(Literals.LiteralTable.GetString(3964)), Literals.LiteralTable.GetString(3972));
             }
@@ -61,7 +61,7 @@ namespace App.Licensing
             }
             if (useFourth)
             {
-                bytes = (byte[])ComputeHashBytes(md5Provider, GetEncodingBytes(GetUnicodeEncoding(), GetSpecialValue()));
+                bytes = (byte[])ComputeHashBytes(md5Provider, GetEncodingBytes(GetUnicodeEncoding(), GetMacAddress()));
                 md5String = (string)ConcatStrings(md5String, bytes[3].ToString(Literals.LiteralTable.GetString(4000)));
                 md5String = (string)ConcatThreeStrings(md5String, bytes[11].ToString(Literals.LiteralTable.GetString(4008)), Literals.LiteralTable.GetString(4016));
             }
@@ -88,7 +88,7 @@ namespace App.Licensing
             string summary = "";
             if (useFirst)
             {
-                summary = (string)GetSecondaryValue();
+                summary = (string)GetCpuName();
             }
             if (useSecond)
             {
@@ -98,7 +98,7 @@ namespace App.Licensing
                 {
                     summary = (string)ConcatStrings(summary, Literals.LiteralTable.GetString(3840));
                 }
-                summary = (string)ConcatStrings(summary, GetSeptenaryValue());
+                summary = (string)ConcatStrings(summary, GetFirstNonEmptyProperty());
             }
             if (useThird)
             {
@@ -106,7 +106,7 @@ namespace App.Licensing
                 {
                     summary = (string)ConcatStrings(summary, Literals.LiteralTable.GetString(3846));
                 }
-                summary = (string)ConcatStrings(summary, GetOctonaryValue());
+                summary = (string)ConcatStrings(summary, GetDiskSerial());
             }
             if (useFourth)
             {
@@ -115,13 +115,13 @@ namespace App.Licensing
                     summary = (string)ConcatStrings(summary, Literals.LiteralTable.GetString(3852));
                 }
                 // This fourth value differs from the one used in BuildAlternateSummary.
-                summary = (string)ConcatStrings(summary, GetSenaryValue());
+                summary = (string)ConcatStrings(summary, GetAdapterAddress());
             }
             return summary;
         }
         /// <summary>
         /// Same joining rules as BuildSummary, but with its own separator literals and
-        /// GetNonaryValue as the fourth value. Changes to one routine's structure should be
+        /// GetDiskSerialFallback as the fourth value. Changes to one routine's structure should be
         /// mirrored in the other.
         /// </summary>
         internal static string BuildAlternateSummary(bool useFirst, bool useSecond, bool useThird, bool useFourth)
@@ -129,7 +129,7 @@ namespace App.Licensing
             string summary = "";
             if (useFirst)
             {
-                summary = (string)GetSecondaryValue();
+                summary = (string)GetCpuName();
             }
             if (useSecond)
             {
@@ -137,7 +137,7 @@ namespace App.Licensing
                 {
                     summary = (string)ConcatStrings(summary, Literals.LiteralTable.GetString(3858));
                 }
-                summary = (string)ConcatStrings(summary, GetSeptenaryValue());
+                summary = (string)ConcatStrings(summary, GetFirstNonEmptyProperty());
             }
             if (useThird)
             {
@@ -145,7 +145,7 @@ namespace App.Licensing
                 {
                     summary = (string)ConcatStrings(summary, Literals.LiteralTable.GetString(3864));
                 }
-                summary = (string)ConcatStrings(summary, GetOctonaryValue());
+                summary = (string)ConcatStrings(summary, GetDiskSerial());
             }
             if (useFourth)
             {
@@ -153,13 +153,13 @@ namespace App.Licensing
                 {
                     summary = (string)ConcatStrings(summary, Literals.LiteralTable.GetString(3870));
                 }
-                summary = (string)ConcatStrings(summary, GetNonaryValue());
+                summary = (string)ConcatStrings(summary, GetDiskSerialFallback());
             }
             return summary;
         }
         /// <summary>
         /// Same steps, byte picks and order as ComputeMd5Hex. Only the literal indices and the
-        /// fourth value, GetCachedToken, differ. Keep the two routines in step so each keeps
+        /// fourth value, GetHardwareFingerprint, differ. Keep the two routines in step so each keeps
         /// producing its own established codes.
         /// </summary>
         internal static string ComputeMd5Digest(bool useFirst, bool useSecond, bool useThird, bool useFourth)
@@ -172,7 +172,7 @@ namespace App.Licensing
             {
                 // Values are hashed as UnicodeEncoding (UTF-16) bytes. Switching encodings would
                 // change every code for non-empty input.
-                bytes = (byte[])ComputeHashBytes(md5Provider, GetEncodingBytes(GetUnicodeEncoding(), GetSecondaryValue()));
+                bytes = (byte[])ComputeHashBytes(md5Provider, GetEncodingBytes(GetUnicodeEncoding(), GetCpuName()));
                 md5String = (string)ConcatStrings(md5String, bytes[3].ToString(Literals.LiteralTable.GetString(4060)));
                 md5String = (string)ConcatThreeStrings(md5String, bytes[11].ToString(Literals.LiteralTable.GetString(4068)), Literals.LiteralTable.GetString(4076));
             }
@@ -182,7 +182,7 @@ namespace App.Licensing
             }
             if (useSecond)
             {
-                bytes = (byte[])ComputeHashBytes(md5Provider, GetEncodingBytes(GetUnicodeEncoding(), GetSeptenaryValue()));
+                bytes = (byte[])ComputeHashBytes(md5Provider, GetEncodingBytes(GetUnicodeEncoding(), GetFirstNonEmptyProperty()));
                 md5String = (string)ConcatStrings(md5String, bytes[3].ToString(Literals.LiteralTable.GetString(4096)));
                 md5String = (string)ConcatThreeStrings(md5String, bytes[11].ToString(Literals.LiteralTable.GetString(4104)), Literals.LiteralTable.GetString(4112));
             }
@@ -194,7 +194,7 @@ namespace App.Licensing
             }
             if (useThird)
             {
-                bytes = (byte[])ComputeHashBytes(md5Provider, GetEncodingBytes(GetUnicodeEncoding(), GetOctonaryValue()));
+                bytes = (byte[])ComputeHashBytes(md5Provider, GetEncodingBytes(GetUnicodeEncoding(), GetDiskSerial()));
                 md5String = (string)ConcatStrings(md5String, bytes[3].ToString(Literals.LiteralTable.GetString(4140)));
                 md5String = (string)ConcatThreeStrings(md5String, bytes[11].ToString(Literals.LiteralTable.GetString(4148)), Literals.LiteralTable.GetString(4156));
             }
@@ -208,7 +208,7 @@ namespace App.Licensing
             {
                 // This is the only hashed input that differs from ComputeMd5Hex when useFourth is
                 // true.
-                bytes = (byte[])ComputeHashBytes(md5Provider, GetEncodingBytes(GetUnicodeEncoding(), GetCachedToken()));
+                bytes = (byte[])ComputeHashBytes(md5Provider, GetEncodingBytes(GetUnicodeEncoding(), GetHardwareFingerprint()));
                 md5String = (string)ConcatStrings(md5String, bytes[3].ToString(Literals.LiteralTable.GetString(4184)));
                 md5String = (string)ConcatThreeStrings(md5String, bytes[11].ToString(Literals.LiteralTable.GetString(4192)), Literals.LiteralTable.GetString(4200));
             }

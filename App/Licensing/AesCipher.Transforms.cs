@@ -11,12 +11,12 @@ namespace App.Licensing
         {
             try
             {
-                string keyText = (string)defaultKey;
-                string ivText = (string)defaultIv;
+                string keyText = defaultKey;
+                string ivText = defaultIv;
                 if (useAlternate)
                 {
-                    keyText = (string)alternateKey;
-                    ivText = (string)alternateIv;
+                    keyText = alternateKey;
+                    ivText = alternateIv;
                 }
                 byte[] key = new byte[StringLength(keyText)];
                 for (int i = 0; i < StringLength(keyText); i++)
@@ -52,12 +52,11 @@ namespace App.Licensing
         {
             try
             {
-                string ivText = (string)defaultIv;
+                string ivText = defaultIv;
                 if (useAlternate)
                 {
-                    ivText = (string)alternateIv;
+                    ivText = alternateIv;
                 }
-                byte[] keyBytes = key;
                 byte[] iv = new byte[StringLength(ivText)];
                 for (int i = 0; i < StringLength(ivText); i++)
                 {
@@ -65,7 +64,7 @@ namespace App.Licensing
                 }
                 RijndaelManaged rijndael = new RijndaelManaged();
                 SetCipherMode(rijndael, CipherMode.CBC);
-                ICryptoTransform transform = (ICryptoTransform)CreateDecryptorFor(rijndael, keyBytes, iv);
+                ICryptoTransform transform = (ICryptoTransform)CreateDecryptorFor(rijndael, key, iv);
                 MemoryStream output = new MemoryStream();
                 CryptoStream cryptoStream = new CryptoStream(output, transform, CryptoStreamMode.Write);
                 byte[] data = (byte[])GetStreamBytes(input);
@@ -87,7 +86,7 @@ namespace App.Licensing
         {
             try
             {
-                string ivText = (string)defaultIv;
+                string ivText = defaultIv;
                 byte[] iv = new byte[StringLength(ivText)];
                 for (int i = 0; i < StringLength(ivText); i++)
                 {
@@ -98,8 +97,7 @@ namespace App.Licensing
                 ICryptoTransform transform = (ICryptoTransform)CreateEncryptorFor(rijndael, key, iv);
                 MemoryStream output = new MemoryStream();
                 CryptoStream cryptoStream = new CryptoStream(output, transform, CryptoStreamMode.Write);
-                byte[] data = input;
-                WriteStreamBlock(cryptoStream, data, 0, data.Length);
+                WriteStreamBlock(cryptoStream, input, 0, input.Length);
                 FlushCryptoStream(cryptoStream);
                 byte[] result = (byte[])GetStreamBytes(output);
                 CloseStream(output);
@@ -117,7 +115,7 @@ namespace App.Licensing
         {
             try
             {
-                string ivText = (string)defaultIv;
+                string ivText = defaultIv;
                 byte[] iv = new byte[StringLength(ivText)];
                 for (int i = 0; i < StringLength(ivText); i++)
                 {
@@ -147,12 +145,12 @@ namespace App.Licensing
         {
             try
             {
-                string keyText = (string)defaultKey;
-                string ivText = (string)defaultIv;
+                string keyText = defaultKey;
+                string ivText = defaultIv;
                 if (useAlternate)
                 {
-                    keyText = (string)alternateKey;
-                    ivText = (string)alternateIv;
+                    keyText = alternateKey;
+                    ivText = alternateIv;
                 }
                 byte[] key = new byte[StringLength(keyText)];
                 for (int i = 0; i < StringLength(keyText); i++)

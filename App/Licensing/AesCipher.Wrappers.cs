@@ -3,12 +3,12 @@ using System.Runtime.CompilerServices;
 
 namespace App.Licensing
 {
-    // AesCipher-level one-line wrappers called by AesCipher.cs, AesCipher.Transforms.cs and AesCipher.Summaries.cs,
-    // following their counterparts in Activation.Wrappers.cs of the Activation copy.
+    // One-line wrappers over framework calls (strings, streams, encodings, Rijndael, hashing) used by the
+    // cipher, summary and hash code of this class.
     internal sealed partial class AesCipher
     {
         [MethodImpl(MethodImplOptions.NoInlining)]
-        internal static void ExecuteExternalAction()
+        internal static void InitializeRuntime()
         {
             RuntimeBootstrap.BootstrapInitializer.Initialize();
         }
@@ -20,7 +20,7 @@ namespace App.Licensing
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object ConcatStrings(object first, object second)
         {
-            return (object)String.Concat((string)first, (string)second);
+            return String.Concat((string)first, (string)second);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object ConcatThreeStrings(object first, object second, object third)
@@ -30,7 +30,7 @@ namespace App.Licensing
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object ConcatFourStrings(object first, object second, object third, object fourth)
         {
-            return (object)String.Concat((string)first, (string)second, (string)third, (string)fourth);
+            return String.Concat((string)first, (string)second, (string)third, (string)fourth);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static long GetStreamLength(object stream)

@@ -17,16 +17,16 @@ namespace App.Licensing
         private string alternateKey;
         private string defaultIv;
         private string alternateIv;
-        private static string CachedText1;
-        private static bool CachedFlag01;
-        private static string CachedText2;
-        private static bool CachedFlag02;
-        private static string CachedText3;
-        private static bool CachedFlag03;
-        private static string CachedText4;
-        private static bool CachedFlag04;
-        private static string CachedText5;
-        private static bool CachedFlag05;
+        private static string diskSerial;
+        private static bool diskSerialRead;
+        private static string diskSerialFallback;
+        private static bool diskSerialFallbackRead;
+        private static string macAddress;
+        private static bool macAddressRead;
+        private static string hardwareFingerprint;
+        private static bool hardwareFingerprintRead;
+        private static string adapterAddress;
+        private static bool adapterAddressRead;
         private static string CachedText6;
         private static bool CachedFlag06;
         private static string CachedText7;
@@ -56,7 +56,7 @@ namespace App.Licensing
 
         public AesCipher()
         {
-            ExecuteExternalAction();
+            InitializeRuntime();
             defaultKey = Literals.LiteralTable.GetString(2568);
             defaultIv = Literals.LiteralTable.GetString(2636);
             alternateKey = Literals.LiteralTable.GetString(2672);
@@ -179,17 +179,14 @@ namespace App.Licensing
             var stage = 0;
             try
             {
-                var ivBytes = iv;
-                var keyBytes = key;
                 RijndaelManaged rijndael = new RijndaelManaged();
                 SetCipherMode(rijndael, CipherMode.CBC);
 
-                ICryptoTransform encryptor = (ICryptoTransform)CreateEncryptorFor(rijndael, keyBytes, ivBytes);
+                ICryptoTransform encryptor = (ICryptoTransform)CreateEncryptorFor(rijndael, key, iv);
 
                 MemoryStream output = new MemoryStream();
                 CryptoStream cryptoStream = new CryptoStream(output, encryptor, CryptoStreamMode.Write);
-                var bytes = data;
-                WriteStreamBlock(cryptoStream, bytes, 0, bytes.Length);
+                WriteStreamBlock(cryptoStream, data, 0, data.Length);
                 FlushCryptoStream(cryptoStream);
                 var result = (byte[])GetStreamBytes(output);
                 CloseStream(output);
@@ -238,8 +235,7 @@ namespace App.Licensing
 
                 MemoryStream output = new MemoryStream();
                 CryptoStream cryptoStream = new CryptoStream(output, encryptor, CryptoStreamMode.Write);
-                var bytes = data;
-                WriteStreamBlock(cryptoStream, bytes, 0, bytes.Length);
+                WriteStreamBlock(cryptoStream, data, 0, data.Length);
                 FlushCryptoStream(cryptoStream);
                 var result = (byte[])GetStreamBytes(output);
                 CloseStream(output);
@@ -269,7 +265,6 @@ namespace App.Licensing
                 {
                     ivText = alternateIv;
                 }
-                var keyBytes = key;
                 byte[] ivBytes = new Byte[StringLength(ivText)];
                 for (int i = 0; i < StringLength(ivText); i++)
                 {
@@ -278,7 +273,7 @@ namespace App.Licensing
                 RijndaelManaged rijndael = new RijndaelManaged();
                 SetCipherMode(rijndael, CipherMode.CBC);
 
-                ICryptoTransform encryptor = (ICryptoTransform)CreateEncryptorFor(rijndael, keyBytes, ivBytes);
+                ICryptoTransform encryptor = (ICryptoTransform)CreateEncryptorFor(rijndael, key, ivBytes);
 
                 MemoryStream output = new MemoryStream();
                 CryptoStream cryptoStream = new CryptoStream(output, encryptor, CryptoStreamMode.Write);
